@@ -155,7 +155,7 @@ namespace AVIndexer
 	}
 
 	[TypeConverterAttribute(typeof(AVIndexer.Creation.CreationCoordinatesConverter))]
-	public class CreationCoordinates
+	public partial class CreationCoordinates
 	{
 		#region Attributes
 		private Location _location;

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using SemWeb;
 
 namespace AVIndexer
 {
@@ -7,7 +6,7 @@ namespace AVIndexer
     /// Contact details of a creation, shown under the "Contatti" category. Every field starts out
     /// null.
     /// </summary>
-    public class CreationCoordinates
+    public partial class CreationCoordinates
     {
         private PostalAddress _postalAddress;
         private string _phone;
@@ -33,14 +32,6 @@ namespace AVIndexer
         {
             get { return _email; }
             set { _email = value; }
-        }
-        private Location _location;
-        [DisplayName("Posizione"), TypeConverter(typeof(Creation.LocationConverter)), Category("Contatti")]
-        public Location Location
-        {
-            get { return _location; }
-            set { _location = value; }
-
         }
     }
 }

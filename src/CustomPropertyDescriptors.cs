@@ -97,8 +97,8 @@ namespace AVIndexer
         public override bool ShouldSerializeValue(object component)
         {
             // The check allows idx equal to Count, and the indexer then returns a fresh Creator.
-            // Both AsOrganization and AsPerson are read here, so either one being null throws.
-            return ((idx <= coll.Count) && !(coll[idx].AsOrganization.Name == "" && coll[idx].AsPerson.Name == ""));
+            // Only one of AsOrganization and AsPerson is set, the other is null.
+            return ((idx <= coll.Count) && !((coll[idx].AsOrganization == null || coll[idx].AsOrganization.Name == "") && (coll[idx].AsPerson == null || coll[idx].AsPerson.ToString() == "")));
         }
 
 

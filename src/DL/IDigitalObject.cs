@@ -1,0 +1,7 @@
+namespace AVIndexer.DL
+{
+    public interface IDigitalObject
+    {
+        string Id { get; }
+    }
+}

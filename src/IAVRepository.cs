@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace AVIndexer
+{
+    /// <summary>
+    /// A content model of a library; ToString is what the combo boxes show.
+    /// </summary>
+    public interface IAVModel
+    {
+        string Id { get; }
+    }
+
+    public interface IAVRepository
+    {
+        List<IAVModel> GetModelList();
+    }
+}

@@ -1,0 +1,280 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using Aga.Controls.Tree;
+using Aga.Controls.Tree.NodeControls;
+
+namespace AVIndexer
+{
+    /// <summary>
+    /// The main window: the solution tree on the left, the annotation forms in the MDI area.
+    /// </summary>
+    public class MainForm : Form
+    {
+        private Solution _solution;
+        private ThesaurusManager _thesaurusManager = new ThesaurusManager();
+        private TreeViewAdv tvSolution;
+        private MenuStrip menuStrip;
+
+        public MainForm()
+        {
+            InitializeComponent();
+            SetSolution(new Solution());
+        }
+
+        private void InitializeComponent()
+        {
+            menuStrip = new MenuStrip();
+            ToolStripMenuItem miFile = new ToolStripMenuItem("&File");
+            miFile.DropDownItems.Add("&Nuova soluzione", null, miNewSolution_Click);
+            miFile.DropDownItems.Add("&Apri soluzione...", null, miOpenSolution_Click);
+            miFile.DropDownItems.Add("&Salva", null, miSave_Click);
+            miFile.DropDownItems.Add("Salva con &nome...", null, miSaveAs_Click);
+            miFile.DropDownItems.Add(new ToolStripSeparator());
+            miFile.DropDownItems.Add("&Esci", null, miExit_Click);
+            ToolStripMenuItem miProject = new ToolStripMenuItem("&Progetto");
+            miProject.DropDownItems.Add("&Nuovo progetto...", null, miNewProject_Click);
+            miProject.DropDownItems.Add("Aggiungi &thesaurus...", null, miAddThesaurus_Click);
+            miProject.DropDownItems.Add("&Rimuovi", null, miRemove_Click);
+            menuStrip.Items.Add(miFile);
+            menuStrip.Items.Add(miProject);
+
+            tvSolution = new TreeViewAdv();
+            tvSolution.Dock = DockStyle.Left;
+            tvSolution.Width = 320;
+            tvSolution.BackColor = SystemColors.Window;
+            tvSolution.LoadOnDemand = true;
+            NodeIcon nodeIcon = new NodeIcon();
+            nodeIcon.DataPropertyName = "Icon";
+            NodeTextBox nodeTextBox = new NodeTextBox();
+            nodeTextBox.DataPropertyName = "Text";
+            nodeTextBox.LeftMargin = 3;
+            tvSolution.NodeControls.Add(nodeIcon);
+            tvSolution.NodeControls.Add(nodeTextBox);
+            Splitter splitter = new Splitter();
+            splitter.Dock = DockStyle.Left;
+
+            IsMdiContainer = true;
+            ClientSize = new Size(1000, 700);
+            Controls.Add(splitter);
+            Controls.Add(tvSolution);
+            Controls.Add(menuStrip);
+            MainMenuStrip = menuStrip;
+            Text = "AVIndexer";
+            FormClosing += new FormClosingEventHandler(MainForm_FormClosing);
+        }
+
+        private void SetSolution(Solution solution)
+        {
+            _solution = solution;
+            _thesaurusManager.Clear();
+            tvSolution.Model = solution;
+        }
+
+        /// <summary>
+        /// The project of the selected node, found by walking up from it; null if none is selected.
+        /// </summary>
+        private Project SelectedProject
+        {
+            get
+            {
+                for (TreeNodeAdv node = tvSolution.SelectedNode; node != null; node = node.Parent)
+                {
+                    if (node.Tag is Project)
+                        return (Project)node.Tag;
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Asks to save a modified solution; false when the user cancels.
+        /// </summary>
+        private bool ConfirmSave()
+        {
+            if (!_solution.Modified)
+                return true;
+            DialogResult result = MessageBox.Show("La soluzione è stata modificata. Salvare le modifiche?", Text, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+            if (result == DialogResult.Yes)
+                return Save(false);
+            return result == DialogResult.No;
+        }
+
+        private bool Save(bool askFileName)
+        {
+            if (askFileName || _solution.FileName == null)
+            {
+                SaveFileDialog dlg = new SaveFileDialog();
+                dlg.Filter = "Soluzioni AVIndexer (*.avs)|*.avs|Tutti i file (*.*)|*.*";
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                    return false;
+                _solution.Save(dlg.FileName);
+            }
+            else
+            {
+                _solution.Save();
+            }
+            return true;
+        }
+
+        internal void OpenSolution(string fileName)
+        {
+            Solution solution = new Solution();
+            try
+            {
+                solution.Load(fileName);
+                SetSolution(solution);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Apri soluzione", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        internal void AddThesaurus(Project project, string fileName)
+        {
+            Uri uri = new Uri(fileName);
+            try
+            {
+                if (!_thesaurusManager.Contains(uri))
+                    uri = _thesaurusManager.Load(fileName);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(String.Format("Il file '{0}' non è un thesaurus valido:\n{1}", fileName, ex.Message), "Aggiungi thesaurus", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            project.AddThesaurus(new DigitalResource(uri.AbsoluteUri));
+        }
+
+        internal void RemoveSelected()
+        {
+            if (tvSolution.SelectedNode == null)
+                return;
+            object item = tvSolution.SelectedNode.Tag;
+            Project project = SelectedProject;
+            if (item is Project)
+            {
+                _solution.ProjectList.Remove(project);
+                _solution.ProjectRemoved(project);
+            }
+            else if (item is DigitalObject)
+            {
+                project.RemoveDigitalObject((DigitalObject)item);
+            }
+            else if (item is DigitalResource)
+            {
+                project.RemoveThesaurus((DigitalResource)item);
+            }
+        }
+
+        /// <summary>
+        /// A small dialog asking a name and, when types are given, a type; returns the type's index.
+        /// </summary>
+        private int AskName(string title, string[] types, ref string name)
+        {
+            Form dlg = new Form();
+            dlg.Text = title;
+            dlg.FormBorderStyle = FormBorderStyle.FixedDialog;
+            dlg.StartPosition = FormStartPosition.CenterParent;
+            dlg.MinimizeBox = dlg.MaximizeBox = dlg.ShowInTaskbar = false;
+            dlg.ClientSize = new Size(360, types == null ? 80 : 110);
+            Label lblName = new Label { Text = "Nome", Location = new Point(10, 13), AutoSize = true };
+            TextBox tbName = new TextBox { Text = name, Location = new Point(60, 10), Width = 290 };
+            ComboBox cbType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(60, 40), Width = 290 };
+            Button btnOk = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(194, dlg.ClientSize.Height - 32) };
+            Button btnCancel = new Button { Text = "Annulla", DialogResult = DialogResult.Cancel, Location = new Point(275, dlg.ClientSize.Height - 32) };
+            dlg.Controls.AddRange(new Control[] { lblName, tbName, btnOk, btnCancel });
+            if (types != null)
+            {
+                cbType.Items.AddRange(types);
+                cbType.SelectedIndex = 0;
+                dlg.Controls.Add(new Label { Text = "Tipo", Location = new Point(10, 43), AutoSize = true });
+                dlg.Controls.Add(cbType);
+            }
+            dlg.AcceptButton = btnOk;
+            dlg.CancelButton = btnCancel;
+            if (dlg.ShowDialog(this) != DialogResult.OK || tbName.Text.Trim().Length == 0)
+                return -1;
+            name = tbName.Text.Trim();
+            return Math.Max(cbType.SelectedIndex, 0);
+        }
+
+        #region Menu
+        private void miNewSolution_Click(object sender, EventArgs e)
+        {
+            string name = "";
+            if (ConfirmSave() && AskName("Nuova soluzione", null, ref name) >= 0)
+            {
+                Solution solution = new Solution();
+                solution.Name = name;
+                SetSolution(solution);
+            }
+        }
+
+        private void miOpenSolution_Click(object sender, EventArgs e)
+        {
+            if (!ConfirmSave())
+                return;
+            OpenFileDialog dlg = new OpenFileDialog();
+            dlg.Filter = "Soluzioni AVIndexer (*.avs)|*.avs|Tutti i file (*.*)|*.*";
+            if (dlg.ShowDialog(this) == DialogResult.OK)
+                OpenSolution(dlg.FileName);
+        }
+
+        private void miSave_Click(object sender, EventArgs e)
+        {
+            Save(false);
+        }
+
+        private void miSaveAs_Click(object sender, EventArgs e)
+        {
+            Save(true);
+        }
+
+        private void miExit_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            e.Cancel = !ConfirmSave();
+        }
+
+        private void miNewProject_Click(object sender, EventArgs e)
+        {
+            string name = "";
+            string[] types = new string[] { Project.LocalFileSystem, Project.FedoraCommonsDigitalLibrary };
+            int type = AskName("Nuovo progetto", new string[] { "File system locale", "Fedora Commons" }, ref name);
+            if (type >= 0)
+            {
+                Project project = new Project(_solution);
+                project.Name = name;
+                project.Type = types[type];
+                _solution.AddProject(project);
+            }
+        }
+
+        private void miAddThesaurus_Click(object sender, EventArgs e)
+        {
+            Project project = SelectedProject;
+            if (project == null)
+            {
+                MessageBox.Show("Seleziona un progetto", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+            OpenFileDialog dlg = new OpenFileDialog();
+            dlg.Filter = "Thesaurus SKOS (*.rdf;*.xml;*.skos)|*.rdf;*.xml;*.skos|Tutti i file (*.*)|*.*";
+            if (dlg.ShowDialog(this) == DialogResult.OK)
+                AddThesaurus(project, dlg.FileName);
+        }
+
+        private void miRemove_Click(object sender, EventArgs e)
+        {
+            RemoveSelected();
+        }
+        #endregion
+    }
+}

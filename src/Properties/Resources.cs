@@ -1,0 +1,20 @@
+using System.Drawing;
+
+namespace AVIndexer.Properties
+{
+    /// <summary>
+    /// The program's images: blank 16x16 placeholders for the icons the first commit lacks.
+    /// </summary>
+    internal static class Resources
+    {
+        internal static Image Folder
+        {
+            get { return new Bitmap(16, 16); }
+        }
+
+        internal static Image Solution
+        {
+            get { return new Bitmap(16, 16); }
+        }
+    }
+}
