@@ -37,6 +37,7 @@ namespace AVIndexer
             _Mpeg7AudioVisualFileFormatNameToMimeType.Add("video/x-msvideo", "video/avi");
             _Mpeg7AudioVisualFileFormatNameToMimeType.Add("video/avi", "video/avi");
             _Mpeg7AudioVisualFileFormatNameToMimeType.Add("avi", "video/avi");
+            _Mpeg7AudioVisualFileFormatNameToMimeType.Add("video/vnd.avi", "video/avi");
             _Mpeg7AudioVisualFileFormatNameToMimeType.Add("mpg", "video/mpeg");
             _Mpeg7AudioVisualFileFormatNameToMimeType.Add("video/mpg", "video/mpeg");
             _Mpeg7AudioVisualFileFormatNameToMimeType.Add("mpeg", "video/mpeg");
@@ -50,6 +51,7 @@ namespace AVIndexer
             _Mpeg7AudioFileFormatNameToMimeType.Add("audio/mp3", "audio/mpeg");
             _Mpeg7AudioFileFormatNameToMimeType.Add("wav", "audio/vnd.wave");
             _Mpeg7AudioFileFormatNameToMimeType.Add("audio/wav", "audio/vnd.wave");      
+            _Mpeg7AudioFileFormatNameToMimeType.Add("audio/vnd.wave", "audio/vnd.wave");
 
         }
         public MediaInfo()
@@ -210,8 +212,10 @@ namespace AVIndexer
         /// A cancelled download arrives here with no error as well, so the tool runs once more on
         /// the partial file. The temporary file is deleted whether or not parsing succeeded.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            _cancelled = true;
             if (e.Error == null)
             {
                 if (_youtubeVideo)
@@ -225,9 +229,11 @@ namespace AVIndexer
         }
         /// <summary>
         /// Runs the tool on the partly downloaded file at each progress event. Once a General
-        /// Format is found, the rest of the download is cancelled. The flag stops further runs from
-        /// events already queued.
+        /// Format is found, the rest of the download is cancelled. The flag, set then and on
+        /// completion, stops further runs from events already queued, which may come after the
+        /// completion and its deletion of the file.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             if (_cancelled)
