@@ -123,6 +123,24 @@ namespace Aga.Controls.Tree
                 if (model != null)
                     model.OnNodesRemoved(model.GetPath(_owner), new object[] { item });
             }
+
+            protected override void SetItem(int index, Node item)
+            {
+                RemoveItem(index);
+                InsertItem(index, item);
+            }
+
+            protected override void ClearItems()
+            {
+                Node[] items = new Node[Count];
+                CopyTo(items, 0);
+                base.ClearItems();
+                foreach (Node item in items)
+                    item.Parent = null;
+                TreeModel model = _owner.FindModel();
+                if (model != null && items.Length > 0)
+                    model.OnNodesRemoved(model.GetPath(_owner), items);
+            }
         }
     }
 
