@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using System.Drawing;
 
@@ -14,6 +16,7 @@ namespace AVIndexer
     private IntPtr _instance = IntPtr.Zero;
     private IntPtr _player = IntPtr.Zero;
     private IntPtr _media = IntPtr.Zero;
+    private LibVlc.libvlc_callback_t _endReached;
 
     /// <summary>
     /// The window handle is taken on every call, but the libvlc instance is created only once.
@@ -26,7 +29,7 @@ namespace AVIndexer
         libvlc_exception_t libvlc_exception_t = new libvlc_exception_t();
         LibVlc.libvlc_exception_init(ref libvlc_exception_t);
 
-        // The plugin path is fixed, so playback depends on VLC being installed at that folder.
+        // The plugin path is fixed for Windows VLC; libvlc 3 has no such option and ignores it.
         var args = new[] { "-I", "dummy", "--ignore-config", "--plugin-path=C:\\Programmi\\VideoLAN\\VLC\\plugins", "--vout-filter=deinterlace", "--deinterlace-mode=blend" };
         _instance = LibVlc.libvlc_new(args.Length, args, ref libvlc_exception_t);
 
@@ -72,6 +75,11 @@ namespace AVIndexer
       Raise(ref libvlc_exception_t);
 
       _player = LibVlc.libvlc_media_player_new_from_media(_media, ref libvlc_exception_t);
+      Raise(ref libvlc_exception_t);
+
+      _endReached = new LibVlc.libvlc_callback_t(OnEndReached);
+      IntPtr events = LibVlc.libvlc_media_player_event_manager(_player, ref libvlc_exception_t);
+      LibVlc.libvlc_event_attach(events, LibVlc.libvlc_MediaPlayerEndReached, _endReached, IntPtr.Zero, ref libvlc_exception_t);
       Raise(ref libvlc_exception_t);
 
       // The media handle is released as soon as the player has been created from it; the player is
@@ -132,29 +140,83 @@ namespace AVIndexer
 
     public void SetTime(int time)
     {
-      throw new NotImplementedException("SetTime(int) non implementata in VLCPlayerWrapper");
+      var libvlc_exception_t = new libvlc_exception_t();
+      LibVlc.libvlc_exception_init(ref libvlc_exception_t);
+      LibVlc.libvlc_media_player_set_time(_player, time, ref libvlc_exception_t);
+      Raise(ref libvlc_exception_t);
     }
 
     public int GetVolume()
     {
-      throw new NotImplementedException("int GetVolume() non implementata in VLCPlayerWrapper");
+      var libvlc_exception_t = new libvlc_exception_t();
+      LibVlc.libvlc_exception_init(ref libvlc_exception_t);
+      int vol = LibVlc.libvlc_audio_get_volume(_player, ref libvlc_exception_t);
+      Raise(ref libvlc_exception_t);
+      return vol;
     }
 
     public void SetVolume(int vol)
     {
-      throw new NotImplementedException("SetVolume(int) non implementata in VLCPlayerWrapper");
+      var libvlc_exception_t = new libvlc_exception_t();
+      LibVlc.libvlc_exception_init(ref libvlc_exception_t);
+      LibVlc.libvlc_audio_set_volume(_player, vol, ref libvlc_exception_t);
+      Raise(ref libvlc_exception_t);
     }
 
+    /// <summary>
+    /// libvlc writes a snapshot of the video shown to a temporary file, which is read into memory
+    /// and deleted. With no video shown, libvlc's error is shown and the result is null.
+    /// </summary>
     public Image GetFrame()
     {
-      throw new NotImplementedException("GetFrame non implementata in VLCPlayerWrapper");
+      string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+      var libvlc_exception_t = new libvlc_exception_t();
+      LibVlc.libvlc_exception_init(ref libvlc_exception_t);
+      LibVlc.libvlc_video_take_snapshot(_player, file, 0, 0, ref libvlc_exception_t);
+      Raise(ref libvlc_exception_t);
+      if (!File.Exists(file))
+        return null;
+      Image frame = Image.FromStream(new MemoryStream(File.ReadAllBytes(file)));
+      File.Delete(file);
+      return frame;
     }
 
+    // libvlc 3's states in order: NothingSpecial, Opening, Buffering, Playing, Paused, Stopped,
+    // Ended, Error.
+    private static readonly MediaPlayerState[] States = { MediaPlayerState.Idle, MediaPlayerState.Caching,
+      MediaPlayerState.Caching, MediaPlayerState.Playing, MediaPlayerState.Paused, MediaPlayerState.Stopped,
+      MediaPlayerState.Ended, MediaPlayerState.Error };
+
+    /// <summary>
+    /// Idle until Load has made a player.
+    /// </summary>
     public MediaPlayerState State
     {
-      get { throw new NotImplementedException("State non implementata in VLCPlayerWrapper"); }
+      get
+      {
+        if (_player == IntPtr.Zero)
+          return MediaPlayerState.Idle;
+        var libvlc_exception_t = new libvlc_exception_t();
+        LibVlc.libvlc_exception_init(ref libvlc_exception_t);
+        int state = LibVlc.libvlc_media_player_get_state(_player, ref libvlc_exception_t);
+        Raise(ref libvlc_exception_t);
+        return States[state];
+      }
     }
     #endregion
+
+    /// <summary>
+    /// Called on a libvlc thread, which must not call libvlc back: OnEndOfStream is raised on a
+    /// thread of the pool, so its handlers may call the player (and Invoke onto the UI thread).
+    /// </summary>
+    private void OnEndReached(IntPtr p_event, IntPtr p_user_data)
+    {
+      ThreadPool.QueueUserWorkItem(delegate
+      {
+        if (OnEndOfStream != null)
+          OnEndOfStream();
+      });
+    }
 
     /// <summary>
     /// Errors are shown in a message box rather than thrown, so the caller continues after a failed
