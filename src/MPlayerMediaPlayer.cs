@@ -43,6 +43,7 @@ namespace AVIndexer
             _mplayer = new mPlayerWrapper(path);
             _mplayer.PositionChanged +=new mPlayerWrapper.mPlayerWrapperEventHandler(_mplayer_PositionChanged);
             _mplayer.VideoExited += new mPlayerWrapper.mPlayerWrapperEventHandler(_mplayer_VideoExited);
+            _mplayer.OnEndOfStream += new OnEndOfStreamHandler(_mplayer_OnEndOfStream);
         }
 
         public void _mplayer_PositionChanged(object sender, mPlayerWrapper.mPlayerWrapperEvent e)

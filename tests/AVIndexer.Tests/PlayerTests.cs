@@ -12,6 +12,12 @@ namespace AVIndexer.Tests
     public class PlayerTests
     {
         [Fact]
+        public void MPlayerMediaPlayerPlaysInAPanel()
+        {
+            PlayInAPanel(new MPlayerMediaPlayer("/usr/bin/mplayer"));
+        }
+
+        [Fact]
         public void VLCPlayerWrapperPlaysInAPanel()
         {
             PlayInAPanel(new VLCPlayerWrapper());
@@ -62,7 +68,8 @@ namespace AVIndexer.Tests
         }
 
         /// <summary>
-        /// The time after a question and an answer.
+        /// The time after a question and an answer: MPlayerMediaPlayer.GetTime gives the answer to
+        /// the question before.
         /// </summary>
         private static int Time(IMediaPlayer player)
         {
