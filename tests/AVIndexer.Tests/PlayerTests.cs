@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using AVIndexer;
+using AxShockwaveFlashObjects;
 using Xunit;
 
 namespace AVIndexer.Tests
@@ -21,6 +22,27 @@ namespace AVIndexer.Tests
         public void VLCPlayerWrapperPlaysInAPanel()
         {
             PlayInAPanel(new VLCPlayerWrapper());
+        }
+
+        [Fact]
+        public void YouTubeMediaPlayerCuesPlaysSeeksAndSetsTheVolume()
+        {
+            YouTubeMediaPlayer player = new YouTubeMediaPlayer();
+            player.Init(new AxShockwaveFlash());
+            player.Load(new Uri("http://www.youtube.com/v/abcdefghijk"), "application/x-shockwave-flash");
+            Thread.Sleep(100);
+            Assert.Equal(0, player.GetTime());
+            player.Play();
+            Thread.Sleep(300);
+            Assert.InRange(player.GetTime(), 250, 3000);
+            player.Pause();
+            int held = player.GetTime();
+            Thread.Sleep(100);
+            Assert.Equal(held, player.GetTime());
+            player.SetTime(5000);
+            Assert.Equal(5000, player.GetTime());
+            player.SetVolume(40);
+            Assert.Equal(40, player.GetVolume());
         }
 
         /// <summary>
