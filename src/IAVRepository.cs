@@ -13,5 +13,10 @@ namespace AVIndexer
     public interface IAVRepository
     {
         List<IAVModel> GetModelList();
+
+        /// <summary>
+        /// The collections: objects whose DC has dc:type "collection".
+        /// </summary>
+        List<DigitalObject> GetCollectionList();
     }
 }
