@@ -1,9 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Net;
+using System.Text;
 using System.Windows.Forms;
+using System.Xml;
 using Aga.Controls.Tree;
 using Aga.Controls.Tree.NodeControls;
+using AVIndexer.DL;
+using AVIndexer.Dialogs;
 
 namespace AVIndexer
 {
@@ -16,6 +22,15 @@ namespace AVIndexer
         private ThesaurusManager _thesaurusManager = new ThesaurusManager();
         private TreeViewAdv tvSolution;
         private MenuStrip menuStrip;
+        /// <summary>
+        /// Shared by the dialogs that open libraries, so a remembered credential is not asked
+        /// again.
+        /// </summary>
+        private CredentialCache _credentialCache = new CredentialCache();
+        /// <summary>
+        /// The NewDigitalObjectDialog being shown; CreateCollection works in its Repository.
+        /// </summary>
+        private NewDigitalObjectDialog _newDigitalObjectDialog;
 
         public MainForm()
         {
@@ -35,6 +50,8 @@ namespace AVIndexer
             miFile.DropDownItems.Add("&Esci", null, miExit_Click);
             ToolStripMenuItem miProject = new ToolStripMenuItem("&Progetto");
             miProject.DropDownItems.Add("&Nuovo progetto...", null, miNewProject_Click);
+            miProject.DropDownItems.Add("Nuovo &oggetto digitale...", null, miNewDigitalObject_Click);
+            miProject.DropDownItems.Add("&Carica oggetto digitale...", null, miIngest_Click);
             miProject.DropDownItems.Add("Aggiungi &thesaurus...", null, miAddThesaurus_Click);
             miProject.DropDownItems.Add("&Rimuovi", null, miRemove_Click);
             menuStrip.Items.Add(miFile);
@@ -170,6 +187,123 @@ namespace AVIndexer
         }
 
         /// <summary>
+        /// Creates the object in the library, with RELS-EXT where a content model or a collection
+        /// is given, and adds it to the project.
+        /// </summary>
+        internal static DigitalObject NewDigitalObject(Project project, IDigitalLibrary library, string pid, string label, string contentModel, string collection)
+        {
+            DigitalObject digitalObject = library.Create(pid, label);
+            if (!String.IsNullOrEmpty(contentModel) || !String.IsNullOrEmpty(collection))
+                AddRelations(library, digitalObject, contentModel, collection);
+            project.AddDigitalObject(digitalObject);
+            return digitalObject;
+        }
+
+        /// <summary>
+        /// The dialog of "Nuova collezione...": the collection is made in the Repository of the
+        /// NewDigitalObjectDialog being shown; true when one was made.
+        /// </summary>
+        public bool CreateCollection()
+        {
+            IDigitalLibrary library = _newDigitalObjectDialog == null ? null : _newDigitalObjectDialog.Repository as IDigitalLibrary;
+            if (library == null)
+            {
+                MessageBox.Show("Apri prima l'archivio", "Nuova collezione", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return false;
+            }
+            NewCollectionDialog dlg = new NewCollectionDialog();
+            dlg.Repository = library;
+            if (dlg.ShowDialog(_newDigitalObjectDialog) != DialogResult.OK)
+                return false;
+            try
+            {
+                IngestDialog.CreateCollection(library, dlg);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Nuova collezione", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Creates the object in the library and adds each selected mapping with the control group
+        /// of its first letter: M with the content read from NewUrl, R and E with NewUrl as the
+        /// location. A datastream the new object already has, such as DC, is modified instead.
+        /// Then the membership of the collection, when one is given.
+        /// </summary>
+        internal static DigitalObject Ingest(IDigitalLibrary library, string pid, string label, IEnumerable<IngestDialog.UriMapping> mappings, string collectionId)
+        {
+            DigitalObject digitalObject = library.Create(pid, label);
+            List<DataStream> dataStreams = digitalObject.DataStreamList;
+            using (WebClient client = new WebClient())
+            {
+                foreach (IngestDialog.UriMapping mapping in mappings)
+                {
+                    if (!mapping.Selected)
+                        continue;
+                    string controlGroup = mapping.ControlGroup.Substring(0, 1);
+                    if (dataStreams.Exists(d => d.Id == mapping.Id))
+                    {
+                        library.modifyDatastream(digitalObject.Id, mapping.Id, client.DownloadData(mapping.NewUrl));
+                    }
+                    else if (controlGroup == FedoraRepository.ControlGroupManaged)
+                    {
+                        byte[] content = client.DownloadData(mapping.NewUrl);
+                        library.addDatastream(digitalObject.Id, mapping.Id, controlGroup, null, null, mapping.Id, true,
+                            FedoraRepository.StateActive, null, FedoraRepository.ChecksumTypeDisable, null,
+                            client.ResponseHeaders["Content-Type"],
+                            String.Format("Datastream {0} aggiunto tramite AVIndexer", mapping.Id), content);
+                    }
+                    else
+                    {
+                        library.addDatastream(digitalObject.Id, mapping.Id, controlGroup, mapping.NewUrl, null, mapping.Id, true,
+                            FedoraRepository.StateActive, null, FedoraRepository.ChecksumTypeDisable, null, null,
+                            String.Format("Datastream {0} aggiunto tramite AVIndexer", mapping.Id), null);
+                    }
+                }
+            }
+            if (!String.IsNullOrEmpty(collectionId))
+                AddRelations(library, digitalObject, null, collectionId);
+            return digitalObject;
+        }
+
+        /// <summary>
+        /// Writes hasModel and isMemberOfCollection, each where given, into the object's RELS-EXT:
+        /// added to the one it has, else in a new one.
+        /// </summary>
+        internal static void AddRelations(IDigitalLibrary library, DigitalObject digitalObject, string contentModel, string collection)
+        {
+            const string rdf = "http://www.w3.org/1999/02/22-rdf-syntax-ns#";
+            string about = "info:fedora/" + digitalObject.Id;
+            bool exists = digitalObject.DataStreamList.Exists(d => d.Id == "RELS-EXT");
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(exists ? library.GetDataStreamContent(digitalObject.Id, "RELS-EXT")
+                : String.Format("<rdf:RDF xmlns:rdf=\"{0}\">\n<rdf:Description rdf:about=\"{1}\"></rdf:Description>\n</rdf:RDF>", rdf, about));
+            XmlElement description = (XmlElement)document.GetElementsByTagName("Description", rdf)[0];
+            description.SetAttribute("about", rdf, about);
+            string[,] relations = {
+                { "hasModel", "info:fedora/fedora-system:def/model#", contentModel },
+                { "isMemberOfCollection", "info:fedora/fedora-system:def/relations-external#", collection } };
+            for (int i = 0; i < relations.GetLength(0); i++)
+            {
+                if (String.IsNullOrEmpty(relations[i, 2]))
+                    continue;
+                XmlElement relation = document.CreateElement(relations[i, 0], relations[i, 1]);
+                relation.SetAttribute("resource", rdf, "info:fedora/" + relations[i, 2]);
+                description.AppendChild(relation);
+            }
+            byte[] content = Encoding.UTF8.GetBytes(document.OuterXml);
+            if (exists)
+                library.modifyDatastream(digitalObject.Id, "RELS-EXT", content);
+            else
+                library.addDatastream(digitalObject.Id, "RELS-EXT", FedoraRepository.ControlGroupXml, null, null,
+                    "RDF Statements about this object", true, FedoraRepository.StateActive, null,
+                    FedoraRepository.ChecksumTypeDisable, null, "text/xml", "Datastream RELS-EXT aggiunto tramite AVIndexer", content);
+        }
+
+        /// <summary>
         /// A small dialog asking a name and, when types are given, a type; returns the type's index.
         /// </summary>
         private int AskName(string title, string[] types, ref string name)
@@ -254,6 +388,64 @@ namespace AVIndexer
                 project.Name = name;
                 project.Type = types[type];
                 _solution.AddProject(project);
+            }
+        }
+
+        private void miNewDigitalObject_Click(object sender, EventArgs e)
+        {
+            Project project = SelectedProject;
+            if (project == null)
+            {
+                MessageBox.Show("Seleziona un progetto", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+            NewDigitalObjectDialog dlg = new NewDigitalObjectDialog();
+            dlg.CredentialCache = _credentialCache;
+            dlg.DigitalLibraryType = project.Type == Project.FedoraCommonsDigitalLibrary ? FedoraRepository.Label : FileSystemRepository.Label;
+            _newDigitalObjectDialog = dlg;
+            DialogResult result = dlg.ShowDialog(this);
+            _newDigitalObjectDialog = null;
+            if (result != DialogResult.OK)
+                return;
+            try
+            {
+                IDigitalLibrary library = dlg.Repository as IDigitalLibrary;
+                // OK does not need the Apri button for a folder: the library is opened here.
+                if (library == null)
+                {
+                    FileSystemRepository repository = new FileSystemRepository();
+                    repository.Open(dlg.Url.LocalPath);
+                    library = repository;
+                }
+                NewDigitalObject(project, library, dlg.PID.Trim(), dlg.Label.Trim(), dlg.ContentModel, dlg.Collection);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Nuovo oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        private void miIngest_Click(object sender, EventArgs e)
+        {
+            DigitalObject digitalObject = tvSolution.SelectedNode == null ? null : tvSolution.SelectedNode.Tag as DigitalObject;
+            if (digitalObject == null)
+            {
+                MessageBox.Show("Seleziona un oggetto digitale", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+            IngestDialog dlg = new IngestDialog();
+            dlg.DigitalObject = digitalObject;
+            dlg.CredentialCache = _credentialCache;
+            if (dlg.ShowDialog(this) != DialogResult.OK)
+                return;
+            try
+            {
+                DigitalObject ingested = Ingest(dlg.DigitalLibrary, dlg.DigitalObjectId, dlg.DigitalObjectLabel, dlg.DataStreamMapping.Values, dlg.CollectionId);
+                MessageBox.Show(String.Format("Oggetto digitale '{0}' caricato", ingested.Id), "Carica oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Carica oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

@@ -132,6 +132,15 @@ namespace AVIndexer.Dialogs
             get { return _digitalLibraryManager.DigitalLibrary; }
         }
 
+        /// <summary>
+        /// Where the library's credentials are looked up and remembered; MainForm shares its own.
+        /// </summary>
+        public System.Net.CredentialCache CredentialCache
+        {
+            get { return _digitalLibraryManager.CredentialCache; }
+            set { _digitalLibraryManager.CredentialCache = value; }
+        }
+
         private Dictionary<string, UriMapping> _dataStreamMapping = new Dictionary<string, UriMapping>();
         private DigitalLibraryManager _digitalLibraryManager = new DigitalLibraryManager();
 
@@ -234,8 +243,7 @@ namespace AVIndexer.Dialogs
         {
             btnOk.Enabled = _digitalLibraryManager.DigitalLibrary != null;
             btnNewCollection.Enabled = false;
-            // Only an exact FedoraRepository allows new collections, because
-            // btnNewCollection_Click casts DigitalLibrary to that type. Subclasses do not match.
+            // Only an exact FedoraRepository allows new collections. Subclasses do not match.
             if (_digitalLibraryManager.DigitalLibrary != null && _digitalLibraryManager.DigitalLibrary.GetType() == typeof(FedoraRepository))
             {
                 btnNewCollection.Enabled = true;
@@ -361,102 +369,114 @@ namespace AVIndexer.Dialogs
         private void btnNewCollection_Click(object sender, EventArgs e)
         {
             NewCollectionDialog dlg = new NewCollectionDialog();
+            dlg.Repository = DigitalLibrary;
             if (dlg.ShowDialog() == DialogResult.OK)
             {
-                string id = dlg.Id;
-                string label = dlg.Label;
-                System.Drawing.Image preview = dlg.Preview;
-                string titleIt = dlg.TitleIt;
-                string titleEn = dlg.TitleEn;
-                string descriptionIt = dlg.DescriptionIt;
-                string descriptionEn = dlg.DescriptionEn;
-                List<string> models = dlg.Models;
-
-                IDigitalObject obj = DigitalLibrary.Create(id, label);
-                // All later calls use the id reported by the created object, not the one typed in
-                // the dialog.
-                id = obj.Id;
-
-                string dc = ((FedoraRepository)DigitalLibrary).GetDataStreamContent(id, "DC");
-                byte[] b = null;
-
-                XmlDocument document = new XmlDocument();
-                document.LoadXml(dc);
-                XmlNamespaceManager nm = new XmlNamespaceManager(document.NameTable);
-                nm.AddNamespace("dc", "http://purl.org/dc/elements/1.1/");
-                nm.AddNamespace("oai_dc", "http://www.openarchives.org/OAI/2.0/oai_dc/");
-                // An existing title is overwritten; otherwise one is added. Description and type
-                // are always appended, even if the DC record already holds them.
-                XmlNode title = document.SelectSingleNode("/oai_dc:dc/dc:title", nm);
-                if (title != null)
-                {
-                    title.InnerText = titleIt;
-                }
-                else
-                {
-                    XmlElement t = document.CreateElement("dc:title");
-                    t.InnerText = titleIt;
-                    document.DocumentElement.AppendChild(t);
-                }
-                XmlElement description = document.CreateElement("dc:description");
-                description.InnerText = descriptionIt;
-                document.DocumentElement.AppendChild(description);
-
-                XmlElement type = document.CreateElement("dc:type");
-                type.InnerText = "collection";
-                document.DocumentElement.AppendChild(type);
-
-                dc = document.OuterXml;
-
-                b = System.Text.Encoding.UTF8.GetBytes(dc);
-                ((FedoraRepository)DigitalLibrary).modifyDatastream(id, "DC", b);
-                // RELS-EXT
-                string rels = String.Format("<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\">\n<rdf:Description rdf:about=\"info:fedora/{0}\">\n", id);
-                // Adds one hasModel statement per model. An empty list yields a Description with
-                // no statements.
-                foreach (string m in models)
-                {
-                    rels += String.Format("<hasModel xmlns=\"info:fedora/fedora-system:def/model#\" rdf:resource=\"info:fedora/{0}\"/>", m);
-                }
-                rels += "</rdf:Description>\n</rdf:RDF>";
-                b = System.Text.Encoding.UTF8.GetBytes(rels);
-                ((FedoraRepository)DigitalLibrary).addDatastream(id,
-                    "RELS-EXT",
-                    FedoraRepository.ControlGroupXml,
-                    null, // location
-                    null, // altIDs
-                    "RDF Statements about this object",
-                    true, // versionable
-                    FedoraRepository.StateActive,
-                    null, // formatURI
-                    FedoraRepository.ChecksumTypeDisable, // checksum Type
-                    null, // checksum
-                    "text/xml",
-                    "Datastream RELS-EXT aggiunto tramite AVIndexer",
-                    b);
-
-                // preview
-                System.Drawing.ImageConverter converter = new System.Drawing.ImageConverter();
-                // preview is dereferenced here and for its size below, so the dialog must supply
-                // an image.
-                b = (byte[])converter.ConvertTo(preview, typeof(byte[]));
-                ((FedoraRepository)DigitalLibrary).addDatastream(id,
-                    "PREVIEW",
-                    FedoraRepository.ControlGroupManaged,
-                    null, // location
-                    null, // altIDs
-                    String.Format("Anteprima immagine {0}x{1}", preview.Width, preview.Height),
-                    true, // versionable
-                    FedoraRepository.StateActive,
-                    null, // formatURI
-                    FedoraRepository.ChecksumTypeDisable, // checksum Type
-                    null, // checksum
-                    "image/jpeg",
-                    "Datastream PREVIEW aggiunto tramite AVIndexer",
-                    b);
+                CreateCollection(DigitalLibrary, dlg);
                 // Refreshes the content tree so the new collection appears.
                 _digitalLibraryManager.Model.OnStructureChanged();
             }
+        }
+
+        /// <summary>
+        /// Makes in the library the collection that the dialog describes: the object, its DC
+        /// (with dc:type collection), RELS-EXT and PREVIEW datastreams. MainForm.CreateCollection
+        /// calls it too.
+        /// </summary>
+        public static IDigitalObject CreateCollection(IDigitalLibrary digitalLibrary, NewCollectionDialog dlg)
+        {
+            string id = dlg.Id;
+            string label = dlg.Label;
+            System.Drawing.Image preview = dlg.Preview;
+            string titleIt = dlg.TitleIt;
+            string titleEn = dlg.TitleEn;
+            string descriptionIt = dlg.DescriptionIt;
+            string descriptionEn = dlg.DescriptionEn;
+            List<string> models = dlg.Models;
+
+            IDigitalObject obj = digitalLibrary.Create(id, label);
+            // All later calls use the id reported by the created object, not the one typed in
+            // the dialog.
+            id = obj.Id;
+
+            string dc = digitalLibrary.GetDataStreamContent(id, "DC");
+            byte[] b = null;
+
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(dc);
+            XmlNamespaceManager nm = new XmlNamespaceManager(document.NameTable);
+            nm.AddNamespace("dc", "http://purl.org/dc/elements/1.1/");
+            nm.AddNamespace("oai_dc", "http://www.openarchives.org/OAI/2.0/oai_dc/");
+            // An existing title is overwritten; otherwise one is added. Description and type
+            // are always appended, even if the DC record already holds them.
+            XmlNode title = document.SelectSingleNode("/oai_dc:dc/dc:title", nm);
+            if (title != null)
+            {
+                title.InnerText = titleIt;
+            }
+            else
+            {
+                XmlElement t = document.CreateElement("dc:title");
+                t.InnerText = titleIt;
+                document.DocumentElement.AppendChild(t);
+            }
+            XmlElement description = document.CreateElement("dc:description");
+            description.InnerText = descriptionIt;
+            document.DocumentElement.AppendChild(description);
+
+            XmlElement type = document.CreateElement("dc:type");
+            type.InnerText = "collection";
+            document.DocumentElement.AppendChild(type);
+
+            dc = document.OuterXml;
+
+            b = System.Text.Encoding.UTF8.GetBytes(dc);
+            digitalLibrary.modifyDatastream(id, "DC", b);
+            // RELS-EXT
+            string rels = String.Format("<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\">\n<rdf:Description rdf:about=\"info:fedora/{0}\">\n", id);
+            // Adds one hasModel statement per model. An empty list yields a Description with
+            // no statements.
+            foreach (string m in models)
+            {
+                rels += String.Format("<hasModel xmlns=\"info:fedora/fedora-system:def/model#\" rdf:resource=\"info:fedora/{0}\"/>", m);
+            }
+            rels += "</rdf:Description>\n</rdf:RDF>";
+            b = System.Text.Encoding.UTF8.GetBytes(rels);
+            digitalLibrary.addDatastream(id,
+                "RELS-EXT",
+                FedoraRepository.ControlGroupXml,
+                null, // location
+                null, // altIDs
+                "RDF Statements about this object",
+                true, // versionable
+                FedoraRepository.StateActive,
+                null, // formatURI
+                FedoraRepository.ChecksumTypeDisable, // checksum Type
+                null, // checksum
+                "text/xml",
+                "Datastream RELS-EXT aggiunto tramite AVIndexer",
+                b);
+
+            // preview
+            System.Drawing.ImageConverter converter = new System.Drawing.ImageConverter();
+            // preview is dereferenced here and for its size below, so the dialog must supply
+            // an image.
+            b = (byte[])converter.ConvertTo(preview, typeof(byte[]));
+            digitalLibrary.addDatastream(id,
+                "PREVIEW",
+                FedoraRepository.ControlGroupManaged,
+                null, // location
+                null, // altIDs
+                String.Format("Anteprima immagine {0}x{1}", preview.Width, preview.Height),
+                true, // versionable
+                FedoraRepository.StateActive,
+                null, // formatURI
+                FedoraRepository.ChecksumTypeDisable, // checksum Type
+                null, // checksum
+                "image/jpeg",
+                "Datastream PREVIEW aggiunto tramite AVIndexer",
+                b);
+            return obj;
         }
 
         private void cbURL_TextChanged(object sender, EventArgs e)

@@ -47,7 +47,7 @@ namespace AVIndexer.Dialogs {
     /// </summary>
     private string _digitalLibraryType = FileSystemRepository.Label;
     private System.Uri _url;
-    private string Collection;
+    public string Collection;
     public string ContentModel = "";
     public System.Net.CredentialCache CredentialCache;
 
