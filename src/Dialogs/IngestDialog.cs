@@ -416,15 +416,15 @@ namespace AVIndexer.Dialogs
             }
             else
             {
-                XmlElement t = document.CreateElement("dc:title");
+                XmlElement t = document.CreateElement("dc:title", "http://purl.org/dc/elements/1.1/");
                 t.InnerText = titleIt;
                 document.DocumentElement.AppendChild(t);
             }
-            XmlElement description = document.CreateElement("dc:description");
+            XmlElement description = document.CreateElement("dc:description", "http://purl.org/dc/elements/1.1/");
             description.InnerText = descriptionIt;
             document.DocumentElement.AppendChild(description);
 
-            XmlElement type = document.CreateElement("dc:type");
+            XmlElement type = document.CreateElement("dc:type", "http://purl.org/dc/elements/1.1/");
             type.InnerText = "collection";
             document.DocumentElement.AppendChild(type);
 
