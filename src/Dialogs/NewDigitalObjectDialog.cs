@@ -479,7 +479,8 @@ namespace AVIndexer.Dialogs {
         }
         catch (Exception ex) {
           // The error is shown and swallowed, so btnOpen_Click still goes on to query the
-          // repository.
+          // repository. A refused credential is not kept, so the next try asks again.
+          CredentialCache.Remove(url, "Basic");
           MessageBox.Show(ex.Message, "Apri oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       }
