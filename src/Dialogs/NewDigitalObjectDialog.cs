@@ -47,7 +47,7 @@ namespace AVIndexer.Dialogs {
     /// </summary>
     private string _digitalLibraryType = FileSystemRepository.Label;
     private System.Uri _url;
-    private string Collection;
+    public string Collection;
     public string ContentModel = "";
     public System.Net.CredentialCache CredentialCache;
 
@@ -479,7 +479,8 @@ namespace AVIndexer.Dialogs {
         }
         catch (Exception ex) {
           // The error is shown and swallowed, so btnOpen_Click still goes on to query the
-          // repository.
+          // repository. A refused credential is not kept, so the next try asks again.
+          CredentialCache.Remove(url, "Basic");
           MessageBox.Show(ex.Message, "Apri oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       }
