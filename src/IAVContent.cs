@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace AVIndexer
+{
+    /// <summary>
+    /// The audiovisual content of a digital object: its media and the creation they record.
+    /// </summary>
+    public interface IAVContent
+    {
+        Creation Creation { get; set; }
+        List<IAVMedia> GetMediaList();
+        void Load();
+        void Save();
+    }
+}
