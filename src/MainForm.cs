@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Aga.Controls.Tree;
 using Aga.Controls.Tree.NodeControls;
+using AVIndexer.Annotation;
 using AVIndexer.DL;
 using AVIndexer.Dialogs;
 
@@ -54,6 +55,8 @@ namespace AVIndexer
             miProject.DropDownItems.Add("&Carica oggetto digitale...", null, miIngest_Click);
             miProject.DropDownItems.Add("Aggiungi &thesaurus...", null, miAddThesaurus_Click);
             miProject.DropDownItems.Add("&Rimuovi", null, miRemove_Click);
+            miProject.DropDownItems.Add(new ToolStripSeparator());
+            miProject.DropDownItems.Add("A&nnota", null, miAnnotate_Click);
             menuStrip.Items.Add(miFile);
             menuStrip.Items.Add(miProject);
 
@@ -67,6 +70,7 @@ namespace AVIndexer
             NodeTextBox nodeTextBox = new NodeTextBox();
             nodeTextBox.DataPropertyName = "Text";
             nodeTextBox.LeftMargin = 3;
+            tvSolution.MouseDoubleClick += new MouseEventHandler(tvSolution_MouseDoubleClick);
             tvSolution.NodeControls.Add(nodeIcon);
             tvSolution.NodeControls.Add(nodeTextBox);
             Splitter splitter = new Splitter();
@@ -103,6 +107,14 @@ namespace AVIndexer
                 }
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The active annotation form of the MDI area, or null.
+        /// </summary>
+        public new AnnotationForm ActiveForm
+        {
+            get { return ActiveMdiChild as AnnotationForm; }
         }
 
         /// <summary>
@@ -304,6 +316,41 @@ namespace AVIndexer
         }
 
         /// <summary>
+        /// Opens an annotation form on the selected digital object.
+        /// </summary>
+        internal void AnnotateSelected()
+        {
+            DigitalObject digitalObject = tvSolution.SelectedNode == null ? null : tvSolution.SelectedNode.Tag as DigitalObject;
+            if (digitalObject == null)
+            {
+                MessageBox.Show("Seleziona un oggetto digitale", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+            try
+            {
+                Cursor = Cursors.WaitCursor;
+                AnnotationForm form = new AnnotationForm(digitalObject, SelectedProject, _thesaurusManager, _credentialCache);
+                if (form.Open())
+                {
+                    form.MdiParent = this;
+                    form.Show();
+                }
+                else
+                {
+                    form.Dispose();
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(String.Format("Impossibile annotare '{0}':\n{1}", digitalObject.Text, ex.Message), "Annota", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                Cursor = Cursors.Default;
+            }
+        }
+
+        /// <summary>
         /// A small dialog asking a name and, when types are given, a type; returns the type's index.
         /// </summary>
         private int AskName(string title, string[] types, ref string name)
@@ -466,6 +513,17 @@ namespace AVIndexer
         private void miRemove_Click(object sender, EventArgs e)
         {
             RemoveSelected();
+        }
+
+        private void miAnnotate_Click(object sender, EventArgs e)
+        {
+            AnnotateSelected();
+        }
+
+        private void tvSolution_MouseDoubleClick(object sender, MouseEventArgs e)
+        {
+            if (tvSolution.SelectedNode != null && tvSolution.SelectedNode.Tag is DigitalObject)
+                AnnotateSelected();
         }
         #endregion
     }

@@ -5,7 +5,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Windows.Forms;
 using AVIndexer;
+using AVIndexer.Annotation;
+using AVIndexer.DL;
 using AVIndexer.Mpeg7;
 using Xunit;
 
@@ -35,6 +38,75 @@ namespace AVIndexer.Tests
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
             return folder;
+        }
+
+        [Fact]
+        public void CreateSegmentDialogValuesGiveConsecutiveSegments()
+        {
+            CreateSegmentDialog dlg = new CreateSegmentDialog();
+            dlg.Count = 3;
+            dlg.StartTime = new TimeSpan(0, 1, 5);
+            dlg.Duration = TimeSpan.FromSeconds(10);
+            dlg.Shown += delegate { dlg.Controls.OfType<Button>().Single(b => b.Text == "Ok").PerformClick(); };
+            Assert.Equal(DialogResult.OK, dlg.ShowDialog());
+
+            FedoraAVMedia media = new FedoraAVMedia(null, "VIDEO", "file:///tmp/VIDEO", new MediaInfo());
+            AnnotationForm.CreateSegments(media, dlg.Count, dlg.StartTime, dlg.Duration);
+
+            Assert.Equal(new[] { "65-75", "75-85", "85-95" },
+                media.GetSegmentList().Select(s => s.StartTime.TotalSeconds + "-" + s.EndTime.TotalSeconds));
+            Assert.Equal(3, media.GetSegmentList().Select(s => s.Id).Distinct().Count());
+        }
+
+        [Fact]
+        public void AnnotationsAndCreationRoundTripThroughMpeg7()
+        {
+            DigitalLibraryManager manager = new DigitalLibraryManager();
+            manager.OpenFileSystemRepository(new Uri(TempFolder()));
+            DigitalObject created = manager.DigitalLibrary.Create("test:1", "Intervista");
+            File.WriteAllBytes(Path.Combine(created.Uri.LocalPath, "VIDEO"), Wav());
+            DigitalObject digitalObject = manager.DigitalLibrary.Get("test:1");
+            IDigitalLibrary library = AnnotationForm.OpenLibrary(new DigitalLibraryManager(), digitalObject);
+
+            FedoraAVContent content = new FedoraAVContent(library, digitalObject, MediaInfoPath);
+            content.Load();
+            IAVMedia media = content.GetMediaList().Single();
+            List<IAVSegment> segments = AnnotationForm.CreateSegments(media, 2, TimeSpan.Zero, TimeSpan.FromMilliseconds(500));
+            AVTextAnnotation text = segments[1].CreateTextAnnotation(null);
+            AVKeywordAnnotation keyword = text.CreateKeywordAnnotation("it");
+            keyword.PutKeyword(new AVKeyword("http://example.org/c/1", "pace", "it"));
+            text.PutAnnotation(keyword);
+            segments[1].PutTextAnnotation(text);
+            text = segments[1].CreateTextAnnotation(null);
+            text.PutAnnotation(text.CreateFreeTextAnnotation("Parla della guerra", "it"));
+            segments[1].PutTextAnnotation(text);
+            content.Creation.Title.Add(new LangText("it", "Intervista"));
+            content.Creation.Title.Add(new LangText("en", "Interview"));
+            content.Creation.Creator.Add(new Creator(Role.Interviewer, new Person("Rossi", "Anna")));
+            content.Creation.Creator.Add(new Creator(Role.Producer, new Organization("Archivio")));
+            content.Creation.CreationCoordinates.Location.Name = "Roma";
+            content.Creation.CreationCoordinates.Location.PostalAddress.AddressLine1 = "Via Roma 1";
+            content.Creation.CreationCoordinates.Date = "2020-05-01";
+            content.Save();
+            media.DeleteSegment(segments[0].Id);
+            content.Save();
+
+            FedoraAVContent loaded = new FedoraAVContent(library, digitalObject, "/nonexistent/mediainfo");
+            loaded.Load();
+            IAVMedia m = loaded.GetMediaList().Single();
+            Assert.Equal(new object[] { "VIDEO", TimeSpan.FromSeconds(1), "audio/vnd.wave" },
+                new object[] { m.Id, m.EndTime, ((IDataStream)m).MimeType });
+            IAVSegment segment = m.GetSegmentList().Single();
+            Assert.Equal(new object[] { segments[1].Id, TimeSpan.FromMilliseconds(500), TimeSpan.FromSeconds(1) },
+                new object[] { segment.Id, segment.StartTime, segment.EndTime });
+            Assert.Equal("pace", segment.FindKeywordAnnotation("pace").GetKeywordList().Single().Keyword);
+            Assert.Equal("Parla della guerra", ((AVFreeTextAnnotation)segment.GetTextAnnotationList()[1].GetAnnotationList().Single()).Text);
+            Creation creation = loaded.Creation;
+            Assert.Equal(new[] { "(it) Intervista", "(en) Interview" }, creation.Title.Cast<LangText>().Select(t => "(" + t.Lang + ") " + t.Text));
+            Assert.Equal(new[] { "Rossi, Anna Interviewer", "Archivio Producer" },
+                creation.Creator.Cast<Creator>().Select(c => c.Agent + " " + c.Role));
+            Assert.Equal("Via Roma 1 Roma (IT), 2020-05-01",
+                creation.CreationCoordinates.Location.PostalAddress + " " + creation.CreationCoordinates);
         }
 
         [Fact]
