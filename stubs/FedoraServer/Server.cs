@@ -42,6 +42,21 @@ namespace FedoraServer
         public void Start()
         {
             Directory.CreateDirectory(_data);
+            // A new Fedora 3 repository holds the system content models, each an object whose
+            // RELS-EXT has the model fedora-system:ContentModel-3.0.
+            if (Directory.GetDirectories(_data).Length == 0)
+            {
+                string[] kinds = { "ContentModel", "Content Model Objects", "FedoraObject", "All Objects",
+                    "ServiceDefinition", "Service Definition Objects", "ServiceDeployment", "Service Deployment Objects" };
+                for (int i = 0; i < kinds.Length; i += 2)
+                {
+                    string pid = "fedora-system:" + kinds[i] + "-3.0";
+                    Ingest(pid, "Content Model Object for " + kinds[i + 1], new byte[0]);
+                    string rels = "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\"><rdf:Description rdf:about=\"info:fedora/" + pid + "\">" +
+                        "<hasModel xmlns=\"info:fedora/fedora-system:def/model#\" rdf:resource=\"info:fedora/fedora-system:ContentModel-3.0\"/></rdf:Description></rdf:RDF>";
+                    AddDatastream(LoadObject(pid), "RELS-EXT", "X", "RDF Statements about this object", "application/rdf+xml", null, Encoding.UTF8.GetBytes(rels));
+                }
+            }
             _listener.Start();
             Thread thread = new Thread(Listen);
             thread.IsBackground = true;
