@@ -62,7 +62,7 @@ namespace AVIndexer
 
             tvSolution = new TreeViewAdv();
             tvSolution.Dock = DockStyle.Left;
-            tvSolution.Width = 320;
+            tvSolution.Width = 260;
             tvSolution.BackColor = SystemColors.Window;
             tvSolution.LoadOnDemand = true;
             NodeIcon nodeIcon = new NodeIcon();
@@ -77,7 +77,7 @@ namespace AVIndexer
             splitter.Dock = DockStyle.Left;
 
             IsMdiContainer = true;
-            ClientSize = new Size(1000, 700);
+            ClientSize = new Size(1260, 760);
             Controls.Add(splitter);
             Controls.Add(tvSolution);
             Controls.Add(menuStrip);

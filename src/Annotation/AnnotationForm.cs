@@ -137,7 +137,7 @@ namespace AVIndexer.Annotation
             lvSegments.SelectedIndexChanged += delegate { FillAnnotations(); };
             lvSegments.DoubleClick += new EventHandler(lvSegments_DoubleClick);
             lvAnnotations = NewListView("Tipo", "Testo");
-            Panel pnlLeft = new Panel { Dock = DockStyle.Left, Width = 300 };
+            Panel pnlLeft = new Panel { Dock = DockStyle.Left, Width = 240 };
             pnlLeft.Controls.Add(NewGroup("Annotazioni del segmento", DockStyle.Fill, 0, lvAnnotations,
                 NewButton("Parola chiave...", btnAddKeyword_Click), NewButton("Testo libero...", btnAddFreeText_Click),
                 NewButton("Elimina", btnDeleteAnnotation_Click), NewButton("Trova...", btnFind_Click)));
@@ -147,7 +147,7 @@ namespace AVIndexer.Annotation
 
             // Right: the creation.
             pgCreation = new PropertyGrid { Dock = DockStyle.Fill, ToolbarVisible = false };
-            Panel pnlRight = new Panel { Dock = DockStyle.Right, Width = 300 };
+            Panel pnlRight = new Panel { Dock = DockStyle.Right, Width = 260 };
             pnlRight.Controls.Add(NewGroup("Creazione", DockStyle.Fill, 0, pgCreation,
                 NewButton("Aggiungi titolo", btnAddTitle_Click), NewButton("Aggiungi creatore", btnAddCreator_Click)));
 
