@@ -229,7 +229,7 @@ namespace AVIndexer
         }
         /// <summary>
         /// Runs the tool on the partly downloaded file at each progress event. Once a General
-        /// Format is found, the rest of the download is cancelled. The flag, set then and on
+        /// Format and Duration are found, the rest of the download is cancelled. The flag, set then and on
         /// completion, stops further runs from events already queued, which may come after the
         /// completion and its deletion of the file.
         /// </summary>
@@ -240,7 +240,8 @@ namespace AVIndexer
                 return;
             this.ExecuteMediaInfo(_tmpFileName);
             string format = this.GetProperty("General", "Format", null);
-            if (format != null)
+            string duration = this.GetProperty("General", "Duration", null);
+            if (format != null && duration != null)
             {
                 _webClient.CancelAsync();
                 _cancelled = true;
@@ -321,7 +322,8 @@ namespace AVIndexer
             // and "tag : value" lines belong to the current group. Splitting at the first colon
             // keeps colons inside values, so "Duration : 00:03:12" gives tag "Duration" and value
             // "00:03:12". Key-value lines seen before any group header are also taken as group
-            // names. A repeated tag in one group, or a repeated group name, makes Add throw.
+            // names. A repeated tag in one group keeps its last value; a repeated group name makes
+            // Add throw.
             while ((line = stringReader.ReadLine()) != null)
             {
                 if (line.Length > 0) 
@@ -331,7 +333,7 @@ namespace AVIndexer
                     {
                         string tag = line.Substring(0, indexOf).Trim();
                         string value = line.Substring(indexOf + 1).Trim();
-                        _property[groupName].Add(tag,value);
+                        _property[groupName][tag] = value;
                     }
                     else
                     {

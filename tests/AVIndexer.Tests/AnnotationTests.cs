@@ -125,11 +125,11 @@ namespace AVIndexer.Tests
         [Fact]
         public void MediaInfoReadsAFileAndAnHttpDownload()
         {
-            byte[] wav = Wav();
-            string fileName = Path.Combine(TempFolder(), "a.wav");
-            File.WriteAllBytes(fileName, wav);
+            // H.264 and AAC, its index (moov) at the end: mediainfo repeats some AAC tags.
+            string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "h264-aac.mp4");
+            byte[] mp4 = File.ReadAllBytes(fileName);
             MediaInfo local = new MediaInfo(MediaInfoPath, new Uri(fileName));
-            Assert.Equal(new[] { "1000", "audio/vnd.wave" },
+            Assert.Equal(new[] { "2000", "video/mp4" },
                 new[] { local.GetProperty("General", "Duration", null), local.GetProperty("General", "InternetMediaType", null) });
 
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
@@ -146,8 +146,8 @@ namespace AVIndexer.Tests
                     while (true)
                     {
                         HttpListenerContext context = server.GetContext();
-                        context.Response.ContentLength64 = wav.Length;
-                        try { context.Response.OutputStream.Write(wav, 0, wav.Length); context.Response.Close(); }
+                        context.Response.ContentLength64 = mp4.Length;
+                        try { context.Response.OutputStream.Write(mp4, 0, mp4.Length); context.Response.Close(); }
                         catch (Exception) { }
                     }
                 }
@@ -155,8 +155,8 @@ namespace AVIndexer.Tests
             }) { IsBackground = true }.Start();
             try
             {
-                MediaInfo remote = new MediaInfo(MediaInfoPath, new Uri(String.Format("http://127.0.0.1:{0}/a.wav", port)));
-                Assert.Equal(new[] { "1000", "audio/vnd.wave" },
+                MediaInfo remote = new MediaInfo(MediaInfoPath, new Uri(String.Format("http://127.0.0.1:{0}/a.mp4", port)));
+                Assert.Equal(new[] { "2000", "video/mp4" },
                     new[] { remote.GetProperty("General", "Duration", null), remote.GetProperty("General", "InternetMediaType", null) });
             }
             finally
