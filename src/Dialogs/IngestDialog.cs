@@ -159,9 +159,9 @@ namespace AVIndexer.Dialogs
             {
                 string sourceUrl = d.Uri.AbsoluteUri;
                 string controlGroup = null;
-                // MPEG-7 is always managed. Other streams are redirected only for the plain http
+                // MPEG-7 and RELS-EXT are always managed. Other streams are redirected only for the plain http
                 // scheme. https, file and any other scheme fall through to managed.
-                if (d.Id == "MPEG-7")
+                if (d.Id == "MPEG-7" || d.Id == "RELS-EXT")
                 {
                     controlGroup = "M (Gestito)";
                 }

@@ -293,6 +293,8 @@ namespace FedoraServer
                     if (existing.GetAttribute("id") == dsId)
                         throw new FedoraError(500, "Datastream " + dsId + " already exists in " + pid);
                 }
+                if (dsId == "RELS-EXT" && controlGroup != "X" && controlGroup != "M")
+                    throw new FedoraError(400, "RELS-EXT must have control group X or M");
                 if ((controlGroup == "R" || controlGroup == "E") && String.IsNullOrEmpty(location))
                     throw new FedoraError(400, "dsLocation is needed for control group " + controlGroup);
                 if ((controlGroup == "M" || controlGroup == "X") && body.Length == 0)

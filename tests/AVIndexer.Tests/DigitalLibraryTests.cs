@@ -246,6 +246,23 @@ namespace AVIndexer.Tests
         }
 
         [Fact]
+        public void IngestOfAFedoraObjectGivesTheNewObjectItsOwnRelsExtWithTheCollection()
+        {
+            FedoraRepository fedora = _fedora.Open();
+            IDigitalObject collection = NewCollection(fedora, "coll:copie", "Copie");
+            MainForm.NewDigitalObject(NewProject(), fedora, "demo:src", "Sorgente", null, "coll:ingest");
+            IngestDialog dlg = new IngestDialog();
+            dlg.DigitalObject = fedora.Get("demo:src");
+            dlg.GetType().GetMethod("InitializeDataStreamMapping", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dlg, null);
+
+            MainForm.Ingest(fedora, "demo:copy", "Copia", dlg.DataStreamMapping.Values, collection.Id);
+
+            string relsExt = fedora.GetDataStreamContent("demo:copy", "RELS-EXT");
+            Assert.Contains("rdf:about=\"info:fedora/demo:copy\"", relsExt);
+            Assert.Equal(new[] { MemberOf + "coll:ingest", MemberOf + "coll:copie" }, Relations(relsExt));
+        }
+
+        [Fact]
         public void IngestDialogOverwritesAnExistingObjectOnlyWhenTheUserSaysYes()
         {
             FedoraRepository fedora = _fedora.Open();
