@@ -578,6 +578,7 @@ namespace AVIndexer.Dialogs {
         }
         // Any failure here is ignored, and the URI is then not added to the recent list.
         try {
+          cbContentModel.Items.Clear();
           foreach (IAVModel model in _repository.GetModelList()) {
             cbContentModel.Items.Add(model);
           }
