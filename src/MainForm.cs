@@ -132,17 +132,25 @@ namespace AVIndexer
 
         private bool Save(bool askFileName)
         {
-            if (askFileName || _solution.FileName == null)
+            try
             {
-                SaveFileDialog dlg = new SaveFileDialog();
-                dlg.Filter = "Soluzioni AVIndexer (*.avs)|*.avs|Tutti i file (*.*)|*.*";
-                if (dlg.ShowDialog(this) != DialogResult.OK)
-                    return false;
-                _solution.Save(dlg.FileName);
+                if (askFileName || _solution.FileName == null)
+                {
+                    SaveFileDialog dlg = new SaveFileDialog();
+                    dlg.Filter = "Soluzioni AVIndexer (*.avs)|*.avs|Tutti i file (*.*)|*.*";
+                    if (dlg.ShowDialog(this) != DialogResult.OK)
+                        return false;
+                    _solution.Save(dlg.FileName);
+                }
+                else
+                {
+                    _solution.Save();
+                }
             }
-            else
+            catch (Exception ex)
             {
-                _solution.Save();
+                MessageBox.Show(ex.Message, "Salva soluzione", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
             return true;
         }
