@@ -151,7 +151,6 @@ namespace AVIndexer
             this.nudSS.Name = "nudSS";
             this.nudSS.Size = new System.Drawing.Size(38, 20);
             this.nudSS.TabIndex = 2;
-            this.nudSS.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.nudSS.ValueChanged += new System.EventHandler(this.nudSS_ValueChanged);
             // 
             // nudMM
@@ -165,7 +164,6 @@ namespace AVIndexer
             this.nudMM.Name = "nudMM";
             this.nudMM.Size = new System.Drawing.Size(38, 20);
             this.nudMM.TabIndex = 1;
-            this.nudMM.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.nudMM.ValueChanged += new System.EventHandler(this.nudMM_ValueChanged);
             // 
             // nudHH
@@ -179,7 +177,6 @@ namespace AVIndexer
             this.nudHH.Name = "nudHH";
             this.nudHH.Size = new System.Drawing.Size(38, 20);
             this.nudHH.TabIndex = 0;
-            this.nudHH.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.nudHH.ValueChanged += new System.EventHandler(this.nudHH_ValueChanged);
             // 
             // groupBox2
@@ -216,7 +213,6 @@ namespace AVIndexer
             this.nudStartSS.Name = "nudStartSS";
             this.nudStartSS.Size = new System.Drawing.Size(38, 20);
             this.nudStartSS.TabIndex = 2;
-            this.nudStartSS.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.nudStartSS.ValueChanged += new System.EventHandler(this.nudStartSS_ValueChanged);
             // 
             // nudStartMM
@@ -230,7 +226,6 @@ namespace AVIndexer
             this.nudStartMM.Name = "nudStartMM";
             this.nudStartMM.Size = new System.Drawing.Size(38, 20);
             this.nudStartMM.TabIndex = 1;
-            this.nudStartMM.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.nudStartMM.ValueChanged += new System.EventHandler(this.nudStartMM_ValueChanged);
             // 
             // nudStartHH
@@ -244,7 +239,6 @@ namespace AVIndexer
             this.nudStartHH.Name = "nudStartHH";
             this.nudStartHH.Size = new System.Drawing.Size(38, 20);
             this.nudStartHH.TabIndex = 0;
-            this.nudStartHH.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.nudStartHH.ValueChanged += new System.EventHandler(this.nudStartHH_ValueChanged);
             // 
             // btnOk
@@ -301,7 +295,6 @@ namespace AVIndexer
             this.nudEndSS.Name = "nudEndSS";
             this.nudEndSS.Size = new System.Drawing.Size(38, 20);
             this.nudEndSS.TabIndex = 2;
-            this.nudEndSS.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.nudEndSS.ValueChanged += new System.EventHandler(this.nudEndSS_ValueChanged);
             // 
             // nudEndMM
@@ -315,7 +308,6 @@ namespace AVIndexer
             this.nudEndMM.Name = "nudEndMM";
             this.nudEndMM.Size = new System.Drawing.Size(38, 20);
             this.nudEndMM.TabIndex = 1;
-            this.nudEndMM.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.nudEndMM.ValueChanged += new System.EventHandler(this.nudEndMM_ValueChanged);
             // 
             // nudEndHH
@@ -329,7 +321,6 @@ namespace AVIndexer
             this.nudEndHH.Name = "nudEndHH";
             this.nudEndHH.Size = new System.Drawing.Size(38, 20);
             this.nudEndHH.TabIndex = 0;
-            this.nudEndHH.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.nudEndHH.ValueChanged += new System.EventHandler(this.nudEndHH_ValueChanged);
             // 
             // btnCurrPos
