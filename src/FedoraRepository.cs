@@ -27,13 +27,13 @@ namespace AVIndexer
         /// <summary>
         /// Fedora's PID syntax (normalized form): namespace-id ":" object-id.
         /// </summary>
-        private static readonly Regex PIDSyntax = new Regex(@"^([A-Za-z0-9]|-|\.)+:(([A-Za-z0-9])|-|\.|~|_|(%[0-9A-F]{2}))+\z");
+        private static Regex _pidSyntax = new Regex(@"^([A-Za-z0-9]|-|\.)+:(([A-Za-z0-9])|-|\.|~|_|(%[0-9A-F]{2}))+\z");
         private string _baseUrl;
         private string _authorization;
 
         public static bool IsValidPID(string pid)
         {
-            return pid != null && pid.Length <= 64 && PIDSyntax.IsMatch(pid);
+            return pid != null && pid.Length <= 64 && _pidSyntax.IsMatch(pid);
         }
 
         /// <summary>
@@ -48,8 +48,10 @@ namespace AVIndexer
             {
                 Request("GET", baseUrl + "/objects?terms=*&pid=true&maxResults=1&resultFormat=xml", authorization, null, null);
             }
-            catch (WebException ex) when (Status(ex) == HttpStatusCode.Unauthorized)
+            catch (WebException ex)
             {
+                if (!IsStatus(ex, HttpStatusCode.Unauthorized))
+                    throw;
                 throw new UnauthorizedAccessException(String.Format("Nome utente o password non validi per {0}", baseUrl), ex);
             }
             _baseUrl = baseUrl;
@@ -65,8 +67,10 @@ namespace AVIndexer
             {
                 profile = CallXml("GET", "/objects/" + pid + "?format=xml");
             }
-            catch (WebException ex) when (Status(ex) == HttpStatusCode.NotFound)
+            catch (WebException ex)
             {
+                if (!IsStatus(ex, HttpStatusCode.NotFound))
+                    throw;
                 return null;
             }
             return new DigitalObject(_baseUrl + "/objects/" + pid, pid, Child(profile.DocumentElement, "objLabel"));
@@ -83,7 +87,7 @@ namespace AVIndexer
         /// </summary>
         public DigitalObject Create(string pid, string label)
         {
-            string path = "/objects/" + (String.IsNullOrEmpty(pid) ? "new" : pid) + "?label=" + Uri.EscapeDataString(label ?? "");
+            string path = "/objects/" + (String.IsNullOrEmpty(pid) ? "new" : pid) + "?label=" + Uri.EscapeDataString(label == null ? "" : label);
             string newPid = Encoding.UTF8.GetString(Call("POST", path, null, null)).Trim();
             return new DigitalObject(_baseUrl + "/objects/" + newPid, newPid, label);
         }
@@ -102,8 +106,10 @@ namespace AVIndexer
                 {
                     rels.LoadXml(GetDataStreamContent(o.Id, "RELS-EXT"));
                 }
-                catch (WebException ex) when (Status(ex) == HttpStatusCode.NotFound)
+                catch (WebException ex)
                 {
+                    if (!IsStatus(ex, HttpStatusCode.NotFound))
+                        throw;
                     continue;
                 }
                 foreach (XmlElement hasModel in rels.GetElementsByTagName("hasModel", ModelNamespace))
@@ -202,8 +208,9 @@ namespace AVIndexer
             request.Headers[HttpRequestHeader.Authorization] = authorization;
             if (method == "POST" || method == "PUT")
             {
-                content = content ?? new byte[0];
-                request.ContentType = contentType ?? "application/octet-stream";
+                if (content == null)
+                    content = new byte[0];
+                request.ContentType = contentType == null ? "application/octet-stream" : contentType;
                 request.ContentLength = content.Length;
                 using (Stream stream = request.GetRequestStream())
                 {
@@ -219,8 +226,10 @@ namespace AVIndexer
                     return memory.ToArray();
                 }
             }
-            catch (WebException ex) when (ex.Response != null)
+            catch (WebException ex)
             {
+                if (ex.Response == null)
+                    throw;
                 string text;
                 using (StreamReader reader = new StreamReader(ex.Response.GetResponseStream()))
                 {
@@ -230,10 +239,10 @@ namespace AVIndexer
             }
         }
 
-        private static HttpStatusCode? Status(WebException ex)
+        private static bool IsStatus(WebException ex, HttpStatusCode status)
         {
             HttpWebResponse response = ex.Response as HttpWebResponse;
-            return response == null ? (HttpStatusCode?)null : response.StatusCode;
+            return response != null && response.StatusCode == status;
         }
 
         private static string Child(XmlElement element, string name)
