@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using AVIndexer.DL;
-using M7 = AVIndexer.Mpeg7.Mpeg7Type;
 
 namespace AVIndexer
 {
@@ -14,7 +12,7 @@ namespace AVIndexer
     public class FedoraAVContent : IAVContent
     {
         public const string Mpeg7DataStreamId = "MPEG-7";
-        private static readonly string[] _notMedia = { "DC", "RELS-EXT", Mpeg7DataStreamId, "PREVIEW" };
+        private static string[] _notMedia = { "DC", "RELS-EXT", Mpeg7DataStreamId, "PREVIEW" };
 
         private IDigitalLibrary _library;
         private DigitalObject _digitalObject;
@@ -46,10 +44,15 @@ namespace AVIndexer
             _mediaList.Clear();
             _creation = new Creation();
             List<DataStream> dataStreams = _digitalObject.DataStreamList;
-            _hasMpeg7 = dataStreams.Exists(ds => ds.Id == Mpeg7DataStreamId);
+            _hasMpeg7 = false;
+            foreach (DataStream ds in dataStreams)
+            {
+                if (ds.Id == Mpeg7DataStreamId)
+                    _hasMpeg7 = true;
+            }
             if (_hasMpeg7)
             {
-                Read(M7.Parse(_library.GetDataStreamContent(_digitalObject.Id, Mpeg7DataStreamId)));
+                Read(AVIndexer.Mpeg7.Mpeg7Type.Parse(_library.GetDataStreamContent(_digitalObject.Id, Mpeg7DataStreamId)));
                 return;
             }
             foreach (DataStream ds in dataStreams)
@@ -64,16 +67,21 @@ namespace AVIndexer
         /// </summary>
         public void Save()
         {
-            M7 mpeg7 = new M7();
-            M7.ContentEntityType entity = new M7.ContentEntityType();
+            AVIndexer.Mpeg7.Mpeg7Type mpeg7 = new AVIndexer.Mpeg7.Mpeg7Type();
+            AVIndexer.Mpeg7.Mpeg7Type.ContentEntityType entity = new AVIndexer.Mpeg7.Mpeg7Type.ContentEntityType();
             mpeg7.Description.Add(entity);
             foreach (IAVMedia media in _mediaList)
             {
-                M7.MediaSegmentType av = WriteMedia(media);
+                AVIndexer.Mpeg7.Mpeg7Type.MediaSegmentType av = WriteMedia(media);
                 // The creation is the content's: it is written once, with the first media.
                 if (entity.MultimediaContent.Count == 0)
-                    av.CreationInformation = new M7.CreationInformationType { Creation = WriteCreation(_creation) };
-                entity.MultimediaContent.Add(new M7.AudioVisualType { AudioVisual = av });
+                {
+                    av.CreationInformation = new AVIndexer.Mpeg7.Mpeg7Type.CreationInformationType();
+                    av.CreationInformation.Creation = WriteCreation(_creation);
+                }
+                AVIndexer.Mpeg7.Mpeg7Type.AudioVisualType audioVisual = new AVIndexer.Mpeg7.Mpeg7Type.AudioVisualType();
+                audioVisual.AudioVisual = av;
+                entity.MultimediaContent.Add(audioVisual);
             }
             byte[] content = mpeg7.ToBytes();
             if (_hasMpeg7)
@@ -91,19 +99,23 @@ namespace AVIndexer
         }
 
         #region Reading
-        private void Read(M7 mpeg7)
+        private void Read(AVIndexer.Mpeg7.Mpeg7Type mpeg7)
         {
-            foreach (M7.ContentEntityType entity in mpeg7.Description.OfType<M7.ContentEntityType>())
+            foreach (AVIndexer.Mpeg7.Mpeg7Type.CompleteDescriptionType description in mpeg7.Description)
             {
-                foreach (M7.AudioVisualType content in entity.MultimediaContent.OfType<M7.AudioVisualType>())
+                if (!(description is AVIndexer.Mpeg7.Mpeg7Type.ContentEntityType))
+                    continue;
+                foreach (AVIndexer.Mpeg7.Mpeg7Type.MultimediaContentType content in ((AVIndexer.Mpeg7.Mpeg7Type.ContentEntityType)description).MultimediaContent)
                 {
-                    M7.MediaSegmentType av = content.AudioVisual;
+                    if (!(content is AVIndexer.Mpeg7.Mpeg7Type.AudioVisualType))
+                        continue;
+                    AVIndexer.Mpeg7.Mpeg7Type.MediaSegmentType av = ((AVIndexer.Mpeg7.Mpeg7Type.AudioVisualType)content).AudioVisual;
                     FedoraAVMedia media = new FedoraAVMedia(this, av.id, av.MediaLocator.MediaUri, new MediaInfo(av));
                     if (av.CreationInformation != null && av.CreationInformation.Creation != null)
                         _creation = ReadCreation(av.CreationInformation.Creation);
                     if (av.TemporalDecomposition != null)
                     {
-                        foreach (M7.MediaSegmentType s in av.TemporalDecomposition.AudioVisualSegment)
+                        foreach (AVIndexer.Mpeg7.Mpeg7Type.MediaSegmentType s in av.TemporalDecomposition.AudioVisualSegment)
                             media.PutSegment(ReadSegment(media, s));
                     }
                     _mediaList.Add(media);
@@ -111,27 +123,27 @@ namespace AVIndexer
             }
         }
 
-        private static FedoraAVSegment ReadSegment(FedoraAVMedia media, M7.MediaSegmentType s)
+        private static FedoraAVSegment ReadSegment(FedoraAVMedia media, AVIndexer.Mpeg7.Mpeg7Type.MediaSegmentType s)
         {
-            TimeSpan start = M7.TimeSpanOfTimePoint(s.MediaTime.MediaTimePoint);
-            FedoraAVSegment segment = new FedoraAVSegment(media, s.id, start, start + M7.TimeSpan(s.MediaTime.MediaDuration));
-            foreach (M7.TextAnnotationType t in s.TextAnnotation)
+            TimeSpan start = AVIndexer.Mpeg7.Mpeg7Type.TimeSpanOfTimePoint(s.MediaTime.MediaTimePoint);
+            FedoraAVSegment segment = new FedoraAVSegment(media, s.id, start, start + AVIndexer.Mpeg7.Mpeg7Type.TimeSpan(s.MediaTime.MediaDuration));
+            foreach (AVIndexer.Mpeg7.Mpeg7Type.TextAnnotationType t in s.TextAnnotation)
             {
                 AVTextAnnotation textAnnotation = segment.CreateTextAnnotation(t.type);
                 textAnnotation.Language = t.lang;
                 foreach (object item in t.Items)
                 {
-                    if (item is M7.KeywordAnnotationType)
+                    if (item is AVIndexer.Mpeg7.Mpeg7Type.KeywordAnnotationType)
                     {
-                        M7.KeywordAnnotationType k = (M7.KeywordAnnotationType)item;
+                        AVIndexer.Mpeg7.Mpeg7Type.KeywordAnnotationType k = (AVIndexer.Mpeg7.Mpeg7Type.KeywordAnnotationType)item;
                         AVKeywordAnnotation keywordAnnotation = textAnnotation.CreateKeywordAnnotation(k.lang);
-                        foreach (M7.TextualType keyword in k.Keyword)
+                        foreach (AVIndexer.Mpeg7.Mpeg7Type.TextualType keyword in k.Keyword)
                             keywordAnnotation.GetKeywordList().Add(new AVKeyword(null, keyword.Text, keyword.lang));
                         textAnnotation.PutAnnotation(keywordAnnotation);
                     }
                     else
                     {
-                        M7.TextualType f = (M7.TextualType)item;
+                        AVIndexer.Mpeg7.Mpeg7Type.TextualType f = (AVIndexer.Mpeg7.Mpeg7Type.TextualType)item;
                         textAnnotation.PutAnnotation(textAnnotation.CreateFreeTextAnnotation(f.Text, f.lang));
                     }
                 }
@@ -140,86 +152,88 @@ namespace AVIndexer
             return segment;
         }
 
-        private static Creation ReadCreation(M7.CreationType c)
+        private static Creation ReadCreation(AVIndexer.Mpeg7.Mpeg7Type.CreationType c)
         {
             Creation creation = new Creation();
-            foreach (M7.TextualType title in c.Title)
-                creation.Title.Add(new LangText(title.lang, title.Text ?? ""));
-            foreach (M7.CreatorType creator in c.Creator)
+            foreach (AVIndexer.Mpeg7.Mpeg7Type.TextualType title in c.Title)
+                creation.Title.Add(new LangText(title.lang, title.Text == null ? "" : title.Text));
+            foreach (AVIndexer.Mpeg7.Mpeg7Type.CreatorType creator in c.Creator)
             {
                 Role role = (Role)Enum.Parse(typeof(Role), creator.Role.Name.Text);
                 Agent agent;
-                if (creator.Agent is M7.PersonType)
+                if (creator.Agent is AVIndexer.Mpeg7.Mpeg7Type.PersonType)
                 {
-                    M7.PersonNameType name = ((M7.PersonType)creator.Agent).Name;
-                    agent = new Person(name.FamilyName ?? "", name.GivenName ?? "");
+                    AVIndexer.Mpeg7.Mpeg7Type.PersonNameType name = ((AVIndexer.Mpeg7.Mpeg7Type.PersonType)creator.Agent).Name;
+                    agent = new Person(name.FamilyName == null ? "" : name.FamilyName, name.GivenName == null ? "" : name.GivenName);
                 }
                 else
                 {
-                    agent = new Organization(((M7.OrganizationType)creator.Agent).Name ?? "");
+                    string organization = ((AVIndexer.Mpeg7.Mpeg7Type.OrganizationType)creator.Agent).Name;
+                    agent = new Organization(organization == null ? "" : organization);
                 }
                 creation.Creator.Add(new Creator(role, agent));
             }
-            foreach (M7.CreationCoordinatesType cc in c.CreationCoordinates)
+            foreach (AVIndexer.Mpeg7.Mpeg7Type.CreationCoordinatesType cc in c.CreationCoordinates)
             {
                 Location location = creation.CreationCoordinates.Location;
-                location.Name = cc.Location.Name ?? "";
-                location.Region = cc.Location.Region ?? "";
+                location.Name = cc.Location.Name == null ? "" : cc.Location.Name;
+                location.Region = cc.Location.Region == null ? "" : cc.Location.Region;
                 List<string> lines = cc.Location.PostalAddress.AddressLine;
                 location.PostalAddress.AddressLine1 = lines.Count > 0 ? lines[0] : "";
                 location.PostalAddress.AddressLine2 = lines.Count > 1 ? lines[1] : "";
                 location.PostalAddress.AddressLine3 = lines.Count > 2 ? lines[2] : "";
-                location.PostalAddress.PostingIdentifier = cc.Location.PostalAddress.PostingIdentifier ?? "";
-                creation.CreationCoordinates.Date = cc.Date.TimePoint ?? "";
+                location.PostalAddress.PostingIdentifier = cc.Location.PostalAddress.PostingIdentifier == null ? "" : cc.Location.PostalAddress.PostingIdentifier;
+                creation.CreationCoordinates.Date = cc.Date.TimePoint == null ? "" : cc.Date.TimePoint;
             }
             return creation;
         }
         #endregion
 
         #region Writing
-        private static M7.MediaSegmentType WriteMedia(IAVMedia media)
+        private static AVIndexer.Mpeg7.Mpeg7Type.MediaSegmentType WriteMedia(IAVMedia media)
         {
             IDataStream dataStream = (IDataStream)media;
             string mimeType = dataStream.MimeType.ToLower();
             string content = mimeType.StartsWith("audio/") ? "audio" : "audiovisual";
-            M7.MediaSegmentType av = new M7.MediaSegmentType();
+            AVIndexer.Mpeg7.Mpeg7Type.MediaSegmentType av = new AVIndexer.Mpeg7.Mpeg7Type.MediaSegmentType();
             av.id = media.Id;
-            av.MediaInformation = new M7.MediaInformationType();
-            av.MediaInformation.MediaProfile.Add(new M7.MediaProfileType
-            {
-                MediaFormat = new M7.MediaFormatType
-                {
-                    Content = new M7.ControlledTermUseType(Term("ContentCS", content), content),
-                    FileFormat = new M7.ControlledTermUseType(Term("FileFormatCS", mimeType), mimeType)
-                }
-            });
-            av.MediaLocator = new M7.MediaLocatorType { MediaUri = dataStream.Url };
+            av.MediaInformation = new AVIndexer.Mpeg7.Mpeg7Type.MediaInformationType();
+            AVIndexer.Mpeg7.Mpeg7Type.MediaProfileType profile = new AVIndexer.Mpeg7.Mpeg7Type.MediaProfileType();
+            profile.MediaFormat = new AVIndexer.Mpeg7.Mpeg7Type.MediaFormatType();
+            profile.MediaFormat.Content = new AVIndexer.Mpeg7.Mpeg7Type.ControlledTermUseType(Term("ContentCS", content), content);
+            profile.MediaFormat.FileFormat = new AVIndexer.Mpeg7.Mpeg7Type.ControlledTermUseType(Term("FileFormatCS", mimeType), mimeType);
+            av.MediaInformation.MediaProfile.Add(profile);
+            av.MediaLocator = new AVIndexer.Mpeg7.Mpeg7Type.MediaLocatorType();
+            av.MediaLocator.MediaUri = dataStream.Url;
             av.MediaTime = MediaTime(media.StartTime, media.EndTime);
-            av.TemporalDecomposition = new M7.TemporalDecompositionType();
+            av.TemporalDecomposition = new AVIndexer.Mpeg7.Mpeg7Type.TemporalDecompositionType();
             foreach (IAVSegment segment in media.GetSegmentList())
                 av.TemporalDecomposition.AudioVisualSegment.Add(WriteSegment(segment));
             return av;
         }
 
-        private static M7.MediaSegmentType WriteSegment(IAVSegment segment)
+        private static AVIndexer.Mpeg7.Mpeg7Type.MediaSegmentType WriteSegment(IAVSegment segment)
         {
-            M7.MediaSegmentType s = new M7.MediaSegmentType();
+            AVIndexer.Mpeg7.Mpeg7Type.MediaSegmentType s = new AVIndexer.Mpeg7.Mpeg7Type.MediaSegmentType();
             s.id = segment.Id;
             foreach (AVTextAnnotation textAnnotation in segment.GetTextAnnotationList())
             {
-                M7.TextAnnotationType t = new M7.TextAnnotationType { type = textAnnotation.Type, lang = textAnnotation.Language };
+                AVIndexer.Mpeg7.Mpeg7Type.TextAnnotationType t = new AVIndexer.Mpeg7.Mpeg7Type.TextAnnotationType();
+                t.type = textAnnotation.Type;
+                t.lang = textAnnotation.Language;
                 foreach (AVAnnotation annotation in textAnnotation.GetAnnotationList())
                 {
                     if (annotation is AVKeywordAnnotation)
                     {
-                        M7.KeywordAnnotationType k = new M7.KeywordAnnotationType { lang = annotation.Language };
+                        AVIndexer.Mpeg7.Mpeg7Type.KeywordAnnotationType k = new AVIndexer.Mpeg7.Mpeg7Type.KeywordAnnotationType();
+                        k.lang = annotation.Language;
                         foreach (AVKeyword keyword in ((AVKeywordAnnotation)annotation).GetKeywordList())
-                            k.Keyword.Add(new M7.TextualType(keyword.Language, keyword.Keyword));
+                            k.Keyword.Add(new AVIndexer.Mpeg7.Mpeg7Type.TextualType(keyword.Language, keyword.Keyword));
                         t.Items.Add(k);
                     }
                     else if (annotation is AVFreeTextAnnotation)
                     {
-                        t.Items.Add(new M7.TextualType(annotation.Language, ((AVFreeTextAnnotation)annotation).Text));
+                        t.Items.Add(new AVIndexer.Mpeg7.Mpeg7Type.TextualType(annotation.Language, ((AVFreeTextAnnotation)annotation).Text));
                     }
                 }
                 s.TextAnnotation.Add(t);
@@ -228,36 +242,52 @@ namespace AVIndexer
             return s;
         }
 
-        private static M7.CreationType WriteCreation(Creation creation)
+        private static AVIndexer.Mpeg7.Mpeg7Type.CreationType WriteCreation(Creation creation)
         {
-            M7.CreationType c = new M7.CreationType();
+            AVIndexer.Mpeg7.Mpeg7Type.CreationType c = new AVIndexer.Mpeg7.Mpeg7Type.CreationType();
             foreach (LangText title in creation.Title)
-                c.Title.Add(new M7.TextualType(title.Lang, title.Text));
+                c.Title.Add(new AVIndexer.Mpeg7.Mpeg7Type.TextualType(title.Lang, title.Text));
             foreach (Creator creator in creation.Creator)
             {
-                M7.CreatorType ct = new M7.CreatorType();
-                ct.Role = new M7.ControlledTermUseType(Term("RoleCS", creator.Role.ToString().ToUpper()), creator.Role.ToString());
+                AVIndexer.Mpeg7.Mpeg7Type.CreatorType ct = new AVIndexer.Mpeg7.Mpeg7Type.CreatorType();
+                ct.Role = new AVIndexer.Mpeg7.Mpeg7Type.ControlledTermUseType(Term("RoleCS", creator.Role.ToString().ToUpper()), creator.Role.ToString());
                 if (creator.AsPerson != null)
-                    ct.Agent = new M7.PersonType { Name = new M7.PersonNameType { GivenName = creator.AsPerson.GivenName, FamilyName = creator.AsPerson.FamilyName } };
+                {
+                    AVIndexer.Mpeg7.Mpeg7Type.PersonType person = new AVIndexer.Mpeg7.Mpeg7Type.PersonType();
+                    person.Name = new AVIndexer.Mpeg7.Mpeg7Type.PersonNameType();
+                    person.Name.GivenName = creator.AsPerson.GivenName;
+                    person.Name.FamilyName = creator.AsPerson.FamilyName;
+                    ct.Agent = person;
+                }
                 else
-                    ct.Agent = new M7.OrganizationType { Name = creator.AsOrganization.Name };
+                {
+                    AVIndexer.Mpeg7.Mpeg7Type.OrganizationType organization = new AVIndexer.Mpeg7.Mpeg7Type.OrganizationType();
+                    organization.Name = creator.AsOrganization.Name;
+                    ct.Agent = organization;
+                }
                 c.Creator.Add(ct);
             }
             CreationCoordinates coordinates = creation.CreationCoordinates;
             PostalAddress address = coordinates.Location.PostalAddress;
-            M7.PostalAddressType postalAddress = new M7.PostalAddressType { PostingIdentifier = address.PostingIdentifier };
-            postalAddress.AddressLine.AddRange(new string[] { address.AddressLine1, address.AddressLine2, address.AddressLine3 });
-            c.CreationCoordinates.Add(new M7.CreationCoordinatesType
-            {
-                Location = new M7.PlaceType { Name = coordinates.Location.Name, Region = coordinates.Location.Region, PostalAddress = postalAddress },
-                Date = new M7.TimeType { TimePoint = coordinates.Date }
-            });
+            AVIndexer.Mpeg7.Mpeg7Type.CreationCoordinatesType cc = new AVIndexer.Mpeg7.Mpeg7Type.CreationCoordinatesType();
+            cc.Location = new AVIndexer.Mpeg7.Mpeg7Type.PlaceType();
+            cc.Location.Name = coordinates.Location.Name;
+            cc.Location.Region = coordinates.Location.Region;
+            cc.Location.PostalAddress = new AVIndexer.Mpeg7.Mpeg7Type.PostalAddressType();
+            cc.Location.PostalAddress.AddressLine.AddRange(new string[] { address.AddressLine1, address.AddressLine2, address.AddressLine3 });
+            cc.Location.PostalAddress.PostingIdentifier = address.PostingIdentifier;
+            cc.Date = new AVIndexer.Mpeg7.Mpeg7Type.TimeType();
+            cc.Date.TimePoint = coordinates.Date;
+            c.CreationCoordinates.Add(cc);
             return c;
         }
 
-        private static M7.MediaTimeType MediaTime(TimeSpan start, TimeSpan end)
+        private static AVIndexer.Mpeg7.Mpeg7Type.MediaTimeType MediaTime(TimeSpan start, TimeSpan end)
         {
-            return new M7.MediaTimeType { MediaTimePoint = M7.MediaTimePoint(start), MediaDuration = M7.MediaDuration(end - start) };
+            AVIndexer.Mpeg7.Mpeg7Type.MediaTimeType mediaTime = new AVIndexer.Mpeg7.Mpeg7Type.MediaTimeType();
+            mediaTime.MediaTimePoint = AVIndexer.Mpeg7.Mpeg7Type.MediaTimePoint(start);
+            mediaTime.MediaDuration = AVIndexer.Mpeg7.Mpeg7Type.MediaDuration(end - start);
+            return mediaTime;
         }
 
         private static string Term(string classificationScheme, string term)
