@@ -183,7 +183,7 @@ namespace AVIndexer
 
     // libvlc 3's states in order: NothingSpecial, Opening, Buffering, Playing, Paused, Stopped,
     // Ended, Error.
-    private static readonly MediaPlayerState[] States = { MediaPlayerState.Idle, MediaPlayerState.Caching,
+    private static MediaPlayerState[] _states = { MediaPlayerState.Idle, MediaPlayerState.Caching,
       MediaPlayerState.Caching, MediaPlayerState.Playing, MediaPlayerState.Paused, MediaPlayerState.Stopped,
       MediaPlayerState.Ended, MediaPlayerState.Error };
 
@@ -200,7 +200,7 @@ namespace AVIndexer
         LibVlc.libvlc_exception_init(ref libvlc_exception_t);
         int state = LibVlc.libvlc_media_player_get_state(_player, ref libvlc_exception_t);
         Raise(ref libvlc_exception_t);
-        return States[state];
+        return _states[state];
       }
     }
     #endregion
@@ -211,11 +211,13 @@ namespace AVIndexer
     /// </summary>
     private void OnEndReached(IntPtr p_event, IntPtr p_user_data)
     {
-      ThreadPool.QueueUserWorkItem(delegate
-      {
-        if (OnEndOfStream != null)
-          OnEndOfStream();
-      });
+      ThreadPool.QueueUserWorkItem(new WaitCallback(RaiseEndOfStream));
+    }
+
+    private void RaiseEndOfStream(object state)
+    {
+      if (OnEndOfStream != null)
+        OnEndOfStream();
     }
 
     /// <summary>

@@ -52,13 +52,13 @@ namespace AVIndexer
         public string version;
 
         private Process _process;
-        private readonly object _input = new object();
+        private object _input = new object();
         private string _file;
         private bool _paused;
         private bool _stopped;
         private string _shot;
-        private readonly AutoResetEvent _shotNamed = new AutoResetEvent(false);
-        private readonly AutoResetEvent _positionAnswered = new AutoResetEvent(false);
+        private AutoResetEvent _shotNamed = new AutoResetEvent(false);
+        private AutoResetEvent _positionAnswered = new AutoResetEvent(false);
 
         [DllImport("libc")]
         private static extern int symlink(string target, string linkPath);

@@ -260,7 +260,9 @@ namespace AVIndexer.Mpeg7
             namespaces.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
             using (MemoryStream stream = new MemoryStream())
             {
-                XmlWriterSettings settings = new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) };
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Indent = true;
+                settings.Encoding = new UTF8Encoding(false);
                 using (XmlWriter writer = XmlWriter.Create(stream, settings))
                 {
                     _serializer.Serialize(writer, this, namespaces);

@@ -9,8 +9,8 @@ namespace AVIndexer.Thesaurus
     /// </summary>
     public class SkosThesaurus : IThesaurus
     {
-        const string RdfNamespace = "http://www.w3.org/1999/02/22-rdf-syntax-ns#";
-        const string SkosNamespace = "http://www.w3.org/2004/02/skos/core#";
+        private const string RdfNamespace = "http://www.w3.org/1999/02/22-rdf-syntax-ns#";
+        private const string SkosNamespace = "http://www.w3.org/2004/02/skos/core#";
 
         private List<AVKeyword> _keywordList = new List<AVKeyword>();
 
