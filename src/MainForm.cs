@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.IO;
 using System.Net;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using Aga.Controls.Tree;
-using Aga.Controls.Tree.NodeControls;
 using AVIndexer.Annotation;
 using AVIndexer.DL;
 using AVIndexer.Dialogs;
@@ -19,10 +16,29 @@ namespace AVIndexer
     /// </summary>
     public class MainForm : Form
     {
+        private const string RdfNamespace = "http://www.w3.org/1999/02/22-rdf-syntax-ns#";
         private Solution _solution;
         private ThesaurusManager _thesaurusManager = new ThesaurusManager();
-        private TreeViewAdv tvSolution;
-        private MenuStrip menuStrip;
+        private System.Windows.Forms.MenuStrip menuStrip;
+        private System.Windows.Forms.ToolStripMenuItem miFile;
+        private System.Windows.Forms.ToolStripMenuItem miNewSolution;
+        private System.Windows.Forms.ToolStripMenuItem miOpenSolution;
+        private System.Windows.Forms.ToolStripMenuItem miSave;
+        private System.Windows.Forms.ToolStripMenuItem miSaveAs;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
+        private System.Windows.Forms.ToolStripMenuItem miExit;
+        private System.Windows.Forms.ToolStripMenuItem miProject;
+        private System.Windows.Forms.ToolStripMenuItem miNewProject;
+        private System.Windows.Forms.ToolStripMenuItem miNewDigitalObject;
+        private System.Windows.Forms.ToolStripMenuItem miIngest;
+        private System.Windows.Forms.ToolStripMenuItem miAddThesaurus;
+        private System.Windows.Forms.ToolStripMenuItem miRemove;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
+        private System.Windows.Forms.ToolStripMenuItem miAnnotate;
+        private Aga.Controls.Tree.TreeViewAdv tvSolution;
+        private Aga.Controls.Tree.NodeControls.NodeIcon nodeIcon1;
+        private Aga.Controls.Tree.NodeControls.NodeTextBox nodeTextBox1;
+        private System.Windows.Forms.Splitter splitter1;
         /// <summary>
         /// Shared by the dialogs that open libraries, so a remembered credential is not asked
         /// again.
@@ -41,49 +57,151 @@ namespace AVIndexer
 
         private void InitializeComponent()
         {
-            menuStrip = new MenuStrip();
-            ToolStripMenuItem miFile = new ToolStripMenuItem("&File");
-            miFile.DropDownItems.Add("&Nuova soluzione", null, miNewSolution_Click);
-            miFile.DropDownItems.Add("&Apri soluzione...", null, miOpenSolution_Click);
-            miFile.DropDownItems.Add("&Salva", null, miSave_Click);
-            miFile.DropDownItems.Add("Salva con &nome...", null, miSaveAs_Click);
-            miFile.DropDownItems.Add(new ToolStripSeparator());
-            miFile.DropDownItems.Add("&Esci", null, miExit_Click);
-            ToolStripMenuItem miProject = new ToolStripMenuItem("&Progetto");
-            miProject.DropDownItems.Add("&Nuovo progetto...", null, miNewProject_Click);
-            miProject.DropDownItems.Add("Nuovo &oggetto digitale...", null, miNewDigitalObject_Click);
-            miProject.DropDownItems.Add("&Carica oggetto digitale...", null, miIngest_Click);
-            miProject.DropDownItems.Add("Aggiungi &thesaurus...", null, miAddThesaurus_Click);
-            miProject.DropDownItems.Add("&Rimuovi", null, miRemove_Click);
-            miProject.DropDownItems.Add(new ToolStripSeparator());
-            miProject.DropDownItems.Add("A&nnota", null, miAnnotate_Click);
-            menuStrip.Items.Add(miFile);
-            menuStrip.Items.Add(miProject);
+            this.menuStrip = new System.Windows.Forms.MenuStrip();
+            this.miFile = new System.Windows.Forms.ToolStripMenuItem();
+            this.miNewSolution = new System.Windows.Forms.ToolStripMenuItem();
+            this.miOpenSolution = new System.Windows.Forms.ToolStripMenuItem();
+            this.miSave = new System.Windows.Forms.ToolStripMenuItem();
+            this.miSaveAs = new System.Windows.Forms.ToolStripMenuItem();
+            this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
+            this.miExit = new System.Windows.Forms.ToolStripMenuItem();
+            this.miProject = new System.Windows.Forms.ToolStripMenuItem();
+            this.miNewProject = new System.Windows.Forms.ToolStripMenuItem();
+            this.miNewDigitalObject = new System.Windows.Forms.ToolStripMenuItem();
+            this.miIngest = new System.Windows.Forms.ToolStripMenuItem();
+            this.miAddThesaurus = new System.Windows.Forms.ToolStripMenuItem();
+            this.miRemove = new System.Windows.Forms.ToolStripMenuItem();
+            this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
+            this.miAnnotate = new System.Windows.Forms.ToolStripMenuItem();
+            this.tvSolution = new Aga.Controls.Tree.TreeViewAdv();
+            this.nodeIcon1 = new Aga.Controls.Tree.NodeControls.NodeIcon();
+            this.nodeTextBox1 = new Aga.Controls.Tree.NodeControls.NodeTextBox();
+            this.splitter1 = new System.Windows.Forms.Splitter();
+            this.menuStrip.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // menuStrip
+            // 
+            this.menuStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.miFile,
+            this.miProject});
+            // 
+            // miFile
+            // 
+            this.miFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.miNewSolution,
+            this.miOpenSolution,
+            this.miSave,
+            this.miSaveAs,
+            this.toolStripSeparator1,
+            this.miExit});
+            this.miFile.Text = "&File";
+            // 
+            // miNewSolution
+            // 
+            this.miNewSolution.Text = "&Nuova soluzione";
+            this.miNewSolution.Click += new System.EventHandler(this.miNewSolution_Click);
+            // 
+            // miOpenSolution
+            // 
+            this.miOpenSolution.Text = "&Apri soluzione...";
+            this.miOpenSolution.Click += new System.EventHandler(this.miOpenSolution_Click);
+            // 
+            // miSave
+            // 
+            this.miSave.Text = "&Salva";
+            this.miSave.Click += new System.EventHandler(this.miSave_Click);
+            // 
+            // miSaveAs
+            // 
+            this.miSaveAs.Text = "Salva con &nome...";
+            this.miSaveAs.Click += new System.EventHandler(this.miSaveAs_Click);
+            // 
+            // miExit
+            // 
+            this.miExit.Text = "&Esci";
+            this.miExit.Click += new System.EventHandler(this.miExit_Click);
+            // 
+            // miProject
+            // 
+            this.miProject.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.miNewProject,
+            this.miNewDigitalObject,
+            this.miIngest,
+            this.miAddThesaurus,
+            this.miRemove,
+            this.toolStripSeparator2,
+            this.miAnnotate});
+            this.miProject.Text = "&Progetto";
+            // 
+            // miNewProject
+            // 
+            this.miNewProject.Text = "&Nuovo progetto...";
+            this.miNewProject.Click += new System.EventHandler(this.miNewProject_Click);
+            // 
+            // miNewDigitalObject
+            // 
+            this.miNewDigitalObject.Text = "Nuovo &oggetto digitale...";
+            this.miNewDigitalObject.Click += new System.EventHandler(this.miNewDigitalObject_Click);
+            // 
+            // miIngest
+            // 
+            this.miIngest.Text = "&Carica oggetto digitale...";
+            this.miIngest.Click += new System.EventHandler(this.miIngest_Click);
+            // 
+            // miAddThesaurus
+            // 
+            this.miAddThesaurus.Text = "Aggiungi &thesaurus...";
+            this.miAddThesaurus.Click += new System.EventHandler(this.miAddThesaurus_Click);
+            // 
+            // miRemove
+            // 
+            this.miRemove.Text = "&Rimuovi";
+            this.miRemove.Click += new System.EventHandler(this.miRemove_Click);
+            // 
+            // miAnnotate
+            // 
+            this.miAnnotate.Text = "A&nnota";
+            this.miAnnotate.Click += new System.EventHandler(this.miAnnotate_Click);
+            // 
+            // tvSolution
+            // 
+            this.tvSolution.BackColor = System.Drawing.SystemColors.Window;
+            this.tvSolution.Dock = System.Windows.Forms.DockStyle.Left;
+            this.tvSolution.LoadOnDemand = true;
+            this.tvSolution.NodeControls.Add(this.nodeIcon1);
+            this.tvSolution.NodeControls.Add(this.nodeTextBox1);
+            this.tvSolution.Width = 260;
+            this.tvSolution.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.tvSolution_MouseDoubleClick);
+            // 
+            // nodeIcon1
+            // 
+            this.nodeIcon1.DataPropertyName = "Icon";
+            // 
+            // nodeTextBox1
+            // 
+            this.nodeTextBox1.DataPropertyName = "Text";
+            this.nodeTextBox1.LeftMargin = 3;
+            // 
+            // splitter1
+            // 
+            this.splitter1.Dock = System.Windows.Forms.DockStyle.Left;
+            // 
+            // MainForm
+            // 
+            this.IsMdiContainer = true;
+            this.ClientSize = new System.Drawing.Size(1260, 760);
+            this.Controls.Add(this.splitter1);
+            this.Controls.Add(this.tvSolution);
+            this.Controls.Add(this.menuStrip);
+            this.MainMenuStrip = this.menuStrip;
+            this.Text = "AVIndexer";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
+            this.menuStrip.ResumeLayout(false);
+            this.menuStrip.PerformLayout();
+            this.ResumeLayout(false);
+            this.PerformLayout();
 
-            tvSolution = new TreeViewAdv();
-            tvSolution.Dock = DockStyle.Left;
-            tvSolution.Width = 260;
-            tvSolution.BackColor = SystemColors.Window;
-            tvSolution.LoadOnDemand = true;
-            NodeIcon nodeIcon = new NodeIcon();
-            nodeIcon.DataPropertyName = "Icon";
-            NodeTextBox nodeTextBox = new NodeTextBox();
-            nodeTextBox.DataPropertyName = "Text";
-            nodeTextBox.LeftMargin = 3;
-            tvSolution.MouseDoubleClick += new MouseEventHandler(tvSolution_MouseDoubleClick);
-            tvSolution.NodeControls.Add(nodeIcon);
-            tvSolution.NodeControls.Add(nodeTextBox);
-            Splitter splitter = new Splitter();
-            splitter.Dock = DockStyle.Left;
-
-            IsMdiContainer = true;
-            ClientSize = new Size(1260, 760);
-            Controls.Add(splitter);
-            Controls.Add(tvSolution);
-            Controls.Add(menuStrip);
-            MainMenuStrip = menuStrip;
-            Text = "AVIndexer";
-            FormClosing += new FormClosingEventHandler(MainForm_FormClosing);
         }
 
         private void SetSolution(Solution solution)
@@ -107,6 +225,28 @@ namespace AVIndexer
                 }
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The digital object of the selected node, or null.
+        /// </summary>
+        private DigitalObject SelectedDigitalObject
+        {
+            get { return tvSolution.SelectedNode == null ? null : tvSolution.SelectedNode.Tag as DigitalObject; }
+        }
+
+        private bool CheckProject()
+        {
+            if (SelectedProject == null)
+                MessageBox.Show("Seleziona un progetto", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            return SelectedProject != null;
+        }
+
+        private bool CheckDigitalObject()
+        {
+            if (SelectedDigitalObject == null)
+                MessageBox.Show("Seleziona un oggetto digitale", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            return SelectedDigitalObject != null;
         }
 
         /// <summary>
@@ -256,7 +396,7 @@ namespace AVIndexer
                     if (!mapping.Selected)
                         continue;
                     string controlGroup = mapping.ControlGroup.Substring(0, 1);
-                    if (dataStreams.Exists(d => d.Id == mapping.Id))
+                    if (HasDataStream(dataStreams, mapping.Id))
                     {
                         library.modifyDatastream(digitalObject.Id, mapping.Id, client.DownloadData(mapping.NewUrl));
                     }
@@ -287,14 +427,13 @@ namespace AVIndexer
         /// </summary>
         internal static void AddRelations(IDigitalLibrary library, DigitalObject digitalObject, string contentModel, string collection)
         {
-            const string rdf = "http://www.w3.org/1999/02/22-rdf-syntax-ns#";
             string about = "info:fedora/" + digitalObject.Id;
-            bool exists = digitalObject.DataStreamList.Exists(d => d.Id == "RELS-EXT");
+            bool exists = HasDataStream(digitalObject.DataStreamList, "RELS-EXT");
             XmlDocument document = new XmlDocument();
             document.LoadXml(exists ? library.GetDataStreamContent(digitalObject.Id, "RELS-EXT")
-                : String.Format("<rdf:RDF xmlns:rdf=\"{0}\">\n<rdf:Description rdf:about=\"{1}\"></rdf:Description>\n</rdf:RDF>", rdf, about));
-            XmlElement description = (XmlElement)document.GetElementsByTagName("Description", rdf)[0];
-            description.SetAttribute("about", rdf, about);
+                : String.Format("<rdf:RDF xmlns:rdf=\"{0}\">\n<rdf:Description rdf:about=\"{1}\"></rdf:Description>\n</rdf:RDF>", RdfNamespace, about));
+            XmlElement description = (XmlElement)document.GetElementsByTagName("Description", RdfNamespace)[0];
+            description.SetAttribute("about", RdfNamespace, about);
             string[,] relations = {
                 { "hasModel", "info:fedora/fedora-system:def/model#", contentModel },
                 { "isMemberOfCollection", "info:fedora/fedora-system:def/relations-external#", collection } };
@@ -303,7 +442,7 @@ namespace AVIndexer
                 if (String.IsNullOrEmpty(relations[i, 2]))
                     continue;
                 XmlElement relation = document.CreateElement(relations[i, 0], relations[i, 1]);
-                relation.SetAttribute("resource", rdf, "info:fedora/" + relations[i, 2]);
+                relation.SetAttribute("resource", RdfNamespace, "info:fedora/" + relations[i, 2]);
                 description.AppendChild(relation);
             }
             byte[] content = Encoding.UTF8.GetBytes(document.OuterXml);
@@ -315,17 +454,24 @@ namespace AVIndexer
                     FedoraRepository.ChecksumTypeDisable, null, "text/xml", "Datastream RELS-EXT aggiunto tramite AVIndexer", content);
         }
 
+        private static bool HasDataStream(List<DataStream> dataStreams, string id)
+        {
+            foreach (DataStream dataStream in dataStreams)
+            {
+                if (dataStream.Id == id)
+                    return true;
+            }
+            return false;
+        }
+
         /// <summary>
         /// Opens an annotation form on the selected digital object.
         /// </summary>
         internal void AnnotateSelected()
         {
-            DigitalObject digitalObject = tvSolution.SelectedNode == null ? null : tvSolution.SelectedNode.Tag as DigitalObject;
-            if (digitalObject == null)
-            {
-                MessageBox.Show("Seleziona un oggetto digitale", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            if (!CheckDigitalObject())
                 return;
-            }
+            DigitalObject digitalObject = SelectedDigitalObject;
             try
             {
                 Cursor = Cursors.WaitCursor;
@@ -355,31 +501,15 @@ namespace AVIndexer
         /// </summary>
         private int AskName(string title, string[] types, ref string name)
         {
-            Form dlg = new Form();
+            InputDialog dlg = new InputDialog();
             dlg.Text = title;
-            dlg.FormBorderStyle = FormBorderStyle.FixedDialog;
-            dlg.StartPosition = FormStartPosition.CenterParent;
-            dlg.MinimizeBox = dlg.MaximizeBox = dlg.ShowInTaskbar = false;
-            dlg.ClientSize = new Size(360, types == null ? 80 : 110);
-            Label lblName = new Label { Text = "Nome", Location = new Point(10, 13), AutoSize = true };
-            TextBox tbName = new TextBox { Text = name, Location = new Point(60, 10), Width = 290 };
-            ComboBox cbType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(60, 40), Width = 290 };
-            Button btnOk = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(194, dlg.ClientSize.Height - 32) };
-            Button btnCancel = new Button { Text = "Annulla", DialogResult = DialogResult.Cancel, Location = new Point(275, dlg.ClientSize.Height - 32) };
-            dlg.Controls.AddRange(new Control[] { lblName, tbName, btnOk, btnCancel });
+            dlg.Value = name;
             if (types != null)
-            {
-                cbType.Items.AddRange(types);
-                cbType.SelectedIndex = 0;
-                dlg.Controls.Add(new Label { Text = "Tipo", Location = new Point(10, 43), AutoSize = true });
-                dlg.Controls.Add(cbType);
-            }
-            dlg.AcceptButton = btnOk;
-            dlg.CancelButton = btnCancel;
-            if (dlg.ShowDialog(this) != DialogResult.OK || tbName.Text.Trim().Length == 0)
+                dlg.SetTypes(types);
+            if (dlg.ShowDialog(this) != DialogResult.OK || dlg.Value.Trim().Length == 0)
                 return -1;
-            name = tbName.Text.Trim();
-            return Math.Max(cbType.SelectedIndex, 0);
+            name = dlg.Value.Trim();
+            return dlg.TypeIndex;
         }
 
         #region Menu
@@ -440,12 +570,9 @@ namespace AVIndexer
 
         private void miNewDigitalObject_Click(object sender, EventArgs e)
         {
-            Project project = SelectedProject;
-            if (project == null)
-            {
-                MessageBox.Show("Seleziona un progetto", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            if (!CheckProject())
                 return;
-            }
+            Project project = SelectedProject;
             NewDigitalObjectDialog dlg = new NewDigitalObjectDialog();
             dlg.CredentialCache = _credentialCache;
             dlg.DigitalLibraryType = project.Type == Project.FedoraCommonsDigitalLibrary ? FedoraRepository.Label : FileSystemRepository.Label;
@@ -474,12 +601,9 @@ namespace AVIndexer
 
         private void miIngest_Click(object sender, EventArgs e)
         {
-            DigitalObject digitalObject = tvSolution.SelectedNode == null ? null : tvSolution.SelectedNode.Tag as DigitalObject;
-            if (digitalObject == null)
-            {
-                MessageBox.Show("Seleziona un oggetto digitale", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            if (!CheckDigitalObject())
                 return;
-            }
+            DigitalObject digitalObject = SelectedDigitalObject;
             IngestDialog dlg = new IngestDialog();
             dlg.DigitalObject = digitalObject;
             dlg.CredentialCache = _credentialCache;
@@ -498,12 +622,9 @@ namespace AVIndexer
 
         private void miAddThesaurus_Click(object sender, EventArgs e)
         {
-            Project project = SelectedProject;
-            if (project == null)
-            {
-                MessageBox.Show("Seleziona un progetto", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            if (!CheckProject())
                 return;
-            }
+            Project project = SelectedProject;
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Filter = "Thesaurus SKOS (*.rdf;*.xml;*.skos)|*.rdf;*.xml;*.skos|Tutti i file (*.*)|*.*";
             if (dlg.ShowDialog(this) == DialogResult.OK)
@@ -522,7 +643,7 @@ namespace AVIndexer
 
         private void tvSolution_MouseDoubleClick(object sender, MouseEventArgs e)
         {
-            if (tvSolution.SelectedNode != null && tvSolution.SelectedNode.Tag is DigitalObject)
+            if (SelectedDigitalObject != null)
                 AnnotateSelected();
         }
         #endregion
