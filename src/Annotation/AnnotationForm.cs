@@ -6,6 +6,7 @@ using System.IO;
 using System.Net;
 using System.Windows.Forms;
 using AVIndexer.DL;
+using AVIndexer.Dialogs;
 
 namespace AVIndexer.Annotation
 {
@@ -25,15 +26,49 @@ namespace AVIndexer.Annotation
         private IMediaPlayer _player;
         private int _lastTime;
 
-        private ListBox lbMedia;
-        private ListView lvSegments;
-        private ListView lvAnnotations;
-        private Panel pnlPlayer;
-        private TrackBar tbPosition;
-        private TrackBar tbVolume;
-        private Label lblTime;
-        private PropertyGrid pgCreation;
-        private Timer timer;
+        private System.Windows.Forms.ToolStrip toolStrip;
+        private System.Windows.Forms.ToolStripButton btnSave;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
+        private System.Windows.Forms.ToolStripButton btnPlay;
+        private System.Windows.Forms.ToolStripButton btnPause;
+        private System.Windows.Forms.ToolStripButton btnStop;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
+        private System.Windows.Forms.ToolStripButton btnSaveFrame;
+        private System.Windows.Forms.Panel pnlLeft;
+        private System.Windows.Forms.GroupBox grpAnnotations;
+        private System.Windows.Forms.ListView lvAnnotations;
+        private System.Windows.Forms.ColumnHeader columnHeader1;
+        private System.Windows.Forms.ColumnHeader columnHeader2;
+        private System.Windows.Forms.FlowLayoutPanel pnlAnnotationButtons;
+        private System.Windows.Forms.Button btnAddKeyword;
+        private System.Windows.Forms.Button btnAddFreeText;
+        private System.Windows.Forms.Button btnDeleteAnnotation;
+        private System.Windows.Forms.Button btnFind;
+        private System.Windows.Forms.GroupBox grpSegments;
+        private System.Windows.Forms.ListView lvSegments;
+        private System.Windows.Forms.ColumnHeader columnHeader3;
+        private System.Windows.Forms.ColumnHeader columnHeader4;
+        private System.Windows.Forms.FlowLayoutPanel pnlSegmentButtons;
+        private System.Windows.Forms.Button btnCreateSegments;
+        private System.Windows.Forms.Button btnDeleteSegment;
+        private System.Windows.Forms.GroupBox grpMedia;
+        private System.Windows.Forms.ListBox lbMedia;
+        private System.Windows.Forms.Panel pnlRight;
+        private System.Windows.Forms.GroupBox grpCreation;
+        private System.Windows.Forms.PropertyGrid pgCreation;
+        private System.Windows.Forms.FlowLayoutPanel pnlCreationButtons;
+        private System.Windows.Forms.Button btnAddTitle;
+        private System.Windows.Forms.Button btnAddCreator;
+        private System.Windows.Forms.Panel pnlCentre;
+        private System.Windows.Forms.Panel pnlPlayer;
+        private System.Windows.Forms.Panel pnlControls;
+        private System.Windows.Forms.TrackBar tbPosition;
+        private System.Windows.Forms.Label lblTime;
+        private System.Windows.Forms.Label lblVolume;
+        private System.Windows.Forms.TrackBar tbVolume;
+        private System.Windows.Forms.Timer timer;
+        private System.Windows.Forms.Splitter splitter1;
+        private System.Windows.Forms.Splitter splitter2;
 
         /// <summary>
         /// Raised as the player's position moves; times in milliseconds.
@@ -121,91 +156,372 @@ namespace AVIndexer.Annotation
         #region Layout
         private void InitializeComponent()
         {
-            ToolStrip toolStrip = new ToolStrip();
-            toolStrip.Items.Add("Salva", null, btnSave_Click);
-            toolStrip.Items.Add(new ToolStripSeparator());
-            toolStrip.Items.Add("Play", null, delegate { if (_player != null) _player.Play(); });
-            toolStrip.Items.Add("Pausa", null, delegate { if (_player != null) _player.Pause(); });
-            toolStrip.Items.Add("Stop", null, delegate { if (_player != null) _player.Stop(); });
-            toolStrip.Items.Add(new ToolStripSeparator());
-            toolStrip.Items.Add("Salva fotogramma...", null, btnSaveFrame_Click);
+            this.toolStrip = new System.Windows.Forms.ToolStrip();
+            this.btnSave = new System.Windows.Forms.ToolStripButton();
+            this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
+            this.btnPlay = new System.Windows.Forms.ToolStripButton();
+            this.btnPause = new System.Windows.Forms.ToolStripButton();
+            this.btnStop = new System.Windows.Forms.ToolStripButton();
+            this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
+            this.btnSaveFrame = new System.Windows.Forms.ToolStripButton();
+            this.pnlLeft = new System.Windows.Forms.Panel();
+            this.grpAnnotations = new System.Windows.Forms.GroupBox();
+            this.lvAnnotations = new System.Windows.Forms.ListView();
+            this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
+            this.columnHeader2 = new System.Windows.Forms.ColumnHeader();
+            this.pnlAnnotationButtons = new System.Windows.Forms.FlowLayoutPanel();
+            this.btnAddKeyword = new System.Windows.Forms.Button();
+            this.btnAddFreeText = new System.Windows.Forms.Button();
+            this.btnDeleteAnnotation = new System.Windows.Forms.Button();
+            this.btnFind = new System.Windows.Forms.Button();
+            this.grpSegments = new System.Windows.Forms.GroupBox();
+            this.lvSegments = new System.Windows.Forms.ListView();
+            this.columnHeader3 = new System.Windows.Forms.ColumnHeader();
+            this.columnHeader4 = new System.Windows.Forms.ColumnHeader();
+            this.pnlSegmentButtons = new System.Windows.Forms.FlowLayoutPanel();
+            this.btnCreateSegments = new System.Windows.Forms.Button();
+            this.btnDeleteSegment = new System.Windows.Forms.Button();
+            this.grpMedia = new System.Windows.Forms.GroupBox();
+            this.lbMedia = new System.Windows.Forms.ListBox();
+            this.pnlRight = new System.Windows.Forms.Panel();
+            this.grpCreation = new System.Windows.Forms.GroupBox();
+            this.pgCreation = new System.Windows.Forms.PropertyGrid();
+            this.pnlCreationButtons = new System.Windows.Forms.FlowLayoutPanel();
+            this.btnAddTitle = new System.Windows.Forms.Button();
+            this.btnAddCreator = new System.Windows.Forms.Button();
+            this.pnlCentre = new System.Windows.Forms.Panel();
+            this.pnlPlayer = new System.Windows.Forms.Panel();
+            this.pnlControls = new System.Windows.Forms.Panel();
+            this.tbPosition = new System.Windows.Forms.TrackBar();
+            this.lblTime = new System.Windows.Forms.Label();
+            this.lblVolume = new System.Windows.Forms.Label();
+            this.tbVolume = new System.Windows.Forms.TrackBar();
+            this.timer = new System.Windows.Forms.Timer();
+            this.splitter1 = new System.Windows.Forms.Splitter();
+            this.splitter2 = new System.Windows.Forms.Splitter();
+            this.toolStrip.SuspendLayout();
+            this.pnlLeft.SuspendLayout();
+            this.grpAnnotations.SuspendLayout();
+            this.pnlAnnotationButtons.SuspendLayout();
+            this.grpSegments.SuspendLayout();
+            this.pnlSegmentButtons.SuspendLayout();
+            this.grpMedia.SuspendLayout();
+            this.pnlRight.SuspendLayout();
+            this.grpCreation.SuspendLayout();
+            this.pnlCreationButtons.SuspendLayout();
+            this.pnlCentre.SuspendLayout();
+            this.pnlControls.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.tbPosition)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.tbVolume)).BeginInit();
+            this.SuspendLayout();
+            // 
+            // toolStrip
+            // 
+            this.toolStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.btnSave,
+            this.toolStripSeparator1,
+            this.btnPlay,
+            this.btnPause,
+            this.btnStop,
+            this.toolStripSeparator2,
+            this.btnSaveFrame});
+            // 
+            // btnSave
+            // 
+            this.btnSave.Text = "Salva";
+            this.btnSave.Click += new System.EventHandler(this.btnSave_Click);
+            // 
+            // btnPlay
+            // 
+            this.btnPlay.Text = "Riproduci";
+            this.btnPlay.Click += new System.EventHandler(this.btnPlay_Click);
+            // 
+            // btnPause
+            // 
+            this.btnPause.Text = "Pausa";
+            this.btnPause.Click += new System.EventHandler(this.btnPause_Click);
+            // 
+            // btnStop
+            // 
+            this.btnStop.Text = "Stop";
+            this.btnStop.Click += new System.EventHandler(this.btnStop_Click);
+            // 
+            // btnSaveFrame
+            // 
+            this.btnSaveFrame.Text = "Salva fotogramma...";
+            this.btnSaveFrame.Click += new System.EventHandler(this.btnSaveFrame_Click);
+            // 
+            // pnlLeft
+            // 
+            this.pnlLeft.Controls.Add(this.grpAnnotations);
+            this.pnlLeft.Controls.Add(this.grpSegments);
+            this.pnlLeft.Controls.Add(this.grpMedia);
+            this.pnlLeft.Dock = System.Windows.Forms.DockStyle.Left;
+            this.pnlLeft.Width = 240;
+            // 
+            // grpAnnotations
+            // 
+            this.grpAnnotations.Controls.Add(this.lvAnnotations);
+            this.grpAnnotations.Controls.Add(this.pnlAnnotationButtons);
+            this.grpAnnotations.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.grpAnnotations.Text = "Annotazioni del segmento";
+            // 
+            // lvAnnotations
+            // 
+            this.lvAnnotations.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
+            this.columnHeader1,
+            this.columnHeader2});
+            this.lvAnnotations.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.lvAnnotations.FullRowSelect = true;
+            this.lvAnnotations.HideSelection = false;
+            this.lvAnnotations.MultiSelect = false;
+            this.lvAnnotations.View = System.Windows.Forms.View.Details;
+            // 
+            // columnHeader1
+            // 
+            this.columnHeader1.Text = "Tipo";
+            this.columnHeader1.Width = 130;
+            // 
+            // columnHeader2
+            // 
+            this.columnHeader2.Text = "Testo";
+            this.columnHeader2.Width = 130;
+            // 
+            // pnlAnnotationButtons
+            // 
+            this.pnlAnnotationButtons.AutoSize = true;
+            this.pnlAnnotationButtons.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
+            this.pnlAnnotationButtons.Controls.Add(this.btnAddKeyword);
+            this.pnlAnnotationButtons.Controls.Add(this.btnAddFreeText);
+            this.pnlAnnotationButtons.Controls.Add(this.btnDeleteAnnotation);
+            this.pnlAnnotationButtons.Controls.Add(this.btnFind);
+            this.pnlAnnotationButtons.Dock = System.Windows.Forms.DockStyle.Bottom;
+            // 
+            // btnAddKeyword
+            // 
+            this.btnAddKeyword.AutoSize = true;
+            this.btnAddKeyword.Text = "Parola chiave...";
+            this.btnAddKeyword.Click += new System.EventHandler(this.btnAddKeyword_Click);
+            // 
+            // btnAddFreeText
+            // 
+            this.btnAddFreeText.AutoSize = true;
+            this.btnAddFreeText.Text = "Testo libero...";
+            this.btnAddFreeText.Click += new System.EventHandler(this.btnAddFreeText_Click);
+            // 
+            // btnDeleteAnnotation
+            // 
+            this.btnDeleteAnnotation.AutoSize = true;
+            this.btnDeleteAnnotation.Text = "Elimina";
+            this.btnDeleteAnnotation.Click += new System.EventHandler(this.btnDeleteAnnotation_Click);
+            // 
+            // btnFind
+            // 
+            this.btnFind.AutoSize = true;
+            this.btnFind.Text = "Trova...";
+            this.btnFind.Click += new System.EventHandler(this.btnFind_Click);
+            // 
+            // grpSegments
+            // 
+            this.grpSegments.Controls.Add(this.lvSegments);
+            this.grpSegments.Controls.Add(this.pnlSegmentButtons);
+            this.grpSegments.Dock = System.Windows.Forms.DockStyle.Top;
+            this.grpSegments.Height = 230;
+            this.grpSegments.Text = "Segmenti";
+            // 
+            // lvSegments
+            // 
+            this.lvSegments.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
+            this.columnHeader3,
+            this.columnHeader4});
+            this.lvSegments.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.lvSegments.FullRowSelect = true;
+            this.lvSegments.HideSelection = false;
+            this.lvSegments.MultiSelect = false;
+            this.lvSegments.View = System.Windows.Forms.View.Details;
+            this.lvSegments.SelectedIndexChanged += new System.EventHandler(this.lvSegments_SelectedIndexChanged);
+            this.lvSegments.DoubleClick += new System.EventHandler(this.lvSegments_DoubleClick);
+            // 
+            // columnHeader3
+            // 
+            this.columnHeader3.Text = "Inizio";
+            this.columnHeader3.Width = 130;
+            // 
+            // columnHeader4
+            // 
+            this.columnHeader4.Text = "Fine";
+            this.columnHeader4.Width = 130;
+            // 
+            // pnlSegmentButtons
+            // 
+            this.pnlSegmentButtons.AutoSize = true;
+            this.pnlSegmentButtons.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
+            this.pnlSegmentButtons.Controls.Add(this.btnCreateSegments);
+            this.pnlSegmentButtons.Controls.Add(this.btnDeleteSegment);
+            this.pnlSegmentButtons.Dock = System.Windows.Forms.DockStyle.Bottom;
+            // 
+            // btnCreateSegments
+            // 
+            this.btnCreateSegments.AutoSize = true;
+            this.btnCreateSegments.Text = "Crea segmenti...";
+            this.btnCreateSegments.Click += new System.EventHandler(this.btnCreateSegments_Click);
+            // 
+            // btnDeleteSegment
+            // 
+            this.btnDeleteSegment.AutoSize = true;
+            this.btnDeleteSegment.Text = "Elimina";
+            this.btnDeleteSegment.Click += new System.EventHandler(this.btnDeleteSegment_Click);
+            // 
+            // grpMedia
+            // 
+            this.grpMedia.Controls.Add(this.lbMedia);
+            this.grpMedia.Dock = System.Windows.Forms.DockStyle.Top;
+            this.grpMedia.Height = 100;
+            this.grpMedia.Text = "Media";
+            // 
+            // lbMedia
+            // 
+            this.lbMedia.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.lbMedia.IntegralHeight = false;
+            this.lbMedia.SelectedIndexChanged += new System.EventHandler(this.lbMedia_SelectedIndexChanged);
+            // 
+            // pnlRight
+            // 
+            this.pnlRight.Controls.Add(this.grpCreation);
+            this.pnlRight.Dock = System.Windows.Forms.DockStyle.Right;
+            this.pnlRight.Width = 260;
+            // 
+            // grpCreation
+            // 
+            this.grpCreation.Controls.Add(this.pgCreation);
+            this.grpCreation.Controls.Add(this.pnlCreationButtons);
+            this.grpCreation.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.grpCreation.Text = "Creazione";
+            // 
+            // pgCreation
+            // 
+            this.pgCreation.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.pgCreation.ToolbarVisible = false;
+            // 
+            // pnlCreationButtons
+            // 
+            this.pnlCreationButtons.AutoSize = true;
+            this.pnlCreationButtons.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
+            this.pnlCreationButtons.Controls.Add(this.btnAddTitle);
+            this.pnlCreationButtons.Controls.Add(this.btnAddCreator);
+            this.pnlCreationButtons.Dock = System.Windows.Forms.DockStyle.Bottom;
+            // 
+            // btnAddTitle
+            // 
+            this.btnAddTitle.AutoSize = true;
+            this.btnAddTitle.Text = "Aggiungi titolo";
+            this.btnAddTitle.Click += new System.EventHandler(this.btnAddTitle_Click);
+            // 
+            // btnAddCreator
+            // 
+            this.btnAddCreator.AutoSize = true;
+            this.btnAddCreator.Text = "Aggiungi creatore";
+            this.btnAddCreator.Click += new System.EventHandler(this.btnAddCreator_Click);
+            // 
+            // pnlCentre
+            // 
+            this.pnlCentre.Controls.Add(this.pnlPlayer);
+            this.pnlCentre.Controls.Add(this.pnlControls);
+            this.pnlCentre.Dock = System.Windows.Forms.DockStyle.Fill;
+            // 
+            // pnlPlayer
+            // 
+            this.pnlPlayer.BackColor = System.Drawing.Color.Black;
+            this.pnlPlayer.Dock = System.Windows.Forms.DockStyle.Fill;
+            // 
+            // pnlControls
+            // 
+            this.pnlControls.Controls.Add(this.tbPosition);
+            this.pnlControls.Controls.Add(this.lblTime);
+            this.pnlControls.Controls.Add(this.lblVolume);
+            this.pnlControls.Controls.Add(this.tbVolume);
+            this.pnlControls.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.pnlControls.Height = 45;
+            // 
+            // tbPosition
+            // 
+            this.tbPosition.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.tbPosition.Maximum = 1;
+            this.tbPosition.TickStyle = System.Windows.Forms.TickStyle.None;
+            this.tbPosition.Scroll += new System.EventHandler(this.tbPosition_Scroll);
+            // 
+            // lblTime
+            // 
+            this.lblTime.Dock = System.Windows.Forms.DockStyle.Left;
+            this.lblTime.Text = "0:00:00";
+            this.lblTime.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.lblTime.Width = 70;
+            // 
+            // lblVolume
+            // 
+            this.lblVolume.Dock = System.Windows.Forms.DockStyle.Right;
+            this.lblVolume.Text = "Volume";
+            this.lblVolume.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.lblVolume.Width = 50;
+            // 
+            // tbVolume
+            // 
+            this.tbVolume.Dock = System.Windows.Forms.DockStyle.Right;
+            this.tbVolume.Maximum = 100;
+            this.tbVolume.TickStyle = System.Windows.Forms.TickStyle.None;
+            this.tbVolume.Value = 100;
+            this.tbVolume.Width = 110;
+            this.tbVolume.Scroll += new System.EventHandler(this.tbVolume_Scroll);
+            // 
+            // timer
+            // 
+            this.timer.Interval = 250;
+            this.timer.Tick += new System.EventHandler(this.timer_Tick);
+            // 
+            // splitter1
+            // 
+            this.splitter1.Dock = System.Windows.Forms.DockStyle.Right;
+            // 
+            // splitter2
+            // 
+            this.splitter2.Dock = System.Windows.Forms.DockStyle.Left;
+            // 
+            // AnnotationForm
+            // 
+            this.ClientSize = new System.Drawing.Size(1000, 600);
+            this.Controls.Add(this.pnlCentre);
+            this.Controls.Add(this.splitter1);
+            this.Controls.Add(this.pnlRight);
+            this.Controls.Add(this.splitter2);
+            this.Controls.Add(this.pnlLeft);
+            this.Controls.Add(this.toolStrip);
+            this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.AnnotationForm_FormClosed);
+            this.Shown += new System.EventHandler(this.AnnotationForm_Shown);
+            this.toolStrip.ResumeLayout(false);
+            this.toolStrip.PerformLayout();
+            this.pnlLeft.ResumeLayout(false);
+            this.grpAnnotations.ResumeLayout(false);
+            this.grpAnnotations.PerformLayout();
+            this.pnlAnnotationButtons.ResumeLayout(false);
+            this.pnlAnnotationButtons.PerformLayout();
+            this.grpSegments.ResumeLayout(false);
+            this.grpSegments.PerformLayout();
+            this.pnlSegmentButtons.ResumeLayout(false);
+            this.pnlSegmentButtons.PerformLayout();
+            this.grpMedia.ResumeLayout(false);
+            this.pnlRight.ResumeLayout(false);
+            this.grpCreation.ResumeLayout(false);
+            this.grpCreation.PerformLayout();
+            this.pnlCreationButtons.ResumeLayout(false);
+            this.pnlCreationButtons.PerformLayout();
+            this.pnlCentre.ResumeLayout(false);
+            this.pnlControls.ResumeLayout(false);
+            ((System.ComponentModel.ISupportInitialize)(this.tbPosition)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.tbVolume)).EndInit();
+            this.ResumeLayout(false);
+            this.PerformLayout();
 
-            // Left: media, segments, annotations.
-            lbMedia = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
-            lbMedia.SelectedIndexChanged += new EventHandler(lbMedia_SelectedIndexChanged);
-            lvSegments = NewListView("Inizio", "Fine");
-            lvSegments.SelectedIndexChanged += delegate { FillAnnotations(); };
-            lvSegments.DoubleClick += new EventHandler(lvSegments_DoubleClick);
-            lvAnnotations = NewListView("Tipo", "Testo");
-            Panel pnlLeft = new Panel { Dock = DockStyle.Left, Width = 240 };
-            pnlLeft.Controls.Add(NewGroup("Annotazioni del segmento", DockStyle.Fill, 0, lvAnnotations,
-                NewButton("Parola chiave...", btnAddKeyword_Click), NewButton("Testo libero...", btnAddFreeText_Click),
-                NewButton("Elimina", btnDeleteAnnotation_Click), NewButton("Trova...", btnFind_Click)));
-            pnlLeft.Controls.Add(NewGroup("Segmenti", DockStyle.Top, 230, lvSegments,
-                NewButton("Crea segmenti...", btnCreateSegments_Click), NewButton("Elimina", btnDeleteSegment_Click)));
-            pnlLeft.Controls.Add(NewGroup("Media", DockStyle.Top, 100, lbMedia));
-
-            // Right: the creation.
-            pgCreation = new PropertyGrid { Dock = DockStyle.Fill, ToolbarVisible = false };
-            Panel pnlRight = new Panel { Dock = DockStyle.Right, Width = 260 };
-            pnlRight.Controls.Add(NewGroup("Creazione", DockStyle.Fill, 0, pgCreation,
-                NewButton("Aggiungi titolo", btnAddTitle_Click), NewButton("Aggiungi creatore", btnAddCreator_Click)));
-
-            // Centre: the player with its position and volume.
-            pnlPlayer = new Panel { Dock = DockStyle.Fill, BackColor = Color.Black };
-            tbPosition = new TrackBar { Dock = DockStyle.Fill, TickStyle = TickStyle.None, Maximum = 1 };
-            tbPosition.Scroll += new EventHandler(tbPosition_Scroll);
-            lblTime = new Label { Dock = DockStyle.Left, Width = 70, Text = FormatTime(0), TextAlign = ContentAlignment.MiddleCenter };
-            tbVolume = new TrackBar { Dock = DockStyle.Right, Width = 110, TickStyle = TickStyle.None, Maximum = 100, Value = 100 };
-            tbVolume.Scroll += delegate { if (_player != null) _player.SetVolume(tbVolume.Value); };
-            Label lblVolume = new Label { Dock = DockStyle.Right, Width = 50, Text = "Volume", TextAlign = ContentAlignment.MiddleRight };
-            Panel pnlControls = new Panel { Dock = DockStyle.Bottom, Height = 45 };
-            pnlControls.Controls.AddRange(new Control[] { tbPosition, lblTime, lblVolume, tbVolume });
-            Panel pnlCentre = new Panel { Dock = DockStyle.Fill };
-            pnlCentre.Controls.Add(pnlPlayer);
-            pnlCentre.Controls.Add(pnlControls);
-
-            timer = new Timer { Interval = 250 };
-            timer.Tick += new EventHandler(timer_Tick);
-
-            ClientSize = new Size(1000, 600);
-            WindowState = FormWindowState.Maximized;
-            Controls.Add(pnlCentre);
-            Controls.Add(new Splitter { Dock = DockStyle.Right });
-            Controls.Add(pnlRight);
-            Controls.Add(new Splitter { Dock = DockStyle.Left });
-            Controls.Add(pnlLeft);
-            Controls.Add(toolStrip);
-            FormClosed += new FormClosedEventHandler(AnnotationForm_FormClosed);
-            Shown += delegate { if (lbMedia.Items.Count > 0) lbMedia.SelectedIndex = 0; };
-        }
-
-        private static ListView NewListView(params string[] columns)
-        {
-            ListView listView = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, HideSelection = false, MultiSelect = false };
-            foreach (string column in columns)
-                listView.Columns.Add(column, 130);
-            return listView;
-        }
-
-        private static Button NewButton(string text, EventHandler click)
-        {
-            Button button = new Button { Text = text, AutoSize = true };
-            button.Click += click;
-            return button;
-        }
-
-        /// <summary>
-        /// A group box with its list filling it and its buttons in a row below.
-        /// </summary>
-        private static GroupBox NewGroup(string text, DockStyle dock, int height, Control list, params Button[] buttons)
-        {
-            GroupBox group = new GroupBox { Text = text, Dock = dock, Height = height };
-            FlowLayoutPanel pnlButtons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
-            pnlButtons.Controls.AddRange(buttons);
-            group.Controls.Add(list);
-            group.Controls.Add(pnlButtons);
-            return group;
         }
         #endregion
 
@@ -246,6 +562,36 @@ namespace AVIndexer.Annotation
             {
                 ShowError("Impossibile riprodurre il media", ex);
             }
+        }
+
+        private void btnPlay_Click(object sender, EventArgs e)
+        {
+            if (_player != null)
+                _player.Play();
+        }
+
+        private void btnPause_Click(object sender, EventArgs e)
+        {
+            if (_player != null)
+                _player.Pause();
+        }
+
+        private void btnStop_Click(object sender, EventArgs e)
+        {
+            if (_player != null)
+                _player.Stop();
+        }
+
+        private void tbVolume_Scroll(object sender, EventArgs e)
+        {
+            if (_player != null)
+                _player.SetVolume(tbVolume.Value);
+        }
+
+        private void AnnotationForm_Shown(object sender, EventArgs e)
+        {
+            if (lbMedia.Items.Count > 0)
+                lbMedia.SelectedIndex = 0;
         }
 
         private void ReleasePlayer()
@@ -363,6 +709,11 @@ namespace AVIndexer.Annotation
             FillSegments();
         }
 
+        private void lvSegments_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            FillAnnotations();
+        }
+
         private void lvSegments_DoubleClick(object sender, EventArgs e)
         {
             if (_player != null && SelectedSegment != null)
@@ -383,7 +734,9 @@ namespace AVIndexer.Annotation
                     ListViewItem item;
                     if (annotation is AVKeywordAnnotation)
                     {
-                        List<string> keywords = ((AVKeywordAnnotation)annotation).GetKeywordList().ConvertAll(k => k.Keyword);
+                        List<string> keywords = new List<string>();
+                        foreach (AVKeyword keyword in ((AVKeywordAnnotation)annotation).GetKeywordList())
+                            keywords.Add(keyword.Keyword);
                         item = new ListViewItem(new string[] { "Parola chiave", String.Join(", ", keywords) });
                     }
                     else
@@ -484,29 +837,22 @@ namespace AVIndexer.Annotation
                 MessageBox.Show("Il progetto non ha thesauri con parole chiave", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return null;
             }
-            keywords.Sort((a, b) => String.Compare(a.Keyword, b.Keyword, StringComparison.CurrentCultureIgnoreCase));
+            keywords.Sort(new Comparison<AVKeyword>(CompareKeywords));
+            object[] items = new object[keywords.Count];
+            for (int i = 0; i < keywords.Count; i++)
+                items[i] = new KeywordItem(keywords[i]);
 
-            Form dlg = NewDialog("Scegli una parola chiave", 360, 400);
-            TextBox tbFilter = new TextBox { Location = new Point(10, 10), Width = 340 };
-            ListBox lbKeywords = new ListBox { Location = new Point(10, 40), Size = new Size(340, 310), DisplayMember = "Text" };
-            EventHandler fill = delegate
-            {
-                lbKeywords.Items.Clear();
-                foreach (AVKeyword keyword in keywords)
-                {
-                    if (keyword.Keyword.IndexOf(tbFilter.Text, StringComparison.CurrentCultureIgnoreCase) >= 0)
-                        lbKeywords.Items.Add(new KeywordItem(keyword));
-                }
-            };
-            tbFilter.TextChanged += fill;
-            lbKeywords.DoubleClick += delegate { if (lbKeywords.SelectedItem != null) dlg.DialogResult = DialogResult.OK; };
-            fill(null, null);
-            dlg.Controls.Add(tbFilter);
-            dlg.Controls.Add(lbKeywords);
-            dlg.ActiveControl = tbFilter;
-            if (dlg.ShowDialog(this) != DialogResult.OK || lbKeywords.SelectedItem == null)
+            InputDialog dlg = new InputDialog();
+            dlg.Text = "Scegli una parola chiave";
+            dlg.SetItems(items);
+            if (dlg.ShowDialog(this) != DialogResult.OK || dlg.SelectedItem == null)
                 return null;
-            return ((KeywordItem)lbKeywords.SelectedItem).Keyword;
+            return ((KeywordItem)dlg.SelectedItem).Keyword;
+        }
+
+        private static int CompareKeywords(AVKeyword a, AVKeyword b)
+        {
+            return String.Compare(a.Keyword, b.Keyword, StringComparison.CurrentCultureIgnoreCase);
         }
 
         private class KeywordItem
@@ -518,41 +864,19 @@ namespace AVIndexer.Annotation
                 Keyword = keyword;
             }
 
-            public string Text
+            public override string ToString()
             {
-                get { return String.Format("{0} ({1})", Keyword.Keyword, Keyword.Language); }
+                return String.Format("{0} ({1})", Keyword.Keyword, Keyword.Language);
             }
         }
 
         private string AskText(string title, string prompt, bool multiline)
         {
-            Form dlg = NewDialog(title, 360, multiline ? 170 : 110);
-            dlg.Controls.Add(new Label { Text = prompt, Location = new Point(10, 10), AutoSize = true });
-            TextBox tbText = new TextBox { Location = new Point(10, 30), Width = 340, Multiline = multiline, Height = multiline ? 90 : 20 };
-            dlg.Controls.Add(tbText);
-            dlg.ActiveControl = tbText;
-            if (multiline)
-                dlg.AcceptButton = null;
-            return dlg.ShowDialog(this) == DialogResult.OK ? tbText.Text.Trim() : null;
-        }
-
-        /// <summary>
-        /// A fixed dialog of the given client size with OK and Annulla at its bottom right.
-        /// </summary>
-        private static Form NewDialog(string title, int width, int height)
-        {
-            Form dlg = new Form();
+            InputDialog dlg = new InputDialog();
             dlg.Text = title;
-            dlg.FormBorderStyle = FormBorderStyle.FixedDialog;
-            dlg.StartPosition = FormStartPosition.CenterParent;
-            dlg.MinimizeBox = dlg.MaximizeBox = dlg.ShowInTaskbar = false;
-            dlg.ClientSize = new Size(width, height);
-            Button btnOk = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(width - 166, height - 32) };
-            Button btnCancel = new Button { Text = "Annulla", DialogResult = DialogResult.Cancel, Location = new Point(width - 85, height - 32) };
-            dlg.Controls.AddRange(new Control[] { btnOk, btnCancel });
-            dlg.AcceptButton = btnOk;
-            dlg.CancelButton = btnCancel;
-            return dlg;
+            dlg.Prompt = prompt;
+            dlg.Multiline = multiline;
+            return dlg.ShowDialog(this) == DialogResult.OK ? dlg.Value.Trim() : null;
         }
         #endregion
 
