@@ -12,15 +12,25 @@ namespace AVIndexer.Dialogs {
   /// its objects may have.
   /// </summary>
   public class NewCollectionDialog : Form {
-    private TextBox tbId;
-    private TextBox tbLabel;
-    private TextBox tbTitleIt;
-    private TextBox tbTitleEn;
-    private TextBox tbDescriptionIt;
-    private TextBox tbDescriptionEn;
-    private PictureBox pbPreview;
-    private CheckedListBox clbModels;
-    private Button btnOk;
+    private System.Windows.Forms.Label label1;
+    private System.Windows.Forms.TextBox tbId;
+    private System.Windows.Forms.Label label2;
+    private System.Windows.Forms.TextBox tbLabel;
+    private System.Windows.Forms.Label label3;
+    private System.Windows.Forms.TextBox tbTitleIt;
+    private System.Windows.Forms.Label label4;
+    private System.Windows.Forms.TextBox tbTitleEn;
+    private System.Windows.Forms.Label label5;
+    private System.Windows.Forms.TextBox tbDescriptionIt;
+    private System.Windows.Forms.Label label6;
+    private System.Windows.Forms.TextBox tbDescriptionEn;
+    private System.Windows.Forms.Label label7;
+    private System.Windows.Forms.CheckedListBox clbModels;
+    private System.Windows.Forms.Label label8;
+    private System.Windows.Forms.PictureBox pbPreview;
+    private System.Windows.Forms.Button btnPreview;
+    private System.Windows.Forms.Button btnOk;
+    private System.Windows.Forms.Button btnCancel;
     private Image _preview;
 
     public IAVRepository Repository;
@@ -38,59 +48,214 @@ namespace AVIndexer.Dialogs {
     }
 
     private void InitializeComponent() {
-      tbId = new TextBox();
-      tbLabel = new TextBox();
-      tbTitleIt = new TextBox();
-      tbTitleEn = new TextBox();
-      tbDescriptionIt = new TextBox { Multiline = true, Height = 40, ScrollBars = ScrollBars.Vertical };
-      tbDescriptionEn = new TextBox { Multiline = true, Height = 40, ScrollBars = ScrollBars.Vertical };
-      string[] labels = { "ID", "Etichetta", "Titolo (it)", "Titolo (en)", "Descrizione (it)", "Descrizione (en)" };
-      TextBox[] boxes = { tbId, tbLabel, tbTitleIt, tbTitleEn, tbDescriptionIt, tbDescriptionEn };
-      int y = 12;
-      for (int i = 0; i < boxes.Length; i++) {
-        Controls.Add(new Label { Text = labels[i], AutoSize = true, Location = new Point(10, y + 3) });
-        boxes[i].Location = new Point(110, y);
-        boxes[i].Width = 300;
-        boxes[i].TextChanged += delegate { UpdateUI(); };
-        Controls.Add(boxes[i]);
-        y += boxes[i].Height + 7;
-      }
-      Controls.Add(new Label { Text = "Modelli", AutoSize = true, Location = new Point(10, y + 3) });
-      clbModels = new CheckedListBox { Location = new Point(110, y), Size = new Size(300, 70), CheckOnClick = true };
-      Controls.Add(clbModels);
-      y += 77;
-      Controls.Add(new Label { Text = "Anteprima", AutoSize = true, Location = new Point(10, y + 3) });
-      pbPreview = new PictureBox { Location = new Point(110, y), Size = new Size(96, 72), BorderStyle = BorderStyle.FixedSingle, SizeMode = PictureBoxSizeMode.Zoom };
-      Button btnPreview = new Button { Text = "Sfoglia...", Location = new Point(215, y) };
-      btnPreview.Click += new EventHandler(btnPreview_Click);
-      Controls.Add(pbPreview);
-      Controls.Add(btnPreview);
-      y += 82;
-      btnOk = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(254, y), Enabled = false };
-      Button btnCancel = new Button { Text = "Annulla", DialogResult = DialogResult.Cancel, Location = new Point(335, y) };
-      Controls.Add(btnOk);
-      Controls.Add(btnCancel);
-      AcceptButton = btnOk;
-      CancelButton = btnCancel;
-      ClientSize = new Size(422, y + 35);
-      FormBorderStyle = FormBorderStyle.FixedDialog;
-      MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-      StartPosition = FormStartPosition.CenterParent;
-      Text = "Nuova collezione";
-      Load += new EventHandler(NewCollectionDialog_Load);
+      this.label1 = new System.Windows.Forms.Label();
+      this.tbId = new System.Windows.Forms.TextBox();
+      this.label2 = new System.Windows.Forms.Label();
+      this.tbLabel = new System.Windows.Forms.TextBox();
+      this.label3 = new System.Windows.Forms.Label();
+      this.tbTitleIt = new System.Windows.Forms.TextBox();
+      this.label4 = new System.Windows.Forms.Label();
+      this.tbTitleEn = new System.Windows.Forms.TextBox();
+      this.label5 = new System.Windows.Forms.Label();
+      this.tbDescriptionIt = new System.Windows.Forms.TextBox();
+      this.label6 = new System.Windows.Forms.Label();
+      this.tbDescriptionEn = new System.Windows.Forms.TextBox();
+      this.label7 = new System.Windows.Forms.Label();
+      this.clbModels = new System.Windows.Forms.CheckedListBox();
+      this.label8 = new System.Windows.Forms.Label();
+      this.pbPreview = new System.Windows.Forms.PictureBox();
+      this.btnPreview = new System.Windows.Forms.Button();
+      this.btnOk = new System.Windows.Forms.Button();
+      this.btnCancel = new System.Windows.Forms.Button();
+      ((System.ComponentModel.ISupportInitialize)(this.pbPreview)).BeginInit();
+      this.SuspendLayout();
+      // 
+      // label1
+      // 
+      this.label1.AutoSize = true;
+      this.label1.Location = new System.Drawing.Point(10, 15);
+      this.label1.Text = "ID";
+      // 
+      // tbId
+      // 
+      this.tbId.Location = new System.Drawing.Point(110, 12);
+      this.tbId.Size = new System.Drawing.Size(300, 20);
+      this.tbId.TextChanged += new System.EventHandler(this.tb_TextChanged);
+      // 
+      // label2
+      // 
+      this.label2.AutoSize = true;
+      this.label2.Location = new System.Drawing.Point(10, 42);
+      this.label2.Text = "Etichetta";
+      // 
+      // tbLabel
+      // 
+      this.tbLabel.Location = new System.Drawing.Point(110, 39);
+      this.tbLabel.Size = new System.Drawing.Size(300, 20);
+      this.tbLabel.TextChanged += new System.EventHandler(this.tb_TextChanged);
+      // 
+      // label3
+      // 
+      this.label3.AutoSize = true;
+      this.label3.Location = new System.Drawing.Point(10, 69);
+      this.label3.Text = "Titolo (it)";
+      // 
+      // tbTitleIt
+      // 
+      this.tbTitleIt.Location = new System.Drawing.Point(110, 66);
+      this.tbTitleIt.Size = new System.Drawing.Size(300, 20);
+      this.tbTitleIt.TextChanged += new System.EventHandler(this.tb_TextChanged);
+      // 
+      // label4
+      // 
+      this.label4.AutoSize = true;
+      this.label4.Location = new System.Drawing.Point(10, 96);
+      this.label4.Text = "Titolo (en)";
+      // 
+      // tbTitleEn
+      // 
+      this.tbTitleEn.Location = new System.Drawing.Point(110, 93);
+      this.tbTitleEn.Size = new System.Drawing.Size(300, 20);
+      this.tbTitleEn.TextChanged += new System.EventHandler(this.tb_TextChanged);
+      // 
+      // label5
+      // 
+      this.label5.AutoSize = true;
+      this.label5.Location = new System.Drawing.Point(10, 123);
+      this.label5.Text = "Descrizione (it)";
+      // 
+      // tbDescriptionIt
+      // 
+      this.tbDescriptionIt.Location = new System.Drawing.Point(110, 120);
+      this.tbDescriptionIt.Multiline = true;
+      this.tbDescriptionIt.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
+      this.tbDescriptionIt.Size = new System.Drawing.Size(300, 40);
+      this.tbDescriptionIt.TextChanged += new System.EventHandler(this.tb_TextChanged);
+      // 
+      // label6
+      // 
+      this.label6.AutoSize = true;
+      this.label6.Location = new System.Drawing.Point(10, 170);
+      this.label6.Text = "Descrizione (en)";
+      // 
+      // tbDescriptionEn
+      // 
+      this.tbDescriptionEn.Location = new System.Drawing.Point(110, 167);
+      this.tbDescriptionEn.Multiline = true;
+      this.tbDescriptionEn.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
+      this.tbDescriptionEn.Size = new System.Drawing.Size(300, 40);
+      this.tbDescriptionEn.TextChanged += new System.EventHandler(this.tb_TextChanged);
+      // 
+      // label7
+      // 
+      this.label7.AutoSize = true;
+      this.label7.Location = new System.Drawing.Point(10, 217);
+      this.label7.Text = "Modelli";
+      // 
+      // clbModels
+      // 
+      this.clbModels.CheckOnClick = true;
+      this.clbModels.Location = new System.Drawing.Point(110, 214);
+      this.clbModels.Size = new System.Drawing.Size(300, 70);
+      // 
+      // label8
+      // 
+      this.label8.AutoSize = true;
+      this.label8.Location = new System.Drawing.Point(10, 294);
+      this.label8.Text = "Anteprima";
+      // 
+      // pbPreview
+      // 
+      this.pbPreview.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+      this.pbPreview.Location = new System.Drawing.Point(110, 291);
+      this.pbPreview.Size = new System.Drawing.Size(96, 72);
+      this.pbPreview.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
+      // 
+      // btnPreview
+      // 
+      this.btnPreview.Location = new System.Drawing.Point(215, 291);
+      this.btnPreview.Text = "Sfoglia...";
+      this.btnPreview.Click += new System.EventHandler(this.btnPreview_Click);
+      // 
+      // btnOk
+      // 
+      this.btnOk.DialogResult = System.Windows.Forms.DialogResult.OK;
+      this.btnOk.Enabled = false;
+      this.btnOk.Location = new System.Drawing.Point(254, 373);
+      this.btnOk.Text = "OK";
+      // 
+      // btnCancel
+      // 
+      this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+      this.btnCancel.Location = new System.Drawing.Point(335, 373);
+      this.btnCancel.Text = "Annulla";
+      // 
+      // NewCollectionDialog
+      // 
+      this.AcceptButton = this.btnOk;
+      this.CancelButton = this.btnCancel;
+      this.ClientSize = new System.Drawing.Size(422, 408);
+      this.Controls.Add(this.label1);
+      this.Controls.Add(this.tbId);
+      this.Controls.Add(this.label2);
+      this.Controls.Add(this.tbLabel);
+      this.Controls.Add(this.label3);
+      this.Controls.Add(this.tbTitleIt);
+      this.Controls.Add(this.label4);
+      this.Controls.Add(this.tbTitleEn);
+      this.Controls.Add(this.label5);
+      this.Controls.Add(this.tbDescriptionIt);
+      this.Controls.Add(this.label6);
+      this.Controls.Add(this.tbDescriptionEn);
+      this.Controls.Add(this.label7);
+      this.Controls.Add(this.clbModels);
+      this.Controls.Add(this.label8);
+      this.Controls.Add(this.pbPreview);
+      this.Controls.Add(this.btnPreview);
+      this.Controls.Add(this.btnOk);
+      this.Controls.Add(this.btnCancel);
+      this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+      this.MaximizeBox = false;
+      this.MinimizeBox = false;
+      this.ShowInTaskbar = false;
+      this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+      this.Text = "Nuova collezione";
+      this.Load += new System.EventHandler(this.NewCollectionDialog_Load);
+      ((System.ComponentModel.ISupportInitialize)(this.pbPreview)).EndInit();
+      this.ResumeLayout(false);
+      this.PerformLayout();
+
     }
 
-    public string Id { get { return tbId.Text.Trim(); } set { tbId.Text = value; } }
+    public string Id {
+      get { return tbId.Text.Trim(); }
+      set { tbId.Text = value; }
+    }
 
-    public string Label { get { return tbLabel.Text.Trim(); } set { tbLabel.Text = value; } }
+    public string Label {
+      get { return tbLabel.Text.Trim(); }
+      set { tbLabel.Text = value; }
+    }
 
-    public string TitleIt { get { return tbTitleIt.Text; } set { tbTitleIt.Text = value; } }
+    public string TitleIt {
+      get { return tbTitleIt.Text; }
+      set { tbTitleIt.Text = value; }
+    }
 
-    public string TitleEn { get { return tbTitleEn.Text; } set { tbTitleEn.Text = value; } }
+    public string TitleEn {
+      get { return tbTitleEn.Text; }
+      set { tbTitleEn.Text = value; }
+    }
 
-    public string DescriptionIt { get { return tbDescriptionIt.Text; } set { tbDescriptionIt.Text = value; } }
+    public string DescriptionIt {
+      get { return tbDescriptionIt.Text; }
+      set { tbDescriptionIt.Text = value; }
+    }
 
-    public string DescriptionEn { get { return tbDescriptionEn.Text; } set { tbDescriptionEn.Text = value; } }
+    public string DescriptionEn {
+      get { return tbDescriptionEn.Text; }
+      set { tbDescriptionEn.Text = value; }
+    }
 
     public Image Preview {
       get { return _preview; }
@@ -119,6 +284,10 @@ namespace AVIndexer.Dialogs {
     private void UpdateUI() {
       bool isValidId = Id.Length == 0 || !(Repository is FedoraRepository) || FedoraRepository.IsValidPID(Id);
       btnOk.Enabled = isValidId && Label.Length > 0;
+    }
+
+    private void tb_TextChanged(object sender, EventArgs e) {
+      UpdateUI();
     }
 
     private void NewCollectionDialog_Load(object sender, EventArgs e) {
