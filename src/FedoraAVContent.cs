@@ -175,17 +175,32 @@ namespace AVIndexer
             }
             foreach (AVIndexer.Mpeg7.Mpeg7Type.CreationCoordinatesType cc in c.CreationCoordinates)
             {
+                // The place with an electronic address holds the contacts.
+                if (cc.Location.ElectronicAddress != null)
+                {
+                    if (cc.Location.PostalAddress != null)
+                        creation.CreationCoordinates.PostalAddress = ReadPostalAddress(cc.Location.PostalAddress, new PostalAddress());
+                    creation.CreationCoordinates.Phone = cc.Location.ElectronicAddress.Telephone;
+                    creation.CreationCoordinates.Email = cc.Location.ElectronicAddress.Email;
+                    continue;
+                }
                 Location location = creation.CreationCoordinates.Location;
                 location.Name = cc.Location.Name == null ? "" : cc.Location.Name;
                 location.Region = cc.Location.Region == null ? "" : cc.Location.Region;
-                List<string> lines = cc.Location.PostalAddress.AddressLine;
-                location.PostalAddress.AddressLine1 = lines.Count > 0 ? lines[0] : "";
-                location.PostalAddress.AddressLine2 = lines.Count > 1 ? lines[1] : "";
-                location.PostalAddress.AddressLine3 = lines.Count > 2 ? lines[2] : "";
-                location.PostalAddress.PostingIdentifier = cc.Location.PostalAddress.PostingIdentifier == null ? "" : cc.Location.PostalAddress.PostingIdentifier;
+                ReadPostalAddress(cc.Location.PostalAddress, location.PostalAddress);
                 creation.CreationCoordinates.Date = cc.Date.TimePoint == null ? "" : cc.Date.TimePoint;
             }
             return creation;
+        }
+
+        private static PostalAddress ReadPostalAddress(AVIndexer.Mpeg7.Mpeg7Type.PostalAddressType postalAddress, PostalAddress address)
+        {
+            List<string> lines = postalAddress.AddressLine;
+            address.AddressLine1 = lines.Count > 0 ? lines[0] : "";
+            address.AddressLine2 = lines.Count > 1 ? lines[1] : "";
+            address.AddressLine3 = lines.Count > 2 ? lines[2] : "";
+            address.PostingIdentifier = postalAddress.PostingIdentifier == null ? "" : postalAddress.PostingIdentifier;
+            return address;
         }
         #endregion
 
@@ -268,18 +283,32 @@ namespace AVIndexer
                 c.Creator.Add(ct);
             }
             CreationCoordinates coordinates = creation.CreationCoordinates;
-            PostalAddress address = coordinates.Location.PostalAddress;
             AVIndexer.Mpeg7.Mpeg7Type.CreationCoordinatesType cc = new AVIndexer.Mpeg7.Mpeg7Type.CreationCoordinatesType();
             cc.Location = new AVIndexer.Mpeg7.Mpeg7Type.PlaceType();
             cc.Location.Name = coordinates.Location.Name;
             cc.Location.Region = coordinates.Location.Region;
-            cc.Location.PostalAddress = new AVIndexer.Mpeg7.Mpeg7Type.PostalAddressType();
-            cc.Location.PostalAddress.AddressLine.AddRange(new string[] { address.AddressLine1, address.AddressLine2, address.AddressLine3 });
-            cc.Location.PostalAddress.PostingIdentifier = address.PostingIdentifier;
+            cc.Location.PostalAddress = WritePostalAddress(coordinates.Location.PostalAddress);
             cc.Date = new AVIndexer.Mpeg7.Mpeg7Type.TimeType();
             cc.Date.TimePoint = coordinates.Date;
             c.CreationCoordinates.Add(cc);
+            // The contacts: a second place, with the postal address and an electronic address.
+            AVIndexer.Mpeg7.Mpeg7Type.CreationCoordinatesType contacts = new AVIndexer.Mpeg7.Mpeg7Type.CreationCoordinatesType();
+            contacts.Location = new AVIndexer.Mpeg7.Mpeg7Type.PlaceType();
+            if (coordinates.PostalAddress != null)
+                contacts.Location.PostalAddress = WritePostalAddress(coordinates.PostalAddress);
+            contacts.Location.ElectronicAddress = new AVIndexer.Mpeg7.Mpeg7Type.ElectronicAddressType();
+            contacts.Location.ElectronicAddress.Telephone = coordinates.Phone;
+            contacts.Location.ElectronicAddress.Email = coordinates.Email;
+            c.CreationCoordinates.Add(contacts);
             return c;
+        }
+
+        private static AVIndexer.Mpeg7.Mpeg7Type.PostalAddressType WritePostalAddress(PostalAddress address)
+        {
+            AVIndexer.Mpeg7.Mpeg7Type.PostalAddressType postalAddress = new AVIndexer.Mpeg7.Mpeg7Type.PostalAddressType();
+            postalAddress.AddressLine.AddRange(new string[] { address.AddressLine1, address.AddressLine2, address.AddressLine3 });
+            postalAddress.PostingIdentifier = address.PostingIdentifier;
+            return postalAddress;
         }
 
         private static AVIndexer.Mpeg7.Mpeg7Type.MediaTimeType MediaTime(TimeSpan start, TimeSpan end)

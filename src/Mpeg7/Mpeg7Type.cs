@@ -225,6 +225,14 @@ namespace AVIndexer.Mpeg7
             public string Name;
             public string Region;
             public PostalAddressType PostalAddress;
+            public ElectronicAddressType ElectronicAddress;
+        }
+
+        [XmlType("ElectronicAddressType", Namespace = Mpeg7Type.Namespace)]
+        public class ElectronicAddressType
+        {
+            public string Telephone;
+            public string Email;
         }
 
         [XmlType("PostalAddressType", Namespace = Mpeg7Type.Namespace)]

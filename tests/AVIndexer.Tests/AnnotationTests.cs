@@ -87,6 +87,10 @@ namespace AVIndexer.Tests
             content.Creation.CreationCoordinates.Location.Name = "Roma";
             content.Creation.CreationCoordinates.Location.PostalAddress.AddressLine1 = "Via Roma 1";
             content.Creation.CreationCoordinates.Date = "2020-05-01";
+            content.Creation.CreationCoordinates.PostalAddress = new PostalAddress();
+            content.Creation.CreationCoordinates.PostalAddress.AddressLine1 = "Via Po 2";
+            content.Creation.CreationCoordinates.Phone = "06 1234567";
+            content.Creation.CreationCoordinates.Email = "archivio@example.org";
             content.Save();
             media.DeleteSegment(segments[0].Id);
             content.Save();
@@ -107,6 +111,8 @@ namespace AVIndexer.Tests
                 creation.Creator.Cast<Creator>().Select(c => c.Agent + " " + c.Role));
             Assert.Equal("Via Roma 1 Roma (IT), 2020-05-01",
                 creation.CreationCoordinates.Location.PostalAddress + " " + creation.CreationCoordinates);
+            Assert.Equal(new[] { "Via Po 2", "06 1234567", "archivio@example.org" },
+                new[] { creation.CreationCoordinates.PostalAddress.ToString(), creation.CreationCoordinates.Phone, creation.CreationCoordinates.Email });
         }
 
         [Fact]
