@@ -3,7 +3,7 @@ using System.Drawing;
 namespace AVIndexer.Properties
 {
     /// <summary>
-    /// The program's images: blank 16x16 placeholders for the icons the first commit lacks.
+    /// The program's images: blank 16x16 placeholder icons.
     /// </summary>
     internal static class Resources
     {
