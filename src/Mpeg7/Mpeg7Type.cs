@@ -271,7 +271,7 @@ namespace AVIndexer.Mpeg7
 
         #region Times
         private static Regex _duration = new Regex(
-            @"^(-)?P(?:(\d+)D)?(?:T(?:(\d+)H)?(?:(\d+)M)?(?:(\d+)S)?(?:(\d+)N)?)?(?:(\d+)F)?$");
+            @"^P(?:(\d+)D)?(?:T(?:(\d+)H)?(?:(\d+)M)?(?:(\d+)S)?(?:(\d+)N)?)?(?:(\d+)F)?$");
         private static Regex _timePoint = new Regex(
             @"T(\d+)(?::(\d+)(?::(\d+)(?::(\d+))?)?)?(?:F(\d+))?");
 
@@ -284,9 +284,8 @@ namespace AVIndexer.Mpeg7
             Match m = _duration.Match(mediaDuration.Trim());
             if (!m.Success)
                 throw new FormatException(String.Format("Durata MPEG-7 non valida: '{0}'", mediaDuration));
-            System.TimeSpan ts = new System.TimeSpan(Int(m, 2), Int(m, 3), Int(m, 4), Int(m, 5))
-                + Fraction(m.Groups[6], m.Groups[7]);
-            return m.Groups[1].Success ? ts.Negate() : ts;
+            return new System.TimeSpan(Int(m, 1), Int(m, 2), Int(m, 3), Int(m, 4))
+                + Fraction(m.Groups[5], m.Groups[6]);
         }
 
         /// <summary>

@@ -109,17 +109,15 @@ namespace AVIndexer.Tests
                 creation.CreationCoordinates.Location.PostalAddress + " " + creation.CreationCoordinates);
         }
 
+        /// <summary>
+        /// What the round trip does not cover: a duration with no fraction of a second, and one
+        /// that is not MPEG-7.
+        /// </summary>
         [Fact]
-        public void Mpeg7DurationsAndTimePoints()
+        public void Mpeg7DurationsWithoutFractionOrMalformed()
         {
-            Assert.Equal(new[] { 3723000.0, 192500, 93600000, 10000, 0, -60000 },
-                new[] { "PT1H2M3S", "PT0H3M12S500N1000F", "P1DT2H", "PT10S", "PT0S", "-PT1M" }
-                    .Select(d => Mpeg7Type.TimeSpan(d).TotalMilliseconds));
+            Assert.Equal(3723000, Mpeg7Type.TimeSpan("PT1H2M3S").TotalMilliseconds);
             Assert.Throws<FormatException>(() => Mpeg7Type.TimeSpan("1H"));
-            Assert.Equal(65500, Mpeg7Type.TimeSpanOfTimePoint("T00:01:05:50F100").TotalMilliseconds);
-            TimeSpan ts = new TimeSpan(0, 26, 3, 4, 5);
-            Assert.Equal(ts, Mpeg7Type.TimeSpan(Mpeg7Type.MediaDuration(ts)));
-            Assert.Equal(ts, Mpeg7Type.TimeSpanOfTimePoint(Mpeg7Type.MediaTimePoint(ts)));
         }
 
         [Fact]
