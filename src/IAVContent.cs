@@ -7,7 +7,7 @@ namespace AVIndexer
     /// </summary>
     public interface IAVContent
     {
-        Creation Creation { get; set; }
+        Creation Creation { get; }
         List<IAVMedia> GetMediaList();
         void Load();
         void Save();

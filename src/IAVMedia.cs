@@ -9,12 +9,9 @@ namespace AVIndexer
     public interface IAVMedia
     {
         string Id { get; }
-        IAVContent Content { get; }
-        TimeSpan StartTime { get; set; }
-        TimeSpan EndTime { get; set; }
-        string Label { get; set; }
+        TimeSpan StartTime { get; }
+        TimeSpan EndTime { get; }
         List<IAVSegment> GetSegmentList();
-        IAVSegment GetSegment(string id);
         IAVSegment CreateSegment(TimeSpan start, TimeSpan end);
         void PutSegment(IAVSegment segment);
         void DeleteSegment(string id);

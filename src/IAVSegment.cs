@@ -9,9 +9,8 @@ namespace AVIndexer
     public interface IAVSegment
     {
         string Id { get; }
-        IAVMedia Media { get; }
-        TimeSpan StartTime { get; set; }
-        TimeSpan EndTime { get; set; }
+        TimeSpan StartTime { get; }
+        TimeSpan EndTime { get; }
         List<AVTextAnnotation> GetTextAnnotationList();
         void PutTextAnnotation(AVTextAnnotation annotation);
         AVTextAnnotation CreateTextAnnotation(string type);

@@ -20,12 +20,9 @@ namespace AVIndexer
         void Play();
         void Stop();
         void Pause();
-        int GetDuration();
         int GetTime();
         void SetTime(int ms);
-        int GetVolume();
         void SetVolume(int vol);
         Image GetFrame();
-        MediaPlayerState State { get; }
     }
 }
