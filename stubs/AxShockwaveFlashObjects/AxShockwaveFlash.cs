@@ -1,8 +1,7 @@
 // Stand-in for the Shockwave Flash ActiveX control (a renderer, not rebuilt here): it plays
 // nothing and shows nothing. CallFunction answers the YouTube chromeless player's calls that
 // YouTubePlayerProxy makes, in the Flash external API's XML, from its own state: the cued URL,
-// playing, paused or stopped, the position from the time played, the volume. The duration is
-// unknown to it (getDuration answers 0).
+// playing, paused or stopped, the position from the time played, the volume.
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -57,8 +56,6 @@ namespace AxShockwaveFlashObjects
                     break;
                 case "getCurrentTime":
                     return Answer(_position + _played.Elapsed.TotalSeconds);
-                case "getDuration":
-                    return Answer(0);
                 case "getVolume":
                     return Answer(_volume);
                 default:
