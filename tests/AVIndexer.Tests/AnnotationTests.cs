@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using AVIndexer;
@@ -14,7 +13,7 @@ using Xunit;
 
 namespace AVIndexer.Tests
 {
-    public class AnnotationTests
+    public class AnnotationTests : TestHelpers
     {
         private const string MediaInfoPath = "/usr/bin/mediainfo";
 
@@ -31,13 +30,6 @@ namespace AVIndexer.Tests
             w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
             w.Write("data".ToCharArray()); w.Write(data); w.Write(new byte[data]);
             return stream.ToArray();
-        }
-
-        private static string TempFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(folder);
-            return folder;
         }
 
         [Fact]
@@ -130,10 +122,7 @@ namespace AVIndexer.Tests
             Assert.Equal(new[] { "1000", "audio/vnd.wave" },
                 new[] { local.GetProperty("General", "Duration", null), local.GetProperty("General", "InternetMediaType", null) });
 
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = FreePort();
             HttpListener server = new HttpListener();
             server.Prefixes.Add(String.Format("http://127.0.0.1:{0}/", port));
             server.Start();

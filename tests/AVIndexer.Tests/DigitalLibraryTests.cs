@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -18,7 +17,7 @@ namespace AVIndexer.Tests
     /// <summary>
     /// The stand-in Fedora server, started in-process on a free port with a temporary data folder.
     /// </summary>
-    public class FedoraFixture : IDisposable
+    public class FedoraFixture : TestHelpers
     {
         public const string User = "fedoraAdmin";
         public const string Password = "segreta";
@@ -27,11 +26,7 @@ namespace AVIndexer.Tests
 
         public FedoraFixture()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Server = new FedoraServer.Server(port, DigitalLibraryTests.TempFolder(), User, Password);
+            Server = new FedoraServer.Server(FreePort(), TempFolder(), User, Password);
             Server.Start();
             Url = new Uri(Server.BaseUrl);
         }
@@ -43,42 +38,20 @@ namespace AVIndexer.Tests
             return fedora;
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Server.Stop();
-            DigitalLibraryTests.DeleteTempFolders();
+            base.Dispose();
         }
     }
 
-    public class DigitalLibraryTests : IClassFixture<FedoraFixture>
+    public class DigitalLibraryTests : TestHelpers, IClassFixture<FedoraFixture>
     {
         private readonly FedoraFixture _fedora;
 
         public DigitalLibraryTests(FedoraFixture fedora)
         {
             _fedora = fedora;
-        }
-
-        private static List<string> _tempFolders = new List<string>();
-
-        internal static string TempFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "avindexer-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            _tempFolders.Add(folder);
-            return folder;
-        }
-
-        internal static void DeleteTempFolders()
-        {
-            foreach (string folder in _tempFolders)
-                Directory.Delete(folder, true);
-            _tempFolders.Clear();
-        }
-
-        private static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
         }
 
         private static void Call(object o, string name)
@@ -258,20 +231,7 @@ namespace AVIndexer.Tests
                 dlg.CredentialCache.Add(_fedora.Url, "Basic", new NetworkCredential(FedoraFixture.User, FedoraFixture.Password));
                 ((DigitalLibraryManager)Field(dlg, "_digitalLibraryManager")).OpenFedoraRepository(_fedora.Url);
                 ((TextBox)Field(dlg, "tbPID")).Text = "av:40";
-                Timer timer = new Timer { Interval = 200 };
-                int asked = 0;
-                timer.Tick += delegate
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                    {
-                        asked++;
-                        f.DialogResult = answer;
-                    }
-                };
-                timer.Start();
-                Call(dlg, "btnOk_Click");
-                timer.Stop();
-                Assert.Equal(1, asked);
+                Assert.Equal(1, AnswerMessageBoxes(answer, () => Call(dlg, "btnOk_Click")));
                 Assert.Equal(answer == DialogResult.No, fedora.Get("av:40") != null);
                 Assert.Equal(answer == DialogResult.Yes ? "av:40" : null, dlg.DigitalObjectId);
             }

@@ -7,12 +7,12 @@ using Xunit;
 
 namespace AVIndexer.Tests
 {
-    public class SolutionTests
+    public class SolutionTests : TestHelpers
     {
         [Fact]
         public void SaveAndLoadKeepTheProjectsObjectsAndThesauri()
         {
-            string fileName = Path.GetTempFileName();
+            string fileName = Path.Combine(TempFolder(), "prova.avs");
             Solution solution = new Solution();
             solution.Name = "Prova";
             Project project = new Project(solution);
@@ -39,9 +39,10 @@ namespace AVIndexer.Tests
         {
             Solution solution = new Solution();
             solution.ProjectList.Add(new Project(solution));
-            string notASolution = Path.GetTempFileName();
+            string folder = TempFolder();
+            string notASolution = Path.Combine(folder, "progetto.xml");
             File.WriteAllText(notASolution, "<Project Name='x'/>");
-            string otherVersion = Path.GetTempFileName();
+            string otherVersion = Path.Combine(folder, "vecchia.avs");
             File.WriteAllText(otherVersion, "<Solution Name='x' Version='0.9'><ProjectList/></Solution>");
 
             Assert.Contains("non sembra", Assert.Throws<IOException>(() => solution.Load(notASolution)).Message);
