@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -24,25 +26,32 @@ namespace AVIndexer.Tests
             PlayInAPanel(new VLCPlayerWrapper());
         }
 
+        /// <summary>
+        /// YouTubeMediaPlayer's calls reach the Flash control as the external API's requests that
+        /// it reads (seen in what it keeps), and its answers are read back.
+        /// </summary>
         [Fact]
-        public void YouTubeMediaPlayerCuesPlaysSeeksAndSetsTheVolume()
+        public void YouTubeMediaPlayerSendsItsCallsToTheFlashControlAndReadsTheAnswers()
         {
+            AxShockwaveFlash flash = new AxShockwaveFlash();
             YouTubeMediaPlayer player = new YouTubeMediaPlayer();
-            player.Init(new AxShockwaveFlash());
-            player.Load(new Uri("http://www.youtube.com/v/abcdefghijk"), "application/x-shockwave-flash");
-            Thread.Sleep(100);
-            Assert.Equal(0, player.GetTime());
+            player.Init(flash);
+            player.Load(new Uri("http://www.youtube.com/v/abcdefghijk?hl=it&fs=1"), "application/x-shockwave-flash");
+            Assert.Equal("http://www.youtube.com/v/abcdefghijk?hl=it&fs=1", TestHelpers.Field(flash, "_url"));
+            Stopwatch played = (Stopwatch)TestHelpers.Field(flash, "_played");
             player.Play();
-            Thread.Sleep(300);
-            Assert.InRange(player.GetTime(), 250, 3000);
+            Assert.True(played.IsRunning);
             player.Pause();
-            int held = player.GetTime();
-            Thread.Sleep(100);
-            Assert.Equal(held, player.GetTime());
-            player.SetTime(5000);
-            Assert.Equal(5000, player.GetTime());
+            Assert.False(played.IsRunning);
+            player.SetTime(5250);
+            Assert.Equal(5.25, TestHelpers.Field(flash, "_position"));
+            Assert.Equal(5250, player.GetTime());
             player.SetVolume(40);
-            Assert.Equal(40, player.GetVolume());
+            Assert.Equal(40, TestHelpers.Field(flash, "_volume"));
+            typeof(AxShockwaveFlash).GetField("_volume", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(flash, 73);
+            Assert.Equal(73, player.GetVolume());
+            player.Stop();
+            Assert.Equal(0, player.GetTime());
         }
 
         /// <summary>
