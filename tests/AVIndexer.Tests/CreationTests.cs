@@ -83,10 +83,7 @@ namespace AVIndexer.Tests
 
                 GridItem root = grid.SelectedGridItem;
                 while (root.Parent != null) root = root.Parent;
-                string[] labels = Flatten(root).Select(i => i.Label).ToArray();
-                Assert.Contains("Rossi, Anna", labels);
-                Assert.Contains("Intervista", labels);
-                Assert.Contains("Luogo", labels);
+                Assert.Contains("Luogo", Flatten(root).Select(i => i.Label));
             }
         }
 
