@@ -39,8 +39,6 @@ namespace Aga.Controls.Tree
 
         public object[] FullPath { get { return _path; } }
 
-        public object FirstNode { get { return _path.Length > 0 ? _path[0] : null; } }
-
         public object LastNode { get { return _path.Length > 0 ? _path[_path.Length - 1] : null; } }
 
         public bool IsEmpty() { return _path.Length == 0; }
@@ -73,12 +71,6 @@ namespace Aga.Controls.Tree
         internal TreeModel Model;
 
         public Node() { _nodes = new NodeCollection(this); }
-
-        public Node(string text) : this() { Text = text; }
-
-        public string Text { get; set; }
-
-        public object Tag { get; set; }
 
         public Node Parent { get; internal set; }
 
@@ -150,8 +142,6 @@ namespace Aga.Controls.Tree
         private readonly Node _root = new Node();
 
         public TreeModel() { _root.Model = this; }
-
-        public Node Root { get { return _root; } }
 
         public Collection<Node> Nodes { get { return _root.Nodes; } }
 

@@ -277,7 +277,10 @@ namespace AVIndexer.Tests
             cbURL.Text = _fedora.Url.AbsoluteUri;
             dlg.Repository = repository;
             TreeViewAdv tvCollections = (TreeViewAdv)Field(dlg, "tvCollections");
-            tvCollections.SelectedNode = tvCollections.AllNodes.First();
+            // A click on the first row, under the column headers.
+            int y = (int)typeof(TreeViewAdv).GetProperty("HeaderHeight", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tvCollections) + 2;
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(tvCollections, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 200, y, 0) });
             Assert.False(ok(fedora, _fedora.Url.AbsoluteUri, "demo:1", "Intervista"));
             ((ComboBox)Field(dlg, "cbContentModel")).SelectedIndex = 0;
             Assert.True(ok(fedora, _fedora.Url.AbsoluteUri, "demo:1", "Intervista"));
