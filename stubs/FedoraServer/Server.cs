@@ -3,8 +3,7 @@
 // (one subfolder per object: object.xml with the properties, one file per datastream content).
 // Reads are open; writes need the HTTP Basic credentials given to it; credentials that are sent
 // and wrong are refused on any call. Not Fedora: findObjects answers in one page (no session
-// token), ingest makes empty objects only (no FOXML), no versions, no XACML, and the content of a
-// redirected or external datastream is a redirect to its location.
+// token), ingest makes empty objects only (no FOXML), no versions, no XACML.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,7 +50,7 @@ namespace FedoraServer
                 for (int i = 0; i < kinds.Length; i += 2)
                 {
                     string pid = "fedora-system:" + kinds[i] + "-3.0";
-                    Ingest(pid, "Content Model Object for " + kinds[i + 1], new byte[0]);
+                    Ingest(pid, "Content Model Object for " + kinds[i + 1]);
                     string rels = "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\"><rdf:Description rdf:about=\"info:fedora/" + pid + "\">" +
                         "<hasModel xmlns=\"info:fedora/fedora-system:def/model#\" rdf:resource=\"info:fedora/fedora-system:ContentModel-3.0\"/></rdf:Description></rdf:RDF>";
                     AddDatastream(LoadObject(pid), "RELS-EXT", "X", "RDF Statements about this object", "application/rdf+xml", null, Encoding.UTF8.GetBytes(rels));
@@ -142,7 +141,7 @@ namespace FedoraServer
                         Send(context, 200, "text/xml", FindObjects(request.QueryString["query"], request.QueryString["terms"]));
                         break;
                     case "POST 3":
-                        string pid = Ingest(parts[2], request.QueryString["label"], body);
+                        string pid = Ingest(parts[2], request.QueryString["label"]);
                         Send(context, 201, "text/plain", Encoding.UTF8.GetBytes(pid));
                         break;
                     case "GET 3":
@@ -226,10 +225,8 @@ namespace FedoraServer
         /// POST /objects/{pid|new}?label: an empty object with the DC that Fedora makes; "new"
         /// takes the next changeme:n.
         /// </summary>
-        private string Ingest(string pid, string label, byte[] body)
+        private string Ingest(string pid, string label)
         {
-            if (body.Length > 0)
-                throw new FedoraError(400, "The stand-in ingests empty objects only, not FOXML");
             if (pid == "new")
             {
                 int n = 0;
@@ -279,7 +276,7 @@ namespace FedoraServer
 
         /// <summary>
         /// POST (add) or PUT (modify) /objects/{pid}/datastreams/{dsid}: the body is the content;
-        /// the query's controlGroup, dsLabel, mimeType, dsLocation, dsState are kept.
+        /// an added one keeps the query's controlGroup, dsLabel, mimeType and dsLocation.
         /// </summary>
         private XmlElement WriteDatastream(string pid, string dsId, bool add, HttpListenerRequest request, byte[] body)
         {
@@ -297,48 +294,18 @@ namespace FedoraServer
                     throw new FedoraError(400, "dsLocation is needed for control group " + controlGroup);
                 if ((controlGroup == "M" || controlGroup == "X") && body.Length == 0)
                     throw new FedoraError(400, "The stand-in needs the content in the request body");
-                CheckXml(controlGroup, body);
                 string mimeType = request.QueryString["mimeType"] ?? request.ContentType;
                 AddDatastream(document, dsId, controlGroup, request.QueryString["dsLabel"], mimeType, controlGroup == "R" || controlGroup == "E" ? location : null, body.Length > 0 ? body : null);
                 return Datastream(document, dsId);
             }
             XmlElement datastream = Datastream(document, dsId);
-            CheckXml(datastream.GetAttribute("controlGroup"), body);
-            string[,] names = { { "dsLabel", "label" }, { "mimeType", "mimeType" }, { "dsLocation", "location" }, { "dsState", "state" } };
-            for (int i = 0; i < names.GetLength(0); i++)
-            {
-                if (request.QueryString[names[i, 0]] != null)
-                    datastream.SetAttribute(names[i, 1], request.QueryString[names[i, 0]]);
-            }
-            SaveObject(document);
             if (body.Length > 0)
                 File.WriteAllBytes(ContentFile(pid, dsId), body);
             return datastream;
         }
 
-        private static void CheckXml(string controlGroup, byte[] body)
-        {
-            if (controlGroup != "X" || body.Length == 0)
-                return;
-            try
-            {
-                new XmlDocument().Load(new MemoryStream(body));
-            }
-            catch (XmlException ex)
-            {
-                throw new FedoraError(500, "org.fcrepo.server.errors.ValidationException: inline XML is not well-formed: " + ex.Message);
-            }
-        }
-
         private void SendContent(HttpListenerContext context, string pid, XmlElement datastream)
         {
-            string controlGroup = datastream.GetAttribute("controlGroup");
-            if (controlGroup == "R" || controlGroup == "E")
-            {
-                context.Response.Redirect(datastream.GetAttribute("location"));
-                context.Response.Close();
-                return;
-            }
             string mimeType = datastream.GetAttribute("mimeType");
             Send(context, 200, mimeType.Length > 0 ? mimeType : "application/octet-stream", File.ReadAllBytes(ContentFile(pid, datastream.GetAttribute("id"))));
         }
@@ -409,8 +376,8 @@ namespace FedoraServer
             XmlElement o = document.DocumentElement;
             string pid = o.GetAttribute("pid");
             string xml = String.Format("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<objectProfile xmlns=\"http://www.fedora.info/definitions/1/0/access/\" pid=\"{0}\">\n" +
-                "  <objLabel>{1}</objLabel>\n  <objOwnerId>fedoraAdmin</objOwnerId>\n  <objModels>\n    <model>info:fedora/fedora-system:FedoraObject-3.0</model>\n  </objModels>\n" +
-                "  <objCreateDate>{2}</objCreateDate>\n  <objLastModDate>{2}</objLastModDate>\n  <objState>A</objState>\n</objectProfile>\n",
+                "  <objLabel>{1}</objLabel>\n" +
+                "  <objCreateDate>{2}</objCreateDate>\n  <objLastModDate>{2}</objLastModDate>\n</objectProfile>\n",
                 SecurityElement.Escape(pid), SecurityElement.Escape(o.GetAttribute("label")), o.GetAttribute("created"));
             return Encoding.UTF8.GetBytes(xml);
         }
@@ -437,8 +404,8 @@ namespace FedoraServer
             string file = ContentFile(pid, dsId);
             string xml = String.Format("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<datastreamProfile xmlns=\"http://www.fedora.info/definitions/1/0/management/\" pid=\"{0}\" dsID=\"{1}\">\n" +
                 "  <dsLabel>{2}</dsLabel>\n  <dsVersionID>{1}.0</dsVersionID>\n  <dsCreateDate>{3}</dsCreateDate>\n  <dsState>{4}</dsState>\n  <dsMIME>{5}</dsMIME>\n" +
-                "  <dsControlGroup>{6}</dsControlGroup>\n  <dsSize>{7}</dsSize>\n  <dsVersionable>true</dsVersionable>\n  <dsLocation>{8}</dsLocation>\n" +
-                "  <dsLocationType>{9}</dsLocationType>\n  <dsChecksumType>DISABLED</dsChecksumType>\n  <dsChecksum>none</dsChecksum>\n</datastreamProfile>\n",
+                "  <dsControlGroup>{6}</dsControlGroup>\n  <dsSize>{7}</dsSize>\n  <dsLocation>{8}</dsLocation>\n" +
+                "  <dsLocationType>{9}</dsLocationType>\n</datastreamProfile>\n",
                 SecurityElement.Escape(pid), SecurityElement.Escape(dsId), SecurityElement.Escape(datastream.GetAttribute("label")), datastream.GetAttribute("created"),
                 datastream.GetAttribute("state"), SecurityElement.Escape(datastream.GetAttribute("mimeType")), controlGroup,
                 File.Exists(file) ? new FileInfo(file).Length : 0, SecurityElement.Escape(location), controlGroup == "R" || controlGroup == "E" ? "URL" : "INTERNAL_ID");
