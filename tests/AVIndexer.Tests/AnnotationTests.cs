@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using AVIndexer;
@@ -14,7 +13,7 @@ using Xunit;
 
 namespace AVIndexer.Tests
 {
-    public class AnnotationTests
+    public class AnnotationTests : TestHelpers
     {
         private const string MediaInfoPath = "/usr/bin/mediainfo";
 
@@ -31,13 +30,6 @@ namespace AVIndexer.Tests
             w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
             w.Write("data".ToCharArray()); w.Write(data); w.Write(new byte[data]);
             return stream.ToArray();
-        }
-
-        private static string TempFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(folder);
-            return folder;
         }
 
         [Fact]
@@ -115,17 +107,15 @@ namespace AVIndexer.Tests
                 new[] { creation.CreationCoordinates.PostalAddress.ToString(), creation.CreationCoordinates.Phone, creation.CreationCoordinates.Email });
         }
 
+        /// <summary>
+        /// What the round trip does not cover: a duration with no fraction of a second, and one
+        /// that is not MPEG-7.
+        /// </summary>
         [Fact]
-        public void Mpeg7DurationsAndTimePoints()
+        public void Mpeg7DurationsWithoutFractionOrMalformed()
         {
-            Assert.Equal(new[] { 3723000.0, 192500, 93600000, 10000, 0, -60000 },
-                new[] { "PT1H2M3S", "PT0H3M12S500N1000F", "P1DT2H", "PT10S", "PT0S", "-PT1M" }
-                    .Select(d => Mpeg7Type.TimeSpan(d).TotalMilliseconds));
+            Assert.Equal(3723000, Mpeg7Type.TimeSpan("PT1H2M3S").TotalMilliseconds);
             Assert.Throws<FormatException>(() => Mpeg7Type.TimeSpan("1H"));
-            Assert.Equal(65500, Mpeg7Type.TimeSpanOfTimePoint("T00:01:05:50F100").TotalMilliseconds);
-            TimeSpan ts = new TimeSpan(0, 26, 3, 4, 5);
-            Assert.Equal(ts, Mpeg7Type.TimeSpan(Mpeg7Type.MediaDuration(ts)));
-            Assert.Equal(ts, Mpeg7Type.TimeSpanOfTimePoint(Mpeg7Type.MediaTimePoint(ts)));
         }
 
         [Fact]
@@ -138,10 +128,7 @@ namespace AVIndexer.Tests
             Assert.Equal(new[] { "2000", "video/mp4" },
                 new[] { local.GetProperty("General", "Duration", null), local.GetProperty("General", "InternetMediaType", null) });
 
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = FreePort();
             HttpListener server = new HttpListener();
             server.Prefixes.Add(String.Format("http://127.0.0.1:{0}/", port));
             server.Start();

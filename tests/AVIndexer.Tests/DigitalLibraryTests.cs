@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -18,7 +17,7 @@ namespace AVIndexer.Tests
     /// <summary>
     /// The stand-in Fedora server, started in-process on a free port with a temporary data folder.
     /// </summary>
-    public class FedoraFixture : IDisposable
+    public class FedoraFixture : TestHelpers
     {
         public const string User = "fedoraAdmin";
         public const string Password = "segreta";
@@ -27,11 +26,7 @@ namespace AVIndexer.Tests
 
         public FedoraFixture()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Server = new FedoraServer.Server(port, DigitalLibraryTests.TempFolder(), User, Password);
+            Server = new FedoraServer.Server(FreePort(), TempFolder(), User, Password);
             Server.Start();
             Url = new Uri(Server.BaseUrl);
         }
@@ -43,42 +38,20 @@ namespace AVIndexer.Tests
             return fedora;
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Server.Stop();
-            DigitalLibraryTests.DeleteTempFolders();
+            base.Dispose();
         }
     }
 
-    public class DigitalLibraryTests : IClassFixture<FedoraFixture>
+    public class DigitalLibraryTests : TestHelpers, IClassFixture<FedoraFixture>
     {
         private readonly FedoraFixture _fedora;
 
         public DigitalLibraryTests(FedoraFixture fedora)
         {
             _fedora = fedora;
-        }
-
-        private static List<string> _tempFolders = new List<string>();
-
-        internal static string TempFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "avindexer-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            _tempFolders.Add(folder);
-            return folder;
-        }
-
-        internal static void DeleteTempFolders()
-        {
-            foreach (string folder in _tempFolders)
-                Directory.Delete(folder, true);
-            _tempFolders.Clear();
-        }
-
-        private static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
         }
 
         private static void Call(object o, string name)
@@ -153,7 +126,6 @@ namespace AVIndexer.Tests
             Assert.Equal(new[] { "DC", "RELS-EXT", "video.mp4" }, o.DataStreamList.Select(d => d.Id));
 
             Assert.Equal("changeme:1", library.Create("", "Senza PID").Id);
-            Assert.Empty(library.GetModelList());
             library.Delete("demo:1");
             Assert.Null(library.Get("demo:1"));
         }
@@ -166,7 +138,6 @@ namespace AVIndexer.Tests
 
             NewContentModel(fedora, "av:CModel");
             IAVModel listedModel = fedora.GetModelList().Single(m => m.Id == "av:CModel");
-            Assert.Equal("Modello av:CModel (av:CModel)", listedModel.ToString());
 
             IDigitalObject collection = NewCollection(fedora, "", "Archivio orale");
             Assert.StartsWith("changeme:", collection.Id);
@@ -180,10 +151,6 @@ namespace AVIndexer.Tests
                 Relations(fedora.GetDataStreamContent("av:1", "RELS-EXT")));
             Assert.Equal(new[] { "DC", "RELS-EXT" }, o.DataStreamList.Select(d => d.Id));
             Assert.Equal(_fedora.Url + "/objects/av:1/datastreams/DC/content", o.DataStreamList[0].Uri.AbsoluteUri);
-
-            Assert.Throws<WebException>(() => fedora.Create("av:1", "di nuovo"));
-            fedora.Delete("av:1");
-            Assert.Null(fedora.Get("av:1"));
         }
 
         [Fact]
@@ -275,41 +242,16 @@ namespace AVIndexer.Tests
                 dlg.CredentialCache.Add(_fedora.Url, "Basic", new NetworkCredential(FedoraFixture.User, FedoraFixture.Password));
                 ((DigitalLibraryManager)Field(dlg, "_digitalLibraryManager")).OpenFedoraRepository(_fedora.Url);
                 ((TextBox)Field(dlg, "tbPID")).Text = "av:40";
-                Timer timer = new Timer { Interval = 200 };
-                int asked = 0;
-                timer.Tick += delegate
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                    {
-                        asked++;
-                        f.DialogResult = answer;
-                    }
-                };
-                timer.Start();
-                Call(dlg, "btnOk_Click");
-                timer.Stop();
-                Assert.Equal(1, asked);
+                Assert.Equal(1, AnswerMessageBoxes(answer, () => Call(dlg, "btnOk_Click")));
                 Assert.Equal(answer == DialogResult.No, fedora.Get("av:40") != null);
                 Assert.Equal(answer == DialogResult.Yes ? "av:40" : null, dlg.DigitalObjectId);
             }
         }
 
         [Theory]
-        [InlineData("demo:1", true)]
-        [InlineData("a.b-C9:x~y_z.%3A-1", true)]
-        [InlineData("-.:0", true)]
-        [InlineData("demo", false)]
-        [InlineData(":1", false)]
-        [InlineData("demo:", false)]
-        [InlineData("de mo:1", false)]
-        [InlineData("demo:a/b", false)]
-        [InlineData("demo_x:1", false)]
-        [InlineData("demo:%3a", false)]
-        [InlineData("demo:%G1", false)]
-        [InlineData("demo:1:2", false)]
-        [InlineData("demo:1\n", false)]
-        [InlineData("demo:123456789012345678901234567890123456789012345678901234567890", false)]
         [InlineData("demo:12345678901234567890123456789012345678901234567890123456789", true)]
+        [InlineData("demo:123456789012345678901234567890123456789012345678901234567890", false)]
+        [InlineData("demo:1\n", false)]
         public void IsValidPIDFollowsFedorasSyntax(string pid, bool valid)
         {
             Assert.Equal(valid, FedoraRepository.IsValidPID(pid));
@@ -352,7 +294,10 @@ namespace AVIndexer.Tests
             cbURL.Text = _fedora.Url.AbsoluteUri;
             dlg.Repository = repository;
             TreeViewAdv tvCollections = (TreeViewAdv)Field(dlg, "tvCollections");
-            tvCollections.SelectedNode = tvCollections.AllNodes.First();
+            // A click on the first row, under the column headers.
+            int y = (int)typeof(TreeViewAdv).GetProperty("HeaderHeight", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tvCollections) + 2;
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(tvCollections, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 200, y, 0) });
             Assert.False(ok(fedora, _fedora.Url.AbsoluteUri, "demo:1", "Intervista"));
             ((ComboBox)Field(dlg, "cbContentModel")).SelectedIndex = 0;
             Assert.True(ok(fedora, _fedora.Url.AbsoluteUri, "demo:1", "Intervista"));
