@@ -7,6 +7,10 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 
+// Mono's Windows Forms and libgdiplus are not safe to use from several threads at once: the test
+// classes, which all make forms, run one after the other.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace AVIndexer.Tests
 {
     /// <summary>
