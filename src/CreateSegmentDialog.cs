@@ -403,7 +403,7 @@ namespace AVIndexer
 
         void SetStartTime(TimeSpan ts)
         {
-            nudStartHH.Value = ts.Hours;
+            nudStartHH.Value = (int)ts.TotalHours;
             nudStartMM.Value = ts.Minutes;
             nudStartSS.Value = ts.Seconds;
         }
@@ -415,7 +415,7 @@ namespace AVIndexer
 
         void SetEndTime(TimeSpan ts)
         {
-            nudEndHH.Value = ts.Hours;
+            nudEndHH.Value = Math.Min((int)ts.TotalHours, nudEndHH.Maximum);
             nudEndMM.Value = ts.Minutes;
             nudEndSS.Value = ts.Seconds;
         }
@@ -428,7 +428,7 @@ namespace AVIndexer
         void SetDuration(TimeSpan ts)
         {
             _userGenerated = false;
-            nudHH.Value = ts.Hours;
+            nudHH.Value = (int)ts.TotalHours;
             nudMM.Value = (int)ts.Minutes;
             nudSS.Value = (int)ts.Seconds;
             _userGenerated = true;
@@ -453,11 +453,14 @@ namespace AVIndexer
         }
 
         /// <summary>
-        /// End changed: keep the start and recompute the duration as end minus start.
+        /// End changed: keep the start and recompute the duration as end minus start. An end
+        /// before the start is put back at the start, so the duration is zero.
         /// </summary>
         private void AdjustDuration()
         {
             _userGenerated = false;
+            if (GetEndTime() < GetStartTime())
+                SetEndTime(GetStartTime());
             SetDuration(GetEndTime() - GetStartTime());
             _userGenerated = true;
         }
@@ -486,6 +489,8 @@ namespace AVIndexer
             if (!_userGenerated)
                 return;
 
+            if (nudMM.Value == 60 && nudHH.Value == nudHH.Maximum)
+                nudMM.Value = 59;
             if (nudMM.Value == 60)
             {
                 nudMM.Value = 0;
@@ -520,6 +525,8 @@ namespace AVIndexer
             if (!_userGenerated)
                 return;
 
+            if (nudStartMM.Value == 60 && nudStartHH.Value == nudStartHH.Maximum)
+                nudStartMM.Value = 59;
             if (nudStartMM.Value == 60)
             {
                 nudStartMM.Value = 0;
@@ -549,6 +556,8 @@ namespace AVIndexer
             if (!_userGenerated)
                 return;
 
+            if (nudEndMM.Value == 60 && nudEndHH.Value == nudEndHH.Maximum)
+                nudEndMM.Value = 59;
             if (nudEndMM.Value == 60)
             {
                 nudEndMM.Value = 0;

@@ -41,6 +41,9 @@ namespace AVIndexer.Tests
             dlg.Duration = TimeSpan.FromSeconds(10);
             dlg.Shown += delegate { dlg.Controls.OfType<Button>().Single(b => b.Text == "Ok").PerformClick(); };
             Assert.Equal(DialogResult.OK, dlg.ShowDialog());
+            // An end lowered before the start goes back to the start, with a zero duration.
+            ((NumericUpDown)Field(dlg, "nudEndMM")).Value = 0;
+            Assert.Equal(new[] { 0m, 1m, 5m, 0m }, new[] { "nudEndHH", "nudEndMM", "nudEndSS", "nudSS" }.Select(n => ((NumericUpDown)Field(dlg, n)).Value));
 
             FedoraAVMedia media = new FedoraAVMedia(null, "VIDEO", "file:///tmp/VIDEO", new MediaInfo());
             AnnotationForm.CreateSegments(media, dlg.Count, dlg.StartTime, dlg.Duration);
