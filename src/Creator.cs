@@ -133,6 +133,9 @@ namespace AVIndexer
         public Creator(Role role, Agent agent)
         {
             _role = role;
+            _name = "";
+            _familyName = "";
+            _givenName = "";
 
             // Only the exact types Person and Organization are matched; for any other Agent the
             // type stays Person and the agent stays null.

@@ -51,6 +51,11 @@ namespace AVIndexer.Tests
             Assert.Equal(Role.Interviewer, creator.Role);
             Assert.NotNull(creator.AsOrganization);
             Assert.Null(creator.AsPerson);
+
+            // A creator loaded as an organization and turned into a person has empty names.
+            Creator loaded = new Creator(Role.Producer, new Organization("Istituto Luce"));
+            agentType.SetValue(loaded, agentType.Converter.ConvertFromString("Persona"));
+            Assert.Equal("", loaded.AsPerson.ToString());
         }
 
         [Fact]
