@@ -94,8 +94,7 @@ namespace AVIndexer
             return null;
         }
         /// <summary>
-        /// Every node reports itself as expandable, including digital objects, whose children come
-        /// back as null.
+        /// Digital objects and thesauri are leaves; the solution, projects and folders expand.
         /// </summary>
         public bool IsLeaf(TreePath treePath)
         {
@@ -107,9 +106,9 @@ namespace AVIndexer
                 return false;
             if (treePath.LastNode.GetType() == typeof(DigitalObject))
             {
-                return false;
+                return true;
             }
-            return false;
+            return treePath.LastNode.GetType() == typeof(DigitalResource);
         }
 
         #endregion
@@ -211,7 +210,8 @@ namespace AVIndexer
             _modified = true;
         }
         /// <summary>
-        /// FileName is set before reading, because Read resolves relative URLs against it.
+        /// FileName is set before reading, because Read resolves relative URLs against it; a file
+        /// that Read refuses gives the previous FileName back.
         /// </summary>
         public void Load(String fileName)
         {
@@ -220,11 +220,21 @@ namespace AVIndexer
             XmlTextReader reader = new XmlTextReader(stream);
             // Disables external entity and DTD resolution while parsing the solution file.
             reader.XmlResolver = null;
+            String previousFileName = _fileName;
             _fileName = fileName;
-            // If Read throws, the reader and stream are not closed, and FileName already points at
-            // the failed file.
-            Read(reader);
-            reader.Close();
+            try
+            {
+                Read(reader);
+            }
+            catch
+            {
+                _fileName = previousFileName;
+                throw;
+            }
+            finally
+            {
+                reader.Close();
+            }
         }
         /// <summary>
         /// Changes the target file before writing, acting as "save as".
@@ -247,8 +257,14 @@ namespace AVIndexer
                 writer.Formatting = Formatting.Indented;
                 writer.Indentation = 2;
                 writer.IndentChar = ' ';
-                Write(writer);
-                writer.Close();
+                try
+                {
+                    Write(writer);
+                }
+                finally
+                {
+                    writer.Close();
+                }
                 _modified = false;
             }
         }

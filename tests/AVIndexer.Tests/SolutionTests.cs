@@ -48,6 +48,8 @@ namespace AVIndexer.Tests
             Assert.Contains("non sembra", Assert.Throws<IOException>(() => solution.Load(notASolution)).Message);
             Assert.Contains("versione", Assert.Throws<IOException>(() => solution.Load(otherVersion)).Message);
             Assert.Single(solution.ProjectList);
+            solution.Save();
+            Assert.Contains("0.9", File.ReadAllText(otherVersion));
         }
 
         [Fact]
