@@ -17,7 +17,7 @@ namespace AVIndexer
         public Uri Load(string fileName)
         {
             SkosThesaurus thesaurus = SkosThesaurus.Load(fileName);
-            Uri uri = new Uri(String.Format("file://{0}",fileName));
+            Uri uri = new Uri(Path.GetFullPath(fileName));
             Add(uri, thesaurus);
             return uri;
         }
@@ -26,16 +26,24 @@ namespace AVIndexer
         {
             if (url.IsFile)
             {
-                Load(url.LocalPath);
+                Add(url, SkosThesaurus.Load(url.LocalPath));
             } 
             else 
             {
                 // A remote thesaurus is first downloaded to a new temporary file, because
-                // SkosThesaurus.Load reads from a file name.
+                // SkosThesaurus.Load reads from a file name; the file is deleted once read.
                 String tempFileName = Path.GetTempFileName();
                 WebClient wc = new WebClient();
-                wc.DownloadFile(url, tempFileName);
-                Add(url, SkosThesaurus.Load(tempFileName));
+                try
+                {
+                    wc.DownloadFile(url, tempFileName);
+                    Add(url, SkosThesaurus.Load(tempFileName));
+                }
+                finally
+                {
+                    wc.Dispose();
+                    File.Delete(tempFileName);
+                }
             }
             return url;
         }
