@@ -14,7 +14,7 @@ namespace AVIndexer.Dialogs
     public class IngestDialog : Form
     {
         /// <summary>
-        /// One row of the Datastream tab. SourceUrl is fixed and is the dictionary key; NewUrl
+        /// One row of the Datastream tab. Id is the dictionary key; SourceUrl is fixed; NewUrl
         /// starts equal to it and is what the user edits.
         /// </summary>
         public class UriMapping : Node
@@ -153,8 +153,8 @@ namespace AVIndexer.Dialogs
         {
             _dataStreamMapping.Clear();
             // Rebuilt from scratch on every call, so any edits made in the Datastream tab are lost
-            // each time an archive is opened. Entries are keyed by source URL, so two data streams
-            // with the same URL make Add throw.
+            // each time an archive is opened. Entries are keyed by data stream id, which is unique
+            // in the object even where two data streams have the same URL.
             foreach (DataStream d in DigitalObject.DataStreamList)
             {
                 string sourceUrl = d.Uri.AbsoluteUri;
@@ -174,7 +174,7 @@ namespace AVIndexer.Dialogs
                     controlGroup = "M (Gestito)";
                 }
                 UriMapping u = new UriMapping(d.Id, new Uri(sourceUrl), controlGroup);
-                _dataStreamMapping.Add(u.SourceUrl, u);
+                _dataStreamMapping.Add(u.Id, u);
             }
         }
 
@@ -195,7 +195,7 @@ namespace AVIndexer.Dialogs
 
         /// <summary>
         /// Only single-node edits are handled. The edited mapping is stored again under its
-        /// unchanged SourceUrl key, and the whole model is rebuilt so the view shows the new
+        /// unchanged Id key, and the whole model is rebuilt so the view shows the new
         /// values.
         /// </summary>
         private void treeViewAdv1_NodesChanged(object sender, TreeModelEventArgs e)
@@ -203,7 +203,7 @@ namespace AVIndexer.Dialogs
             if (e.Children.Length == 1)
             {
                 UriMapping u = (UriMapping)e.Children[0];
-                _dataStreamMapping[u.SourceUrl] = u;
+                _dataStreamMapping[u.Id] = u;
                 LoadDataStreamMappingModel();
             }
         }

@@ -200,6 +200,9 @@ namespace AVIndexer.Tests
             FedoraRepository fedora = _fedora.Open();
             fedora.Create("av:30", "Remota");
             fedora.addDatastream("av:30", "MPEG-7", "M", null, null, "MPEG-7", true, "A", null, "DISABLED", null, "text/xml", null, Encoding.UTF8.GetBytes("<Mpeg7/>"));
+            // Two redirected streams at one URL: a row each.
+            foreach (string id in new[] { "video", "audio" })
+                fedora.addDatastream("av:30", id, "R", "http://media.example.org/intervista.mp4", null, id, true, "A", null, "DISABLED", null, null, null, null);
 
             foreach (DigitalObject o in new[] { library.Get("src:2"), fedora.Get("av:30") })
             {
@@ -209,6 +212,7 @@ namespace AVIndexer.Tests
                 Dictionary<string, string> groups = dlg.DataStreamMapping.Values.ToDictionary(m => m.Id, m => m.ControlGroup);
                 Assert.Equal("M (Gestito)", groups["MPEG-7"]);
                 Assert.Equal(o.Uri.IsFile ? "M (Gestito)" : "R (Rediretto)", groups["DC"]);
+                Assert.Equal(o.DataStreamList.Count, groups.Count);
             }
         }
 
