@@ -297,9 +297,9 @@ namespace AVIndexer.Dialogs
                 string folder = folderBrowserDialog1.SelectedPath;
                 cbURL.Text = new Uri(folder).AbsoluteUri;
                 cbType.SelectedIndex = 0;
-                if (!cbURL.Items.Contains(folder))
+                if (!cbURL.Items.Contains(cbURL.Text))
                 {
-                    cbURL.Items.Add(folder);
+                    cbURL.Items.Add(cbURL.Text);
                 }
             }
         }

@@ -555,8 +555,8 @@ namespace AVIndexer.Dialogs {
         cbURL.Text = new System.Uri(path).AbsoluteUri;
         // Index 0 is the file system type, which Load adds first.
         cbType.SelectedIndex = 0;
-        if (!cbURL.Items.Contains(path)) {
-          cbURL.Items.Add(path);
+        if (!cbURL.Items.Contains(cbURL.Text)) {
+          cbURL.Items.Add(cbURL.Text);
         }
       }
       UpdateUI();

@@ -314,6 +314,16 @@ namespace AVIndexer.Tests
             Assert.Equal(fedora, cbType.Text);
             cbURL.Text = "file:///srv/archivio";
             Assert.Equal(fs, cbType.Text);
+
+            // A browsed folder, picked again from the URL list, is a file system URL that opens.
+            cbURL.Text = new Uri(TempFolder()).AbsoluteUri;
+            string browsed = cbURL.Text;
+            Assert.Equal(1, AnswerMessageBoxes(DialogResult.OK, () => Call(dlg, "btnBrowse_Click"), "DialogForm"));
+            cbURL.Text = _fedora.Url.AbsoluteUri;
+            cbURL.SelectedIndex = cbURL.Items.Count - 1;
+            Assert.Equal(new[] { browsed, fs }, new[] { cbURL.Text, cbType.Text });
+            Assert.Equal(0, AnswerMessageBoxes(DialogResult.OK, () => Call(dlg, "btnOpen_Click")));
+            Assert.IsType<FileSystemRepository>(dlg.Repository);
         }
     }
 }

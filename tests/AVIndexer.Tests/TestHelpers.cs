@@ -51,9 +51,10 @@ namespace AVIndexer.Tests
         }
 
         /// <summary>
-        /// Runs action, giving answer to each message box it shows; how many it showed.
+        /// Runs action, giving answer to each message box (or form of the class named) it shows;
+        /// how many it showed.
         /// </summary>
-        public static int AnswerMessageBoxes(DialogResult answer, Action action)
+        public static int AnswerMessageBoxes(DialogResult answer, Action action, string form = "MessageBoxForm")
         {
             int asked = 0;
             using (Timer timer = new Timer())
@@ -61,7 +62,7 @@ namespace AVIndexer.Tests
                 timer.Interval = 200;
                 timer.Tick += delegate
                 {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == form).ToList())
                     {
                         asked++;
                         f.DialogResult = answer;
