@@ -324,6 +324,14 @@ namespace AVIndexer.Tests
             Assert.Equal(new[] { browsed, fs }, new[] { cbURL.Text, cbType.Text });
             Assert.Equal(0, AnswerMessageBoxes(DialogResult.OK, () => Call(dlg, "btnOpen_Click")));
             Assert.IsType<FileSystemRepository>(dlg.Repository);
+
+            // Apri twice on the Fedora archive: its content models, each listed once.
+            dlg.CredentialCache = new CredentialCache();
+            dlg.CredentialCache.Add(_fedora.Url, "Basic", new NetworkCredential(FedoraFixture.User, FedoraFixture.Password));
+            cbURL.Text = _fedora.Url.AbsoluteUri;
+            Call(dlg, "btnOpen_Click");
+            Call(dlg, "btnOpen_Click");
+            Assert.Equal(repository.GetModelList().Count, ((ComboBox)Field(dlg, "cbContentModel")).Items.Count);
         }
     }
 }
