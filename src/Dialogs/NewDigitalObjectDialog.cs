@@ -448,7 +448,7 @@ namespace AVIndexer.Dialogs {
       btnNewCollection.Enabled = fedoraSelected;
     }
 
-    private void OpenFedoraRepository(Uri url) {
+    private bool OpenFedoraRepository(Uri url) {
       string userName = null;
       string password = null;
       // A caller can pass in a cache so credentials are reused across dialogs.
@@ -472,22 +472,30 @@ namespace AVIndexer.Dialogs {
         }
       }
       // If the login dialog is cancelled, both values stay null and the repository is left
-      // unopened without a message.
+      // unopened without a message. False when it is not opened.
       if ((userName != null) && (password != null)) {
         try {
           (_repository as FedoraRepository).Open(url, userName, password);
+          return true;
         }
         catch (Exception ex) {
-          // The error is shown and swallowed, so btnOpen_Click still goes on to query the
-          // repository. A refused credential is not kept, so the next try asks again.
+          // The error is shown. A refused credential is not kept, so the next try asks again.
           CredentialCache.Remove(url, "Basic");
           MessageBox.Show(ex.Message, "Apri oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       }
+      return false;
     }
 
-    private void OpenFileSystemRepository(Uri url) {
-      (_repository as FileSystemRepository).Open(url.LocalPath);
+    private bool OpenFileSystemRepository(Uri url) {
+      try {
+        (_repository as FileSystemRepository).Open(url.LocalPath);
+        return true;
+      }
+      catch (Exception ex) {
+        MessageBox.Show(ex.Message, "Apri oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        return false;
+      }
     }
 
     private void btnCancel_Click(object sender, EventArgs e) {
@@ -568,13 +576,21 @@ namespace AVIndexer.Dialogs {
       // escaped.
       if (Uri.IsWellFormedUriString(url, UriKind.Absolute)) {
         System.Uri uri = new System.Uri(url);
+        bool opened = false;
         if (cbType.Text == FileSystemRepository.Label) {
           _repository = new FileSystemRepository();
-          OpenFileSystemRepository(uri);
+          opened = OpenFileSystemRepository(uri);
         }
         else if (cbType.Text == FedoraRepository.Label) {
           _repository = new FedoraRepository();
-          OpenFedoraRepository(uri);
+          opened = OpenFedoraRepository(uri);
+        }
+        // An archive that did not open is not kept, and nothing of it is listed.
+        if (!opened) {
+          _repository = null;
+          cbContentModel.Items.Clear();
+          tvCollections.Model = null;
+          return;
         }
         // Any failure here is ignored, and the URI is then not added to the recent list.
         try {

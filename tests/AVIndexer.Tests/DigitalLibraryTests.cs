@@ -332,6 +332,13 @@ namespace AVIndexer.Tests
             Call(dlg, "btnOpen_Click");
             Call(dlg, "btnOpen_Click");
             Assert.Equal(repository.GetModelList().Count, ((ComboBox)Field(dlg, "cbContentModel")).Items.Count);
+
+            // A file URL that names a file, not a folder: the error is shown and no archive is kept.
+            string file = Path.Combine(TempFolder(), "archivio");
+            File.WriteAllText(file, "");
+            cbURL.Text = new Uri(file).AbsoluteUri;
+            Assert.Equal(1, AnswerMessageBoxes(DialogResult.OK, () => Call(dlg, "btnOpen_Click")));
+            Assert.Null(dlg.Repository);
         }
     }
 }
