@@ -592,7 +592,7 @@ namespace AVIndexer.Dialogs {
           tvCollections.Model = null;
           return;
         }
-        // Any failure here is ignored, and the URI is then not added to the recent list.
+        // A failure here is shown, and the URI is then not added to the recent list.
         try {
           cbContentModel.Items.Clear();
           foreach (IAVModel model in _repository.GetModelList()) {
@@ -605,7 +605,8 @@ namespace AVIndexer.Dialogs {
           // Uri equality stops the same location being added twice.
           if (!_mostRecentlyUsedUriList.Contains(uri)) _mostRecentlyUsedUriList.Add(uri);
         }
-        catch (Exception) {
+        catch (Exception ex) {
+          MessageBox.Show(ex.Message, "Apri oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       }
       else {
