@@ -402,7 +402,7 @@ namespace AVIndexer.Dialogs {
       set {
         _digitalLibraryType = value;
         if (cbType.Items.Count > 0) {
-          cbType.SelectedText = value;
+          cbType.SelectedIndex = cbType.FindString(value);
           UpdateUI();
         }
       }
