@@ -409,7 +409,7 @@ namespace AVIndexer.Dialogs {
     }
 
     /// <summary>
-    /// Before Load the box has no items, so the setter only stores the value and Load copies it in.
+    /// Before Load the type box has no items, so the setter only stores the value and Load copies it in.
     /// The getter throws if the text is not a valid URI.
     /// </summary>
     public System.Uri Url {
@@ -418,8 +418,8 @@ namespace AVIndexer.Dialogs {
       }
       set {
         _url = value;
-        if (cbURL.Items.Count > 0) {
-          cbURL.Text = value.ToString();
+        if (cbType.Items.Count > 0) {
+          cbURL.Text = value.AbsoluteUri;
           UpdateUI();
         }
       }
