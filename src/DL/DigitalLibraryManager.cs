@@ -68,11 +68,13 @@ namespace AVIndexer.DL
                 dlg.Context = url.PathAndQuery.Trim('/');
                 if (dlg.ShowDialog() != DialogResult.OK)
                 {
+                    dlg.Dispose();
                     SetDigitalLibrary(null, url);
                     return;
                 }
                 credential = new NetworkCredential(dlg.UserName, dlg.Password);
                 remember = dlg.RememberCredential;
+                dlg.Dispose();
             }
             FedoraRepository repository = new FedoraRepository();
             try

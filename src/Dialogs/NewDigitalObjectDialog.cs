@@ -470,6 +470,7 @@ namespace AVIndexer.Dialogs {
           if (openDigitalLibraryDlg.RememberCredential)
             CredentialCache.Add(url, "Basic", new NetworkCredential(userName, password));
         }
+        openDigitalLibraryDlg.Dispose();
       }
       // If the login dialog is cancelled, both values stay null and the repository is left
       // unopened without a message. False when it is not opened.
