@@ -481,7 +481,7 @@ namespace AVIndexer.Dialogs
 
         private void cbURL_TextChanged(object sender, EventArgs e)
         {
-            if (cbURL.Text.StartsWith("http://"))
+            if (cbURL.Text.StartsWith("http://") || cbURL.Text.StartsWith("https://"))
             {
                 cbType.SelectedIndex = 1;
             }
