@@ -372,7 +372,14 @@ namespace AVIndexer.Dialogs
             dlg.Repository = DigitalLibrary;
             if (dlg.ShowDialog() == DialogResult.OK)
             {
-                CreateCollection(DigitalLibrary, dlg);
+                try
+                {
+                    CreateCollection(DigitalLibrary, dlg);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Nuova collezione", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
                 // Refreshes the content tree so the new collection appears.
                 _digitalLibraryManager.Model.OnStructureChanged();
             }

@@ -234,10 +234,29 @@ namespace AVIndexer.Tests
         }
 
         [Fact]
-        public void IngestDialogOverwritesAnExistingObjectOnlyWhenTheUserSaysYes()
+        public void IngestDialogShowsATakenCollectionIdAndOverwritesAnExistingObjectOnlyWhenTheUserSaysYes()
         {
             FedoraRepository fedora = _fedora.Open();
             DigitalObject source = fedora.Create("av:40", "Esistente");
+            // Nuova collezione with the id of an existing object: the error is shown.
+            IngestDialog ingest = new IngestDialog();
+            ingest.CredentialCache.Add(_fedora.Url, "Basic", new NetworkCredential(FedoraFixture.User, FedoraFixture.Password));
+            ((DigitalLibraryManager)Field(ingest, "_digitalLibraryManager")).OpenFedoraRepository(_fedora.Url);
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 200;
+                timer.Tick += delegate
+                {
+                    foreach (NewCollectionDialog f in Application.OpenForms.OfType<NewCollectionDialog>().ToList())
+                    {
+                        f.Id = "av:40";
+                        f.Label = "Collezione";
+                        f.DialogResult = DialogResult.OK;
+                    }
+                };
+                timer.Start();
+                Assert.Equal(1, AnswerMessageBoxes(DialogResult.OK, () => Call(ingest, "btnNewCollection_Click")));
+            }
             foreach (DialogResult answer in new[] { DialogResult.No, DialogResult.Yes })
             {
                 IngestDialog dlg = new IngestDialog();
