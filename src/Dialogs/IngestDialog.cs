@@ -383,6 +383,7 @@ namespace AVIndexer.Dialogs
                 // Refreshes the content tree so the new collection appears.
                 _digitalLibraryManager.Model.OnStructureChanged();
             }
+            dlg.Dispose();
         }
 
         /// <summary>
