@@ -402,14 +402,14 @@ namespace AVIndexer.Dialogs {
       set {
         _digitalLibraryType = value;
         if (cbType.Items.Count > 0) {
-          cbType.SelectedText = value;
+          cbType.SelectedIndex = cbType.FindString(value);
           UpdateUI();
         }
       }
     }
 
     /// <summary>
-    /// Before Load the box has no items, so the setter only stores the value and Load copies it in.
+    /// Before Load the type box has no items, so the setter only stores the value and Load copies it in.
     /// The getter throws if the text is not a valid URI.
     /// </summary>
     public System.Uri Url {
@@ -418,8 +418,8 @@ namespace AVIndexer.Dialogs {
       }
       set {
         _url = value;
-        if (cbURL.Items.Count > 0) {
-          cbURL.Text = value.ToString();
+        if (cbType.Items.Count > 0) {
+          cbURL.Text = value.AbsoluteUri;
           UpdateUI();
         }
       }
@@ -448,7 +448,7 @@ namespace AVIndexer.Dialogs {
       btnNewCollection.Enabled = fedoraSelected;
     }
 
-    private void OpenFedoraRepository(Uri url) {
+    private bool OpenFedoraRepository(Uri url) {
       string userName = null;
       string password = null;
       // A caller can pass in a cache so credentials are reused across dialogs.
@@ -470,24 +470,33 @@ namespace AVIndexer.Dialogs {
           if (openDigitalLibraryDlg.RememberCredential)
             CredentialCache.Add(url, "Basic", new NetworkCredential(userName, password));
         }
+        openDigitalLibraryDlg.Dispose();
       }
       // If the login dialog is cancelled, both values stay null and the repository is left
-      // unopened without a message.
+      // unopened without a message. False when it is not opened.
       if ((userName != null) && (password != null)) {
         try {
           (_repository as FedoraRepository).Open(url, userName, password);
+          return true;
         }
         catch (Exception ex) {
-          // The error is shown and swallowed, so btnOpen_Click still goes on to query the
-          // repository. A refused credential is not kept, so the next try asks again.
+          // The error is shown. A refused credential is not kept, so the next try asks again.
           CredentialCache.Remove(url, "Basic");
           MessageBox.Show(ex.Message, "Apri oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       }
+      return false;
     }
 
-    private void OpenFileSystemRepository(Uri url) {
-      (_repository as FileSystemRepository).Open(url.LocalPath);
+    private bool OpenFileSystemRepository(Uri url) {
+      try {
+        (_repository as FileSystemRepository).Open(url.LocalPath);
+        return true;
+      }
+      catch (Exception ex) {
+        MessageBox.Show(ex.Message, "Apri oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        return false;
+      }
     }
 
     private void btnCancel_Click(object sender, EventArgs e) {
@@ -555,8 +564,8 @@ namespace AVIndexer.Dialogs {
         cbURL.Text = new System.Uri(path).AbsoluteUri;
         // Index 0 is the file system type, which Load adds first.
         cbType.SelectedIndex = 0;
-        if (!cbURL.Items.Contains(path)) {
-          cbURL.Items.Add(path);
+        if (!cbURL.Items.Contains(cbURL.Text)) {
+          cbURL.Items.Add(cbURL.Text);
         }
       }
       UpdateUI();
@@ -568,15 +577,23 @@ namespace AVIndexer.Dialogs {
       // escaped.
       if (Uri.IsWellFormedUriString(url, UriKind.Absolute)) {
         System.Uri uri = new System.Uri(url);
+        bool opened = false;
         if (cbType.Text == FileSystemRepository.Label) {
           _repository = new FileSystemRepository();
-          OpenFileSystemRepository(uri);
+          opened = OpenFileSystemRepository(uri);
         }
         else if (cbType.Text == FedoraRepository.Label) {
           _repository = new FedoraRepository();
-          OpenFedoraRepository(uri);
+          opened = OpenFedoraRepository(uri);
         }
-        // Any failure here is ignored, and the URI is then not added to the recent list.
+        // An archive that did not open is not kept, and nothing of it is listed.
+        if (!opened) {
+          _repository = null;
+          cbContentModel.Items.Clear();
+          tvCollections.Model = null;
+          return;
+        }
+        // A failure here is shown, and the URI is then not added to the recent list.
         try {
           cbContentModel.Items.Clear();
           foreach (IAVModel model in _repository.GetModelList()) {
@@ -589,7 +606,8 @@ namespace AVIndexer.Dialogs {
           // Uri equality stops the same location being added twice.
           if (!_mostRecentlyUsedUriList.Contains(uri)) _mostRecentlyUsedUriList.Add(uri);
         }
-        catch (Exception) {
+        catch (Exception ex) {
+          MessageBox.Show(ex.Message, "Apri oggetto digitale", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       }
       else {

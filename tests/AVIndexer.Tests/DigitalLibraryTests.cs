@@ -200,6 +200,9 @@ namespace AVIndexer.Tests
             FedoraRepository fedora = _fedora.Open();
             fedora.Create("av:30", "Remota");
             fedora.addDatastream("av:30", "MPEG-7", "M", null, null, "MPEG-7", true, "A", null, "DISABLED", null, "text/xml", null, Encoding.UTF8.GetBytes("<Mpeg7/>"));
+            // Two redirected streams at one URL: a row each.
+            foreach (string id in new[] { "video", "audio" })
+                fedora.addDatastream("av:30", id, "R", "http://media.example.org/intervista.mp4", null, id, true, "A", null, "DISABLED", null, null, null, null);
 
             foreach (DigitalObject o in new[] { library.Get("src:2"), fedora.Get("av:30") })
             {
@@ -209,6 +212,7 @@ namespace AVIndexer.Tests
                 Dictionary<string, string> groups = dlg.DataStreamMapping.Values.ToDictionary(m => m.Id, m => m.ControlGroup);
                 Assert.Equal("M (Gestito)", groups["MPEG-7"]);
                 Assert.Equal(o.Uri.IsFile ? "M (Gestito)" : "R (Rediretto)", groups["DC"]);
+                Assert.Equal(o.DataStreamList.Count, groups.Count);
             }
         }
 
@@ -230,10 +234,29 @@ namespace AVIndexer.Tests
         }
 
         [Fact]
-        public void IngestDialogOverwritesAnExistingObjectOnlyWhenTheUserSaysYes()
+        public void IngestDialogShowsATakenCollectionIdAndOverwritesAnExistingObjectOnlyWhenTheUserSaysYes()
         {
             FedoraRepository fedora = _fedora.Open();
             DigitalObject source = fedora.Create("av:40", "Esistente");
+            // Nuova collezione with the id of an existing object: the error is shown.
+            IngestDialog ingest = new IngestDialog();
+            ingest.CredentialCache.Add(_fedora.Url, "Basic", new NetworkCredential(FedoraFixture.User, FedoraFixture.Password));
+            ((DigitalLibraryManager)Field(ingest, "_digitalLibraryManager")).OpenFedoraRepository(_fedora.Url);
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 200;
+                timer.Tick += delegate
+                {
+                    foreach (NewCollectionDialog f in Application.OpenForms.OfType<NewCollectionDialog>().ToList())
+                    {
+                        f.Id = "av:40";
+                        f.Label = "Collezione";
+                        f.DialogResult = DialogResult.OK;
+                    }
+                };
+                timer.Start();
+                Assert.Equal(1, AnswerMessageBoxes(DialogResult.OK, () => Call(ingest, "btnNewCollection_Click")));
+            }
             foreach (DialogResult answer in new[] { DialogResult.No, DialogResult.Yes })
             {
                 IngestDialog dlg = new IngestDialog();
@@ -310,6 +333,31 @@ namespace AVIndexer.Tests
             Assert.Equal(fedora, cbType.Text);
             cbURL.Text = "file:///srv/archivio";
             Assert.Equal(fs, cbType.Text);
+
+            // A browsed folder, picked again from the URL list, is a file system URL that opens.
+            cbURL.Text = new Uri(TempFolder()).AbsoluteUri;
+            string browsed = cbURL.Text;
+            Assert.Equal(1, AnswerMessageBoxes(DialogResult.OK, () => Call(dlg, "btnBrowse_Click"), "DialogForm"));
+            cbURL.Text = _fedora.Url.AbsoluteUri;
+            cbURL.SelectedIndex = cbURL.Items.Count - 1;
+            Assert.Equal(new[] { browsed, fs }, new[] { cbURL.Text, cbType.Text });
+            Assert.Equal(0, AnswerMessageBoxes(DialogResult.OK, () => Call(dlg, "btnOpen_Click")));
+            Assert.IsType<FileSystemRepository>(dlg.Repository);
+
+            // Apri twice on the Fedora archive: its content models, each listed once.
+            dlg.CredentialCache = new CredentialCache();
+            dlg.CredentialCache.Add(_fedora.Url, "Basic", new NetworkCredential(FedoraFixture.User, FedoraFixture.Password));
+            cbURL.Text = _fedora.Url.AbsoluteUri;
+            Call(dlg, "btnOpen_Click");
+            Call(dlg, "btnOpen_Click");
+            Assert.Equal(repository.GetModelList().Count, ((ComboBox)Field(dlg, "cbContentModel")).Items.Count);
+
+            // A file URL that names a file, not a folder: the error is shown and no archive is kept.
+            string file = Path.Combine(TempFolder(), "archivio");
+            File.WriteAllText(file, "");
+            cbURL.Text = new Uri(file).AbsoluteUri;
+            Assert.Equal(1, AnswerMessageBoxes(DialogResult.OK, () => Call(dlg, "btnOpen_Click")));
+            Assert.Null(dlg.Repository);
         }
     }
 }
