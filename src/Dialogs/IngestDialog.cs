@@ -59,8 +59,10 @@ namespace AVIndexer.Dialogs
                 get { return _newUrl.AbsoluteUri; }
                 set
                 {
-                    // The Uri constructor throws on text that is not an absolute URI.
-                    _newUrl = new Uri(value);
+                    // Text that is not an absolute URI leaves the URL as it was.
+                    Uri uri;
+                    if (Uri.TryCreate(value, UriKind.Absolute, out uri))
+                        _newUrl = uri;
                     NotifyModel();
                 }
             }
