@@ -188,7 +188,7 @@ namespace AVIndexer
                 }
             }
             
-            return "application/octect-stream";
+            return "application/octet-stream";
         }
 
         /// <summary>

@@ -168,7 +168,7 @@ namespace AVIndexer.Tests
                 FileFormat = new Mpeg7Type.ControlledTermUseType("urn:format", fileFormat)
             });
             Assert.Equal(
-                new[] { "video/avi", "video/mpeg", "application/octect-stream", "audio/mpeg", "audio/vnd.wave", "application/octect-stream", "application/octect-stream" },
+                new[] { "video/avi", "video/mpeg", "application/octet-stream", "audio/mpeg", "audio/vnd.wave", "application/octet-stream", "application/octet-stream" },
                 new[] { mimeType("audiovisual", "AVI"), mimeType("AudioVisual", "video/mpg"), mimeType("audiovisual", "video/mp4"),
                     mimeType("audio", "MP3"), mimeType("audio", "audio/vnd.wave"), mimeType("audio", "audio/ogg"), mimeType("visual", "avi") });
         }
