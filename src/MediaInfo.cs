@@ -181,7 +181,7 @@ namespace AVIndexer
                 else
                 {
                     string fileFormatHref = mediaFormat.FileFormat.href;
-                    if (_Mpeg7AudioFileFormatHrefToMimeType.ContainsKey(fileFormatHref))
+                    if (fileFormatHref != null && _Mpeg7AudioFileFormatHrefToMimeType.ContainsKey(fileFormatHref))
                     {
                         return _Mpeg7AudioFileFormatHrefToMimeType[fileFormatHref];
                     }

@@ -171,6 +171,12 @@ namespace AVIndexer.Tests
                 new[] { "video/avi", "video/mpeg", "application/octet-stream", "audio/mpeg", "audio/vnd.wave", "application/octet-stream", "application/octet-stream" },
                 new[] { mimeType("audiovisual", "AVI"), mimeType("AudioVisual", "video/mpg"), mimeType("audiovisual", "video/mp4"),
                     mimeType("audio", "MP3"), mimeType("audio", "audio/vnd.wave"), mimeType("audio", "audio/ogg"), mimeType("visual", "avi") });
+            // A file format with no href, as MPEG-7 allows.
+            Assert.Equal("application/octet-stream", mediaInfo.GetMimeType(new Mpeg7Type.MediaFormatType
+            {
+                Content = new Mpeg7Type.ControlledTermUseType("urn:content", "audio"),
+                FileFormat = new Mpeg7Type.ControlledTermUseType(null, "audio/ogg")
+            }));
         }
     }
 }
