@@ -21,6 +21,7 @@ namespace AVIndexer
         private string _tmpFileName;
         private AutoResetEvent _autoResetEvent;
         private bool _cancelled;
+        private Exception _error;
         private bool _youtubeVideo;
         private Dictionary<string, string> _Mpeg7AudioVisualFileFormatNameToMimeType = new Dictionary<string, string>();
         private Dictionary<string, string> _Mpeg7AudioVisualFileFormatHrefToMimeType = new Dictionary<string, string>();
@@ -115,8 +116,11 @@ namespace AVIndexer
                         _webClient.DownloadFileAsync(_url, _tmpFileName);
                     }).Start();
                     // Released only by DownloadFileCompleted, which also runs after a failed or
-                    // cancelled download.
+                    // cancelled download; what it could not read is thrown here, as it is for a
+                    // file.
                     _autoResetEvent.WaitOne();
+                    if (_error != null)
+                        throw _error;
                 }
             }
         }
@@ -210,7 +214,8 @@ namespace AVIndexer
         }
         /// <summary>
         /// A cancelled download arrives here with no error as well, so the tool runs once more on
-        /// the partial file. The temporary file is deleted whether or not parsing succeeded.
+        /// the partial file. The temporary file is deleted whether or not parsing succeeded; a
+        /// parsing error is kept for the constructor.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
         private void DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
@@ -218,10 +223,17 @@ namespace AVIndexer
             _cancelled = true;
             if (e.Error == null)
             {
-                if (_youtubeVideo)
-                    this.ParseYoutubeServiceResponse(_tmpFileName);
-                else
-                    this.ExecuteMediaInfo(_tmpFileName);
+                try
+                {
+                    if (_youtubeVideo)
+                        this.ParseYoutubeServiceResponse(_tmpFileName);
+                    else
+                        this.ExecuteMediaInfo(_tmpFileName);
+                }
+                catch (Exception ex)
+                {
+                    _error = ex;
+                }
             }
 
             System.IO.File.Delete(_tmpFileName);
@@ -231,14 +243,22 @@ namespace AVIndexer
         /// Runs the tool on the partly downloaded file at each progress event. Once a General
         /// Format and Duration are found, the rest of the download is cancelled. The flag, set then and on
         /// completion, stops further runs from events already queued, which may come after the
-        /// completion and its deletion of the file.
+        /// completion and its deletion of the file. A run that fails is left to the completion,
+        /// which reads the file again.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
         private void DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             if (_cancelled)
                 return;
-            this.ExecuteMediaInfo(_tmpFileName);
+            try
+            {
+                this.ExecuteMediaInfo(_tmpFileName);
+            }
+            catch (Exception)
+            {
+                return;
+            }
             string format = this.GetProperty("General", "Format", null);
             string duration = this.GetProperty("General", "Duration", null);
             if (format != null && duration != null)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -151,6 +152,13 @@ namespace AVIndexer.Tests
                 MediaInfo remote = new MediaInfo(MediaInfoPath, new Uri(String.Format("http://127.0.0.1:{0}/a.mp4", port)));
                 Assert.Equal(new[] { "2000", "video/mp4" },
                     new[] { remote.GetProperty("General", "Duration", null), remote.GetProperty("General", "InternetMediaType", null) });
+
+                // Output that cannot be read (a group named twice): the download's error is thrown,
+                // as a file's is.
+                string tool = Path.Combine(TempFolder(), "mediainfo");
+                File.WriteAllText(tool, "#!/bin/sh\necho General\necho General\n");
+                Process.Start("chmod", "+x " + tool).WaitForExit();
+                Assert.Throws<ArgumentException>(() => new MediaInfo(tool, new Uri(String.Format("http://127.0.0.1:{0}/a.mp4", port))));
             }
             finally
             {
