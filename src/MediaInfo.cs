@@ -113,11 +113,18 @@ namespace AVIndexer
                             _url = url;
                             _youtubeVideo = false;
                         }
-                        _webClient.DownloadFileAsync(_url, _tmpFileName);
+                        try
+                        {
+                            _webClient.DownloadFileAsync(_url, _tmpFileName);
+                        }
+                        catch (Exception ex)
+                        {
+                            DownloadFileCompleted(_webClient, new System.ComponentModel.AsyncCompletedEventArgs(ex, false, null));
+                        }
                     }).Start();
                     // Released only by DownloadFileCompleted, which also runs after a failed or
-                    // cancelled download; what it could not read is thrown here, as it is for a
-                    // file.
+                    // cancelled download, or one that could not start; what it could not read is
+                    // thrown here, as it is for a file.
                     _autoResetEvent.WaitOne();
                     if (_error != null)
                         throw _error;
