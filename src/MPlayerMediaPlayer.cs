@@ -324,9 +324,11 @@ namespace AVIndexer
                 {
                     try
                     {
-                        // Image.FromFile keeps the file locked until the returned image is
-                        // disposed.
-                        return Image.FromFile(shot.FullName);
+                        // Read into memory and deleted, so that a later capture that fails does
+                        // not find this one.
+                        Image frame = Image.FromStream(new MemoryStream(File.ReadAllBytes(shot.FullName)));
+                        shot.Delete();
+                        return frame;
                     }
                     catch (Exception)
                     {

@@ -12,12 +12,34 @@ using Xunit;
 
 namespace AVIndexer.Tests
 {
-    public class PlayerTests
+    public class PlayerTests : TestHelpers
     {
+        /// <summary>
+        /// Then, with no frame shown, the one saved is not given again. mplayer's shots are kept
+        /// in a folder of the test's.
+        /// </summary>
         [Fact]
         public void MPlayerMediaPlayerPlaysInAPanel()
         {
-            PlayInAPanel(new MPlayerMediaPlayer("/usr/bin/mplayer"));
+            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TempFolder());
+            try
+            {
+                PlayInAPanel(new MPlayerMediaPlayer("/usr/bin/mplayer"));
+
+                MPlayerMediaPlayer player = new MPlayerMediaPlayer("/usr/bin/mplayer");
+                using (Form form = new Form())
+                {
+                    form.Show();
+                    player.Init(form);
+                    Assert.Null(player.GetFrame());
+                    player.Release();
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            }
         }
 
         [Fact]
