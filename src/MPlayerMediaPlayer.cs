@@ -15,7 +15,7 @@ namespace AVIndexer
     {
         /// <summary>
         /// Status is kept as a string and mapped to a player state in State; any unlisted value,
-        /// including "downloading", reads as Error.
+        /// such as "error" after a failed download, reads as Error.
         /// </summary>
         private string _status = "idle";
         private IntPtr _windowHandle = IntPtr.Zero;
@@ -137,8 +137,7 @@ namespace AVIndexer
 
         public void Play()
         {
-            // Ended and Error both ignore playback commands; while a download runs the status
-            // reads as Error, so these calls do nothing until loading finishes.
+            // Ended and Error both ignore playback commands.
             if (this.State == MediaPlayerState.Ended || this.State == MediaPlayerState.Error)
                 return;
             _mplayer.play();
@@ -215,17 +214,19 @@ namespace AVIndexer
         }
 
         /// <summary>
-        /// A failed download leaves the status at "downloading", so the player keeps reporting
-        /// Error.
+        /// A failed download leaves the player in Error; a new Load downloads again.
         /// </summary>
         private void _webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             if (e.Error == null)
             {
                 string cacheFileName = (string)e.UserState;
+                File.Move(cacheFileName + ".part", cacheFileName);
                 // The MIME type no longer matters here because the cache path is a file URI.
                 Load(new Uri(cacheFileName),"?/?");
             }
+            else
+                _status = "error";
         }
 
         private string GetCacheFileName(Uri url)
@@ -252,20 +253,21 @@ namespace AVIndexer
             filename = null;
             filename = GetCacheFileName(url);
 
-            // A partial file left by an interrupted download still counts as cached.
+            // A download is written beside the cache file and moved to it once complete, so an
+            // interrupted one does not count as cached.
             return File.Exists(filename);
 
         }
 
         private void Download(Uri url)
         {
-            _status = "downloading";
+            _status = "caching";
             string fileName = GetCacheFileName(url);
             _webClient = new WebClient();
             _webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(_webClient_DownloadFileCompleted);
             // The cache path is passed as the user state so the completion handler knows which
             // file to load.
-            _webClient.DownloadFileAsync(url, fileName, fileName);
+            _webClient.DownloadFileAsync(url, fileName + ".part", fileName);
         }
 
         public int GetDuration()

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -15,29 +17,60 @@ namespace AVIndexer.Tests
     public class PlayerTests : TestHelpers
     {
         /// <summary>
-        /// Then, with no frame shown, the one saved is not given again. mplayer's shots are kept
-        /// in a folder of the test's.
+        /// Then, with no frame shown, the one saved is not given again. Remote media not cached
+        /// yet: Caching while it downloads; a failed download is an error and leaves nothing that
+        /// the next Load takes for the media. mplayer's shots and the cache are kept in a folder
+        /// of the test's.
         /// </summary>
         [Fact]
         public void MPlayerMediaPlayerPlaysInAPanel()
         {
             string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TempFolder());
+            HttpListener server = new HttpListener();
+            ManualResetEvent answer = new ManualResetEvent(false);
             try
             {
                 PlayInAPanel(new MPlayerMediaPlayer("/usr/bin/mplayer"));
 
+                server.Prefixes.Add(String.Format("http://127.0.0.1:{0}/", FreePort()));
+                string media = server.Prefixes.First() + Guid.NewGuid().ToString("N");
+                server.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            HttpListenerContext context = server.GetContext();
+                            answer.WaitOne();
+                            context.Response.StatusCode = context.Request.Url.AbsolutePath.EndsWith("-x") ? 404 : 200;
+                            context.Response.Close();
+                        }
+                    }
+                    catch (Exception) { }
+                }) { IsBackground = true }.Start();
                 MPlayerMediaPlayer player = new MPlayerMediaPlayer("/usr/bin/mplayer");
                 using (Form form = new Form())
                 {
                     form.Show();
                     player.Init(form);
                     Assert.Null(player.GetFrame());
+                    for (int i = 0; i < 2; i++)
+                    {
+                        answer.Reset();
+                        player.Load(new Uri(media + "-x"), "video/avi");
+                        Assert.Equal(MediaPlayerState.Caching, player.State);
+                        answer.Set();
+                        Assert.True(WaitFor(() => player.State == MediaPlayerState.Error, 5000), "download fallito non segnalato");
+                    }
                     player.Release();
                 }
             }
             finally
             {
+                answer.Set();
+                server.Close();
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             }
         }
