@@ -110,6 +110,9 @@ namespace AVIndexer
 
         public void Release()
         {
+            // A download still running would load its file into the mplayer that has quit.
+            if (_webClient != null)
+                _webClient.CancelAsync();
             _mplayer.stop();
             _mplayer.exitSlaveMode();
         }
@@ -214,7 +217,7 @@ namespace AVIndexer
         }
 
         /// <summary>
-        /// A failed download leaves the player in Error; a new Load downloads again.
+        /// A failed or cancelled download leaves the player in Error; a new Load downloads again.
         /// </summary>
         private void _webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {

@@ -19,8 +19,8 @@ namespace AVIndexer.Tests
         /// <summary>
         /// Then, with no frame shown, the one saved is not given again. Remote media not cached
         /// yet: Caching while it downloads; a failed download is an error and leaves nothing that
-        /// the next Load takes for the media. mplayer's shots and the cache are kept in a folder
-        /// of the test's.
+        /// the next Load takes for the media; one still running when the player is released loads
+        /// nothing. mplayer's shots and the cache are kept in a folder of the test's.
         /// </summary>
         [Fact]
         public void MPlayerMediaPlayerPlaysInAPanel()
@@ -64,7 +64,11 @@ namespace AVIndexer.Tests
                         answer.Set();
                         Assert.True(WaitFor(() => player.State == MediaPlayerState.Error, 5000), "download fallito non segnalato");
                     }
+                    answer.Reset();
+                    player.Load(new Uri(media), "video/avi");
                     player.Release();
+                    answer.Set();
+                    Assert.True(WaitFor(() => player.State == MediaPlayerState.Error, 5000), "download non annullato");
                 }
             }
             finally
