@@ -221,6 +221,7 @@ namespace AVIndexer
         /// </summary>
         private void _webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             if (e.Error == null)
             {
                 string cacheFileName = (string)e.UserState;
