@@ -165,7 +165,7 @@ namespace AVIndexer
 
     /// <summary>
     /// libvlc writes a snapshot of the video shown to a temporary file, which is read into memory
-    /// and deleted. With no video shown, libvlc's error is shown and the result is null.
+    /// and deleted. With no video shown, libvlc's error is thrown.
     /// </summary>
     public Image GetFrame()
     {
@@ -221,14 +221,13 @@ namespace AVIndexer
     }
 
     /// <summary>
-    /// Errors are shown in a message box rather than thrown, so the caller continues after a failed
-    /// call.
+    /// Errors are thrown, so the caller does not go on after a failed call.
     /// </summary>
     private static void Raise(ref libvlc_exception_t ex)
     {
       if (LibVlc.libvlc_exception_raised(ref ex) != 0)
       {
-        MessageBox.Show(LibVlc.libvlc_exception_get_message(ref ex));
+        throw new Exception(LibVlc.libvlc_exception_get_message(ref ex));
       }
     }
 

@@ -560,6 +560,8 @@ namespace AVIndexer.Annotation
             }
             catch (Exception ex)
             {
+                // A player that failed to start or load is not called again.
+                _player = null;
                 ShowError("Impossibile riprodurre il media", ex);
             }
         }
@@ -585,7 +587,16 @@ namespace AVIndexer.Annotation
         private void tbVolume_Scroll(object sender, EventArgs e)
         {
             if (_player != null)
-                _player.SetVolume(tbVolume.Value);
+            {
+                try
+                {
+                    _player.SetVolume(tbVolume.Value);
+                }
+                catch (Exception ex)
+                {
+                    ShowError("Impossibile impostare il volume", ex);
+                }
+            }
         }
 
         private void AnnotationForm_Shown(object sender, EventArgs e)
@@ -633,7 +644,16 @@ namespace AVIndexer.Annotation
         {
             if (_player == null)
                 return;
-            Image frame = _player.GetFrame();
+            Image frame;
+            try
+            {
+                frame = _player.GetFrame();
+            }
+            catch (Exception ex)
+            {
+                ShowError("Nessun fotogramma disponibile", ex);
+                return;
+            }
             if (frame == null)
             {
                 MessageBox.Show("Nessun fotogramma disponibile", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);

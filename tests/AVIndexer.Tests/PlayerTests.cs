@@ -79,10 +79,22 @@ namespace AVIndexer.Tests
             }
         }
 
+        /// <summary>
+        /// Then a failed libvlc call (a frame asked before any is shown) is thrown to the caller.
+        /// </summary>
         [Fact]
         public void VLCPlayerWrapperPlaysInAPanel()
         {
             PlayInAPanel(new VLCPlayerWrapper());
+            VLCPlayerWrapper player = new VLCPlayerWrapper();
+            using (Form form = new Form())
+            {
+                form.Show();
+                player.Init(form);
+                player.Load(new Uri(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "h264-aac.mp4")), "video/mp4");
+                AnswerMessageBoxes(DialogResult.OK, () => Assert.ThrowsAny<Exception>(() => player.GetFrame()));
+                player.Release();
+            }
         }
 
         /// <summary>
