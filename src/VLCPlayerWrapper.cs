@@ -74,6 +74,9 @@ namespace AVIndexer
       _media = LibVlc.libvlc_media_new(_instance, file, ref libvlc_exception_t);
       Raise(ref libvlc_exception_t);
 
+      // A player made by an earlier Load is released before the new one takes its place.
+      if (_player != IntPtr.Zero)
+        LibVlc.libvlc_media_player_release(_player);
       _player = LibVlc.libvlc_media_player_new_from_media(_media, ref libvlc_exception_t);
       Raise(ref libvlc_exception_t);
 
