@@ -74,6 +74,9 @@ namespace AVIndexer
       _media = LibVlc.libvlc_media_new(_instance, file, ref libvlc_exception_t);
       Raise(ref libvlc_exception_t);
 
+      // A player made by an earlier Load is released before the new one takes its place.
+      if (_player != IntPtr.Zero)
+        LibVlc.libvlc_media_player_release(_player);
       _player = LibVlc.libvlc_media_player_new_from_media(_media, ref libvlc_exception_t);
       Raise(ref libvlc_exception_t);
 
@@ -165,7 +168,7 @@ namespace AVIndexer
 
     /// <summary>
     /// libvlc writes a snapshot of the video shown to a temporary file, which is read into memory
-    /// and deleted. With no video shown, libvlc's error is shown and the result is null.
+    /// and deleted. With no video shown, libvlc's error is thrown.
     /// </summary>
     public Image GetFrame()
     {
@@ -221,14 +224,13 @@ namespace AVIndexer
     }
 
     /// <summary>
-    /// Errors are shown in a message box rather than thrown, so the caller continues after a failed
-    /// call.
+    /// Errors are thrown, so the caller does not go on after a failed call.
     /// </summary>
     private static void Raise(ref libvlc_exception_t ex)
     {
       if (LibVlc.libvlc_exception_raised(ref ex) != 0)
       {
-        MessageBox.Show(LibVlc.libvlc_exception_get_message(ref ex));
+        throw new Exception(LibVlc.libvlc_exception_get_message(ref ex));
       }
     }
 

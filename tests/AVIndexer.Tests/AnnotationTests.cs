@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -154,6 +155,13 @@ namespace AVIndexer.Tests
                 MediaInfo remote = new MediaInfo(MediaInfoPath, new Uri(String.Format("http://127.0.0.1:{0}/a.mp4", port)));
                 Assert.Equal(new[] { "2000", "video/mp4" },
                     new[] { remote.GetProperty("General", "Duration", null), remote.GetProperty("General", "InternetMediaType", null) });
+
+                // Output that cannot be read (a group named twice): the download's error is thrown,
+                // as a file's is.
+                string tool = Path.Combine(TempFolder(), "mediainfo");
+                File.WriteAllText(tool, "#!/bin/sh\necho General\necho General\n");
+                Process.Start("chmod", "+x " + tool).WaitForExit();
+                Assert.Throws<ArgumentException>(() => new MediaInfo(tool, new Uri(String.Format("http://127.0.0.1:{0}/a.mp4", port))));
             }
             finally
             {
@@ -171,9 +179,15 @@ namespace AVIndexer.Tests
                 FileFormat = new Mpeg7Type.ControlledTermUseType("urn:format", fileFormat)
             });
             Assert.Equal(
-                new[] { "video/avi", "video/mpeg", "application/octect-stream", "audio/mpeg", "audio/vnd.wave", "application/octect-stream", "application/octect-stream" },
+                new[] { "video/avi", "video/mpeg", "application/octet-stream", "audio/mpeg", "audio/vnd.wave", "application/octet-stream", "application/octet-stream" },
                 new[] { mimeType("audiovisual", "AVI"), mimeType("AudioVisual", "video/mpg"), mimeType("audiovisual", "video/mp4"),
                     mimeType("audio", "MP3"), mimeType("audio", "audio/vnd.wave"), mimeType("audio", "audio/ogg"), mimeType("visual", "avi") });
+            // A file format with no href, as MPEG-7 allows.
+            Assert.Equal("application/octet-stream", mediaInfo.GetMimeType(new Mpeg7Type.MediaFormatType
+            {
+                Content = new Mpeg7Type.ControlledTermUseType("urn:content", "audio"),
+                FileFormat = new Mpeg7Type.ControlledTermUseType(null, "audio/ogg")
+            }));
         }
     }
 }
