@@ -84,7 +84,7 @@ namespace AVIndexer
             // Handlers are attached after the process has started, so output produced during
             // startup is not reported.
             _mplayer.startProcess();
-            _mplayer.onInfo += new mPlayerWrapper.debugInfo(OnInfo); ;
+            _mplayer.onInfo += new mPlayerWrapper.debugInfo(OnInfo);
             _mplayer.onError += new mPlayerWrapper.errorOccurred(OnError);
             _mplayer.onFrameCaptured += new mPlayerWrapper.frameCaptured(OnFrameCaptured);
         }
@@ -254,7 +254,6 @@ namespace AVIndexer
 
         private bool UrlIsCached(Uri url, out string filename)
         {
-            filename = null;
             filename = GetCacheFileName(url);
 
             // A download is written beside the cache file and moved to it once complete, so an
@@ -276,8 +275,7 @@ namespace AVIndexer
 
         public int GetDuration()
         {
-            int duration = 0;
-            return duration;
+            return 0;
         }
 
         public int GetTime()
@@ -291,13 +289,12 @@ namespace AVIndexer
         public void SetTime(int ms)
         {
             // Milliseconds become seconds for mplayer, so 1500 becomes 1.5.
-            _mplayer.setTimePosition((double)((ms/1000D)));
+            _mplayer.setTimePosition(ms / 1000D);
         }
 
         public int GetVolume()
         {
-            int volume = 0;
-            return volume;
+            return 0;
         }
 
         public void SetVolume(int vol)
@@ -325,24 +322,22 @@ namespace AVIndexer
                     dt = file.CreationTime;
                 }
             }
+            if (shot != null && shot.Exists)
             {
-                if (shot != null && shot.Exists)
+                try
                 {
-                    try
-                    {
-                        // Read into memory and deleted, so that a later capture that fails does
-                        // not find this one.
-                        Image frame = Image.FromStream(new MemoryStream(File.ReadAllBytes(shot.FullName)));
-                        shot.Delete();
-                        return frame;
-                    }
-                    catch (Exception)
-                    {
-                        return null;
-                    }
+                    // Read into memory and deleted, so that a later capture that fails does
+                    // not find this one.
+                    Image frame = Image.FromStream(new MemoryStream(File.ReadAllBytes(shot.FullName)));
+                    shot.Delete();
+                    return frame;
                 }
-                return null;
+                catch (Exception)
+                {
+                    return null;
+                }
             }
+            return null;
         }
         #endregion
     }

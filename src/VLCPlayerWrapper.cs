@@ -136,9 +136,9 @@ namespace AVIndexer
     {
       var libvlc_exception_t = new libvlc_exception_t();
       LibVlc.libvlc_exception_init(ref libvlc_exception_t);
-      long len = LibVlc.libvlc_media_player_get_time(_player, ref libvlc_exception_t);
+      long time = LibVlc.libvlc_media_player_get_time(_player, ref libvlc_exception_t);
       Raise(ref libvlc_exception_t);
-      return (int)len;
+      return (int)time;
     }
 
     public void SetTime(int time)

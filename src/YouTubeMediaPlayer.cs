@@ -80,22 +80,16 @@ namespace AVIndexer
 
         public int GetDuration()
         {
-            int Duration = 0;
             double sec = _youTubePlayerProxy.GetDuration();
             // Proxy reports seconds; interface uses milliseconds, truncated: 12.3456 s gives 12345
             // ms.
-            Duration = (int)(sec * 1000);
-
-            return Duration;
+            return (int)(sec * 1000);
         }
 
         public int GetTime()
         {
-            int time = 0;
             double sec = _youTubePlayerProxy.GetCurrentTime();
-            time = (int)(sec * 1000);
-
-            return time;
+            return (int)(sec * 1000);
         }
 
         public void SetTime(int ms)
@@ -142,9 +136,7 @@ namespace AVIndexer
 
         public int GetVolume()
         {
-            int vol = 0;
-            vol = _youTubePlayerProxy.GetVolume();
-            return vol;
+            return _youTubePlayerProxy.GetVolume();
         }
 
         public void SetVolume(int vol)
