@@ -96,11 +96,11 @@ namespace AVIndexer
                         if (url.AbsoluteUri.StartsWith("http://www.youtube.com"))
                         {
                             string pattern = @"youtu(?:\.be|be\.com)/(?:(.*)v(/|=)|(.*/)?)([a-zA-Z0-9-_]+)";
-                            Regex _Regexp = new Regex(pattern, RegexOptions.IgnoreCase);
-                            Match _Match = _Regexp.Match(url.AbsoluteUri);
-                            if (_Match.Success == true)
+                            Regex regex = new Regex(pattern, RegexOptions.IgnoreCase);
+                            Match match = regex.Match(url.AbsoluteUri);
+                            if (match.Success)
                             {
-                                string youtubeID = _Match.Groups[_Match.Groups.Count - 1].Value;
+                                string youtubeID = match.Groups[match.Groups.Count - 1].Value;
                                 // The metadata feed is downloaded in place of the video itself.
                                 // The completed handler parses it as XML rather than running the
                                 // tool on it.
@@ -132,30 +132,26 @@ namespace AVIndexer
             }
         }
         /// <summary>
-        /// Runs the tool once per read and returns its whole standard output unparsed, or "?" if it
-        /// prints nothing.
+        /// Runs the tool once per read and returns its whole standard output unparsed.
         /// </summary>
         public string Version
         {
             get
             {
-                string _version="?";
                 Process hijo = new Process();
                 hijo.StartInfo.UseShellExecute = false;
                 hijo.StartInfo.CreateNoWindow = true;
                 hijo.StartInfo.ErrorDialog = false;
                 hijo.StartInfo.FileName = _executablePath;
-                hijo.StartInfo.Arguments = string.Format("--Version");
+                hijo.StartInfo.Arguments = "--Version";
                 hijo.StartInfo.RedirectStandardOutput = true;
                 hijo.Start();
                 StreamReader Salida = hijo.StandardOutput;
                 string output = Salida.ReadToEnd();
                 Salida.Close();
-                StringReader stringReader = new StringReader(output);
-                _version = stringReader.ReadToEnd();
                 hijo.Close();
 
-                return _version;
+                return output;
             }
         }
         /// <summary>
@@ -165,7 +161,6 @@ namespace AVIndexer
         public string GetMimeType(AVIndexer.Mpeg7.Mpeg7Type.MediaFormatType mediaFormat)
         {
             string content = mediaFormat.Content.Name.Text.ToLower();
-            string contentHref = mediaFormat.Content.href;
             if (content == "audiovisual")
             {
                 string fileFormat = mediaFormat.FileFormat.Name.Text.ToLower();
@@ -176,7 +171,7 @@ namespace AVIndexer
                 else
                 {
                     string fileFormatHref = mediaFormat.FileFormat.href;
-                    if (mediaFormat.FileFormat.href != null && _Mpeg7AudioVisualFileFormatHrefToMimeType.ContainsKey(fileFormatHref))
+                    if (fileFormatHref != null && _Mpeg7AudioVisualFileFormatHrefToMimeType.ContainsKey(fileFormatHref))
                     {
                         return _Mpeg7AudioVisualFileFormatHrefToMimeType[fileFormatHref];
                     }
