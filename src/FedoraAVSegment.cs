@@ -82,7 +82,7 @@ namespace AVIndexer
 							// Keyword match is exact; the first matching keyword annotation found
 							// in list order is returned, and null if none matches.
 							if (keyword.Keyword.CompareTo(text) == 0) {
-								return (AVKeywordAnnotation) annotation;
+								return keyAnnotation;
 							}
 						}
 					}

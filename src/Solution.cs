@@ -83,7 +83,6 @@ namespace AVIndexer
             }
             if (treePath.LastNode.GetType() == typeof(DigitalObject))
             {
-                DigitalObject digitalObject = (DigitalObject)treePath.LastNode;
                 return null;
             }
             if (treePath.LastNode.GetType() == typeof(SolutionTreeFolder))
