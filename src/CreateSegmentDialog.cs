@@ -429,8 +429,8 @@ namespace AVIndexer
         {
             _userGenerated = false;
             nudHH.Value = (int)ts.TotalHours;
-            nudMM.Value = (int)ts.Minutes;
-            nudSS.Value = (int)ts.Seconds;
+            nudMM.Value = ts.Minutes;
+            nudSS.Value = ts.Seconds;
             _userGenerated = true;
         }
 

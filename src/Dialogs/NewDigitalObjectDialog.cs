@@ -534,8 +534,8 @@ namespace AVIndexer.Dialogs {
       // Stays null when no model is picked, which is allowed for file system archives.
       ContentModel = (cbContentModel.SelectedItem != null) ? ((IAVModel)cbContentModel.SelectedItem).Id : null;
       System.Uri url;
-      if (Uri.TryCreate(cbURL.Text, UriKind.Absolute, out url) && Url.IsFile) {
-        folderBrowserDialog1.SelectedPath = Url.LocalPath;
+      if (Uri.TryCreate(cbURL.Text, UriKind.Absolute, out url) && url.IsFile) {
+        folderBrowserDialog1.SelectedPath = url.LocalPath;
       }
       DialogResult = DialogResult.OK;
       Close();
